@@ -1,0 +1,26 @@
+using System.ComponentModel;
+using DocMgr.Jobs;
+
+namespace DocMgr
+{
+    /// <summary>
+    /// The main form.
+    /// </summary>
+    /// <para>It connects to the DocMgr protocol, which receives messages from the
+    /// printer driver. Therefore both need to be on the same thread.</para>
+    public partial class MainDocMgrForm
+    {
+        private static void RunJobInBackground(DocMgrJob job)
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
+            worker.RunWorkerAsync(job);
+        }
+
+        private static void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            DocMgrJob job = e.Argument as DocMgrJob;
+            job.Start();
+        }
+    }
+}

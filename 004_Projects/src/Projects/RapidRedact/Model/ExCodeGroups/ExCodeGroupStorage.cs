@@ -1,0 +1,4 @@
+namespace RapidRedact.ExCodeGroups
+{
+  public enum ExCodeGroupStorage {IniFile, Registry}
+}

@@ -1,0 +1,11 @@
+namespace RapidRedact.ExCodeGroups
+{
+  public interface IExCodeGroupItem
+  {
+    string Name { get; }
+
+    string Description { get; }
+
+    bool IsMenu { get; }
+  }
+}

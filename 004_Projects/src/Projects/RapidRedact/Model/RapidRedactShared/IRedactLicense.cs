@@ -1,0 +1,7 @@
+namespace RapidRedact
+{
+  public interface IRedactLicense
+  {
+    bool IsTrialLicense { get; }
+  }
+}

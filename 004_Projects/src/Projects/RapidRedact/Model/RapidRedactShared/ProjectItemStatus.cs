@@ -1,0 +1,11 @@
+namespace RapidRedact
+{
+  public enum ProjectItemStatus
+  {
+    Unprocessed,
+    BeingProcessed,
+    Processed,
+    Unsupported,
+    Error
+  }
+}

@@ -1,0 +1,4 @@
+namespace RapidRedact
+{
+  public enum Source { None, File, Printer }
+}

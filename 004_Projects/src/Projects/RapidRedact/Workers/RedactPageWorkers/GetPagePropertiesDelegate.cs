@@ -1,0 +1,4 @@
+namespace RapidRedact.RedactPageWorkers
+{
+  public delegate void GetPagePropertiesDelegate(object sender, GetPagePropertiesEventArgs e);
+}

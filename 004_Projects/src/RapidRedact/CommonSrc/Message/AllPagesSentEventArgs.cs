@@ -1,0 +1,14 @@
+using System;
+
+namespace RapidRedact
+{
+	public class AllPagesSentEventArgs : EventArgs
+	{
+		public readonly bool DocumentComplete;
+
+		public AllPagesSentEventArgs(bool documentComplete)
+		{
+			DocumentComplete = documentComplete;
+		}
+	}
+}

@@ -1,0 +1,78 @@
+using OCL_Persist;
+using RapidRedactShared;
+
+namespace RapidRedact
+{
+  /// <summary>
+  /// The redacted output file of re-review process.
+  /// </summary>
+  public class RedactedFile : BaseOutputItem, IOutputItem
+  {
+    #region Constructors
+    public RedactedFile(DestinationType destinationType)
+       : base(destinationType.Medium)
+    {
+      this._format = destinationType.Format;
+    }
+    #endregion Constructors
+
+
+    #region Properties
+    public DocumentFormats Format
+    {
+      get { return _format; }
+    }
+    protected override string Prefix
+    {
+      get
+      {
+        if (Settings.UseCustomFileNamePrefixes)
+          return Settings.CustomRedactedFileNamePrefix;
+        else
+          return "R - ";
+      }
+    }
+    protected override string FileNameExtension
+    {
+      get { return GetFileNameExt(this._format); }
+    }
+    protected override string BaseStickyName
+    {
+      get { return "Redacted output"; }
+    }
+    #endregion Properties
+
+    #region Methods
+    public void SetOpenFileDefault(bool defaultValue)
+    {
+      this.GetStickyOpenFile(Settings.OpenRedactedOutput).Value = defaultValue;
+      Settings.DeleteOpenRedactedOutput();
+    }
+    public void ToDefaultFolder(string baseFileName)
+    {
+      this.SetUseDefaultFolders(this.GetDefaultFolderFilePath(baseFileName));
+    }
+    public bool GetDefaultOpenFile()
+    {
+      return GetStickyOpenFile(Settings.OpenRedactedOutput).Value;
+    }
+    #endregion Methods
+
+
+    #region Private methods
+    private string GetDefaultFolderFilePath(string baseFileName)
+    {
+      string folder = Settings.DefaultFoldersRedactedOutputFolderPath;
+      string fileName = MakeFileName(baseFileName);
+      string filePath = FileHelper.CreateUniqueFilePath(folder, fileName);
+      FileHelper.DeleteFile(filePath);
+      return filePath;
+    }
+    #endregion Private methods
+
+
+    #region Fields
+    private readonly DocumentFormats _format;
+    #endregion Fields
+  }
+}

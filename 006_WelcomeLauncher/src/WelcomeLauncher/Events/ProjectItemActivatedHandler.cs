@@ -1,0 +1,4 @@
+namespace WelcomeLauncher.Events
+{
+    public delegate void ProjectItemActivatedHandler(object sender, ProjectItemActivatedEventArgs e);
+}
