@@ -14,10 +14,10 @@ using OCL_ECM_UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using BeldaNor.Processes;
-using BeldaNor.Properties;
+using RapidRedact.Processes;
+using RapidRedact.Properties;
 
-namespace BeldaNor
+namespace RapidRedact
 {
     public static class EcmHelper
     {

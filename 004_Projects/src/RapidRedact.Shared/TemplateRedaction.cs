@@ -68,7 +68,7 @@ namespace RapidRedact
 			return pages.IncludesPage(pageNum);
 		}
 
-		public WinRect GetRectangle(ResolutionScale pageXResolution, ResolutionScale pageYResolution)
+		public WinRect GetRectangle(TiffDocument.ResolutionScale pageXResolution, TiffDocument.ResolutionScale pageYResolution)
 		{
 			if (pageXResolution.unit == Units.Pixels || pageXResolution.unit == Units.Unknown
 			    || pageYResolution.unit == Units.Pixels || pageYResolution.unit == Units.Unknown)

@@ -1,6 +1,6 @@
 using System.Drawing;
 
-using MIVITIX_Trapeze;
+using OCL_Trapeze;
 
 namespace RapidRedact
 {

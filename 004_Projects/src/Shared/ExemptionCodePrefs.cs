@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-using MIVITIX_Trapeze;
+using OCL_Trapeze;
 
 namespace RapidRedact
 {

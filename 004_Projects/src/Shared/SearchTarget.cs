@@ -2,7 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using MIVITIX_Trapeze;
+using OCL_Trapeze;
 
 namespace RapidRedact
 {

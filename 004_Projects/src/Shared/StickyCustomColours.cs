@@ -2,7 +2,7 @@ using System.IO;
 using System.Globalization;
 using System.Text;
 
-using MIVITIX_Persist;
+using OCL_Persist;
 
 namespace RapidRedact
 {

@@ -1,5 +1,5 @@
-using MIVITIX_Persist;
-using MIVITIX_Trapeze.TrapezePlugin;
+using OCL_Persist;
+using static OCL_Trapeze.TrapezePlugin;
 using System.IO;
 
 namespace RapidRedact

@@ -1,5 +1,5 @@
-using MIVITIX_Persist;
-using MIVITIX_Trapeze;
+using OCL_Persist;
+using OCL_Trapeze;
 using System.IO;
 
 namespace RapidRedact

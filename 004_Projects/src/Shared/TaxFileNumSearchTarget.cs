@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using MIVITIX_Logging;
+using OCL_Logging;
 
 namespace RapidRedact
 {

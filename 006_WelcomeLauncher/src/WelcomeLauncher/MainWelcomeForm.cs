@@ -877,14 +877,14 @@ namespace WelcomeLauncher
 
             switch (method)
             {
-                case ProcessingMethod.RedactionEngine:
-                case ProcessingMethod.DirectToPdf:
-                    jobID = DocumentManager.RedactFile(this, DestTypes.Local, filePath, useDefaultFolders, password,
+                case ProcessingMethod.File:
+                case ProcessingMethod.Hybrid:
+                    jobID = DocumentManager.RedactFile(this, DestTypes.File, filePath, useDefaultFolders, password,
                         false, false, outputFolder);
                     Log.Info($"Started job No. {jobID} successfully");
                     break;
-                case ProcessingMethod.SendToPrinter:
-                    jobID = DocumentManager.RedactFileFromPrinter(this, DestTypes.Local, filePath, useDefaultFolders,
+                case ProcessingMethod.Printer:
+                    jobID = DocumentManager.RedactFileFromPrinter(this, DestTypes.File, filePath, useDefaultFolders,
                         outputFolder, false);
                     CheckPrintingStarted(filePath, jobID);
                     break;
@@ -908,13 +908,13 @@ namespace WelcomeLauncher
 
                 switch (method)
                 {
-                    case ProcessingMethod.RedactionEngine:
-                    case ProcessingMethod.DirectToPdf:
-                        documentId = DocumentManager.RedactRecord(this, DestTypes.Local, origin, filePath, true);
+                    case ProcessingMethod.File:
+                    case ProcessingMethod.Hybrid:
+                        documentId = DocumentManager.RedactRecord(this, DestTypes.File, origin, filePath, true);
                         Log.Info($"Started job No. {documentId} successfully");
                         break;
-                    case ProcessingMethod.SendToPrinter:
-                        documentId = DocumentManager.RedactRecordFromPrinter(this, DestTypes.Local, origin,
+                    case ProcessingMethod.Printer:
+                        documentId = DocumentManager.RedactRecordFromPrinter(this, DestTypes.File, origin,
                             filePath, true);
                         CheckPrintingStarted(filePath, documentId);
                         break;
@@ -993,13 +993,13 @@ namespace WelcomeLauncher
                         Log.Error(e, "Failed to redact file in ProjectView_ItemActivated");
                         break; // Out of switch
                     }
-                case ProjectSourceType.Ecm:
+                case ProjectSourceType.ECM:
                     EcmHelper.DocumentConfig = item.Project.EcmIntegrationConfig;
                     EcmHelper.SaveConfig(EcmHelper.DocumentConfig, EcmHelper.DocumentConfigFilePath);
 
                     var documentId = item.EcmDocument.Id;
 
-                    if (item.Status == ProjectItemStatus.Imported || item.Status == ProjectItemStatus.Redacting)
+                    if (item.Status == ProjectItemStatus.Unprocessed || item.Status == ProjectItemStatus.BeingProcessed)
                     {
                         var workingFile = await EcmHelper.GetLinkedWorkingFile(item.EcmDocument.Id);
                         if (workingFile != null)
@@ -1311,7 +1311,7 @@ namespace WelcomeLauncher
                         var paths = new List<string> {sourceData};
                         HandleFileSystemItem(paths);
                         break;
-                    case ProjectSourceType.Ecm:
+                    case ProjectSourceType.ECM:
                         var ecmIds = new List<string>() {sourceData};
 
                         if (Feature.RedactProjects.Licensed)
@@ -1508,7 +1508,7 @@ namespace WelcomeLauncher
 
                 foreach (var item in e.Items) // Typically just 1 item
                 {
-                    if (item.Status == ProjectItemStatus.Redacted)
+                    if (item.Status == ProjectItemStatus.Processed)
                     {
                         continue;
                     }

@@ -73,7 +73,7 @@ namespace WelcomeLauncher
             catch (Exception ex)
             {
                 Log.Error(ex, @"Failure in Welcome Launcher.");
-                Notifier.ShowError(WelcomeLauncherStrings.Program_ShuttingDownTitle, ex, WelcomeLauncherStrings.Program_ShuttingDownMsg);
+                Notifier.ShowError(WelcomeLauncherStrings.Program_ShuttingDownTitle, ex, WelcomeLauncherStrings.Program_ShuttingDownMsg, Notifier.NoOwner);
             }
 
             Trapeze.LogAnyLeaks();

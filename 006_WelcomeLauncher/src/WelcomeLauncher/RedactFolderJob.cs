@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using MIVITIX_Logging;
+using OCL_Logging;
 
 namespace WelcomeLauncher
 {

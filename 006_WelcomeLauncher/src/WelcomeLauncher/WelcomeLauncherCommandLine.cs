@@ -1,4 +1,4 @@
-using MIVITIX_CommandLine;
+using OCL_CommandLine;
 
 namespace WelcomeLauncher
 {

@@ -9,7 +9,7 @@ using OCL_Logging;
 using OCL_Persist;
 using RapidRedact;
 using RapidRedact.Processes;
-using RapidRedact.Settings;
+using static RapidRedact.Settings;
 using static RapidRedact.Feature;
 
 using static OCL_Trapeze.TiffDocument;

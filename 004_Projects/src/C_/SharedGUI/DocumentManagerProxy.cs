@@ -13,7 +13,7 @@ using System.Runtime.Remoting.Services;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 
-using OCL_Command_Line;
+using OCL_CommandLine;
 using OCL_Persist;
 using OCL_Logging;
 

@@ -13,7 +13,7 @@ namespace RapidRedact
 		/// <param name="status">Item status</param>
 		/// <returns>Status, as text</returns>
 		/// <exception cref="NotImplementedException">Unsupported project item status</exception>
-		public static string GetDisplayText(ProjectItemStatus status)
+		public static string GetDisplayText(this ProjectItemStatus status)
 		{
 			switch (status)
 			{

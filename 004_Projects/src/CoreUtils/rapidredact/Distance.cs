@@ -154,7 +154,7 @@ namespace RapidRedact
 		/// resolution and rounds to the nearest pixel.
 		/// </summary>
 
-		public int ToPixels(ResolutionScale pageResolution)
+		public int ToPixels(TiffDocument.ResolutionScale pageResolution)
 		{
 			TiffDocument.Units thisConvertUnit = TiffDocument.FromGenericUnit(Unit);
 			TiffDocument.Units pageConvertUnit = TiffDocument.FromGenericUnit(pageResolution.unit);

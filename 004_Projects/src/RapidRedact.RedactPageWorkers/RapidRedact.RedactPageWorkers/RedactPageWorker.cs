@@ -37,8 +37,8 @@ namespace RapidRedact.RedactPageWorkers
 		private Thread _workerThread;
 		private int _pageWidth;
 		private int _pageHeight;
-		private ResolutionScale _pageXResolution;
-		private ResolutionScale _pageYResolution;
+		private TiffDocument.ResolutionScale _pageXResolution;
+		private TiffDocument.ResolutionScale _pageYResolution;
 
 	   public ShowWarningDelegate ShowWarningDelegate { get; set; }
 

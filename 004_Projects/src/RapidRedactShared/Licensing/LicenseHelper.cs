@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MIVITIX_Licensing;
-using MIVITIX_Logging;
-using MIVITIX_Persist;
+using OCL_Licensing;
+using OCL_Logging;
+using OCL_Persist;
 using RapidRedact.Licence_dialogs;
 using RapidRedact.Properties;
 using System;
@@ -350,7 +350,7 @@ namespace RapidRedact
                 }
             }
 
-            FormMarkdownLicenseResponse dlg = new FormMarkdownLicenseResponse(title, displayMessage);
+            FormMarkdownLicenseResponse dlg = new FormMarkdownLicenseResponse(title, displayMessage, new MessageBoxNotifier(owner));
             dlg.ShowDialog(owner);
         }
 

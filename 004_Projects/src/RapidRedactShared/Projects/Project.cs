@@ -1,14 +1,11 @@
-using MIVITIX_ECM;
+using OCL_ECM;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using MIVITIX_Logging;
-using RapidRedact.Searching;
+using OCL_Logging;
 using RapidRedact.SearchTargets;
-using RapidRedact.SearchTargets.LanguageHandling;
-using RapidRedact.Searching.Detectors;
 
 namespace RapidRedact
 {

@@ -9,8 +9,8 @@ namespace RapidRedact.RedactPageWorkers
     {
         private int width;
         private int height;
-        private ResolutionScale xResolution;
-        private ResolutionScale yResolution;
+        private TiffDocument.ResolutionScale xResolution;
+        private TiffDocument.ResolutionScale yResolution;
 
         internal GetPagePropertiesEventArgs(int generation, int pageNum) : base(generation, pageNum, "Get page properties")
         {
@@ -40,7 +40,7 @@ namespace RapidRedact.RedactPageWorkers
             }
         }
 
-        public ResolutionScale XResolution
+        public TiffDocument.ResolutionScale XResolution
         {
             get
             {
@@ -52,7 +52,7 @@ namespace RapidRedact.RedactPageWorkers
             }
         }
 
-        public ResolutionScale YResolution
+        public TiffDocument.ResolutionScale YResolution
         {
             get
             {

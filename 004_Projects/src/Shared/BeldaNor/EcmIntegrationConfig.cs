@@ -1,4 +1,4 @@
-namespace BeldaNor
+namespace RapidRedact
 {
     public class EcmIntegrationConfig
     {

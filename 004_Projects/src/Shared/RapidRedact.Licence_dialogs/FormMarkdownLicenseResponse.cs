@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using OCL_Logging;
-using OCL_Licensing.Behaviour;
-using OCL_Licensing.Models;
 
 using RapidRedact.Processes;
 

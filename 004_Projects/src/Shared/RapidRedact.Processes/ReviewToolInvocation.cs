@@ -76,7 +76,7 @@ namespace RapidRedact.Processes
         {
             if (LicenseHelper.Current == null)
             {
-                throw new InvalidOperationException($"Please open {Customisation.ProductName} and enter a license before opening a document.");
+                throw new InvalidOperationException($"Please open {CustomisationHelper.ProductName} and enter a license before opening a document.");
             }
             
             try

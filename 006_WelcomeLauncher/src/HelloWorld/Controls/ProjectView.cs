@@ -286,7 +286,7 @@ namespace WelcomeLauncher
 
             switch (source)
             {
-                case ProjectSourceType.File:
+                case ProjectSourceType.FileSystem:
                     AddHeader(_listView, "ID", 0);
                     AddHeader(_listView, "Name", 400);
                     break;
@@ -414,7 +414,7 @@ namespace WelcomeLauncher
 
             switch (item.Source)
             {
-                case ProjectSourceType.File:
+                case ProjectSourceType.FileSystem:
                     rowValues.Add("");
                     rowValues.Add(Path.GetFileName(item.FilePath));
                     break;
@@ -443,9 +443,9 @@ namespace WelcomeLauncher
         List<ProjectItemStatus> GetVisibleStatuses()
         {
             var statuses = new List<ProjectItemStatus>();
-            if (_showBeingRedactedMenuItem.Checked) statuses.Add(ProjectItemStatus.BeingRedacted);
-            if (_showRedactedMenuItem.Checked) statuses.Add(ProjectItemStatus.Redacted);
-            if (_showUnredactedMenuItem.Checked) statuses.Add(ProjectItemStatus.Unredacted);
+            if (_showBeingRedactedMenuItem.Checked) statuses.Add(ProjectItemStatus.BeingProcessed);
+            if (_showRedactedMenuItem.Checked) statuses.Add(ProjectItemStatus.Processed);
+            if (_showUnredactedMenuItem.Checked) statuses.Add(ProjectItemStatus.Unprocessed);
             if (_showUnsupportedMenuItem.Checked) statuses.Add(ProjectItemStatus.Unsupported);
             return statuses;
         }
@@ -469,7 +469,7 @@ namespace WelcomeLauncher
                         }
                     case ProjectSourceType.ContentManager:
                         return RefreshContentManagerProject(checkForNewItems);
-                    case ProjectSourceType.File:
+                    case ProjectSourceType.FileSystem:
                     default:
                         Log.Warning("Refreshing currently only applies to projects from ECM or CM");
                         break;
@@ -499,7 +499,7 @@ namespace WelcomeLauncher
                         if (string.Compare(pid, notification, true) == 0)
                         {
                             Log.Verbose("Project Item " + pid + " status set to redacted");
-                            projectItem.Status = ProjectItemStatus.Redacted;
+                            projectItem.Status = ProjectItemStatus.Processed;
                             updatesMade = true;
                             AddOrUpdateProjectItem(projectItem);
                         }
@@ -651,7 +651,7 @@ namespace WelcomeLauncher
 
             switch (Project.Source)
             {
-                case ProjectSourceType.File:
+                case ProjectSourceType.FileSystem:
                     break;
                 case ProjectSourceType.ECM:
                     if (!string.IsNullOrEmpty(Project.SaveLocation))
@@ -677,7 +677,7 @@ namespace WelcomeLauncher
         {
             switch (Project.Source)
             {
-                case ProjectSourceType.File:
+                case ProjectSourceType.FileSystem:
                     break;
                 case ProjectSourceType.ECM:
                     await EcmHelper.SaveProjectToEcmFile(Project, id);
@@ -696,7 +696,7 @@ namespace WelcomeLauncher
         {
             switch (Project.Source)
             {
-                case ProjectSourceType.File:
+                case ProjectSourceType.FileSystem:
                 case ProjectSourceType.ContentManager:
                     break;
                 case ProjectSourceType.ECM:

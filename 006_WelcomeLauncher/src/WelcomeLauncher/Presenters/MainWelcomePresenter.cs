@@ -1,8 +1,8 @@
 using System;
-using MIVITIX_Logging;
-using MIVITIX_Trapeze;
-using MIVITIX_UI;
-using MIVITIX_UI.Events;
+using OCL_Logging;
+using OCL_Trapeze;
+using OCL_UI;
+using OCL_UI.Events;
 
 namespace WelcomeLauncher.Presenters
 {

@@ -47,13 +47,13 @@ namespace CommandLineLauncher
             }
             catch (CommandLineException clEx)
             {
-                Notifier.ShowError("Launcher", clEx, "Failed to redact file.");
+                Notifier.ShowError("Launcher", clEx, "Failed to redact file.", Notifier.NoOwner);
             }
             catch (Exception ex)
             {
                 Log.Error(ex, "Failure in Command-line Launcher.");
 
-                Notifier.ShowError("Launcher", ex, "An error occurred when launching the document for redaction.");
+                Notifier.ShowError("Launcher", ex, "An error occurred when launching the document for redaction.", Notifier.NoOwner);
             }
         }
 

@@ -66,7 +66,7 @@ namespace CommandLineLauncher
 
                 if (Path.GetExtension(this._filePath).ToLower() == ".redactproj")
                 {
-                    this.SendProject(parent, ProjectSourceType.File, this._filePath, documentManager);
+                    this.SendProject(parent, ProjectSourceType.FileSystem, this._filePath, documentManager);
                     return;
                 }
 
@@ -95,8 +95,8 @@ namespace CommandLineLauncher
 
             switch (method)
             {
-                case ProcessingMethod.Direct:
-                case ProcessingMethod.DirectPdf:
+                case ProcessingMethod.File:
+                case ProcessingMethod.Hybrid:
                     this.SendDocDirect(owner, documentManager);
                     break;
 

@@ -84,7 +84,7 @@ namespace CommandLineLauncher.Actions
 
                     if (ContentManagerHelper.IsProject(objectId) || !ContentManagerHelper.IsElectronic(objectId))
                     {
-                        SendProject(parent, ProjectSourceType.CONTENTMANAGER, objectId, documentManager);
+                        SendProject(parent, ProjectSourceType.ContentManager, objectId, documentManager);
 
                         _successful = true;
                         return;
@@ -332,12 +332,12 @@ namespace CommandLineLauncher.Actions
             int jobNumber;
             switch (method)
             {
-                case ProcessingMethod.REVIEW:
-                case ProcessingMethod.POPUP:
+                case ProcessingMethod.File:
+                case ProcessingMethod.Hybrid:
                     jobNumber = SendToDocumentManager(owner, filePath, method, documentManager);
                     break;
 
-                case ProcessingMethod.RAW:
+                case ProcessingMethod.Printer:
                     jobNumber = SendViaPrinter(owner, filePath, method, documentManager);
                     break;
 
@@ -377,7 +377,7 @@ namespace CommandLineLauncher.Actions
 
         #region Utility Functions
 
-        private DestTypes AllowedDests => DestTypes.CM | DestTypes.ECM | DestTypes.TRAPEZE | DestTypes.LOCAL;
+        private DestTypes AllowedDests => DestTypes.Trim | DestTypes.Ecm | DestTypes.TRAPEZE | DestTypes.File;
         #endregion
 
         private void SendProject(Form owner, ProjectSourceType sourceType, string sourceData, DocumentManagerInvocation documentManager)

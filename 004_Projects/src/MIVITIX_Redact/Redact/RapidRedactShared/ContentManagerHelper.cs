@@ -6,15 +6,13 @@ namespace RapidRedact
   using System.Windows.Forms;
   using Newtonsoft.Json;
   using Newtonsoft.Json.Linq;
-  using MIVITIX_CM_Common;
-  using MIVITIX_CM_NET_SDK;
-  using MIVITIX_CM_Service_API;
-  using MIVITIX_CM_UI;
-  using MIVITIX_Logging;
-  using MIVITIX_Redact_Core.RedactDoc;
-  using MIVITIX_Redact_Core.RedactDoc.ContentControlHelpers;
-  using RapidRedact.Processes;
-  using static RapidRedact.Processes.ProcessLauncher;
+  using OCL_CM_Common;
+  using OCL_CM_NET_SDK;
+  using OCL_CM_Service_API;
+  using OCL_CM_UI;
+  using OCL_Logging;
+  using global::RapidRedact.Processes;
+  using static global::RapidRedact.Processes.ProcessLauncher;
 
   public static class ContentManagerHelper
   {
@@ -115,7 +113,7 @@ namespace RapidRedact
           switch (Settings.ContentManagerConnection)
           {
             case Settings.ContentManagerConnectionType.ComSdk:
-              MIVITIX_Logging.Log.Verbose("ContentManagerHelper unable to initialize CM connection when connection type is COM SDK");
+              OCL_Logging.Log.Verbose("ContentManagerHelper unable to initialize CM connection when connection type is COM SDK");
               break;
             case Settings.ContentManagerConnectionType.NetSdk:
               var cmDatabase = GetCmDatabase();
@@ -128,7 +126,7 @@ namespace RapidRedact
               }
               else
               {
-                MIVITIX_Logging.Log.Error("Failed to automatically connect to Content Manager (via .NET SDK)");
+                OCL_Logging.Log.Error("Failed to automatically connect to Content Manager (via .NET SDK)");
               }
               break;
             case Settings.ContentManagerConnectionType.ServiceApi:
@@ -155,7 +153,7 @@ namespace RapidRedact
               }
               break;
             default:
-              MIVITIX_Logging.Log.Error(string.Format("Unsupported Content Manager connection type '{0}'", Settings.ContentManagerConnection));
+              OCL_Logging.Log.Error(string.Format("Unsupported Content Manager connection type '{0}'", Settings.ContentManagerConnection));
               break;
           }
         }
@@ -174,7 +172,7 @@ namespace RapidRedact
 
     public static void DisposeConnection()
     {
-      MIVITIX_Logging.Log.Verbose("ContentManagerHelper-DisposeConnection");
+      OCL_Logging.Log.Verbose("ContentManagerHelper-DisposeConnection");
       if (_currentConnection == null) return;
       _currentConnection.Dispose();
     }
@@ -231,7 +229,7 @@ namespace RapidRedact
     {
       try
       {
-        MIVITIX_Logging.Log.Verbose(string.Format("Saving Content Manager integration config: {0}", configFilePath));
+        OCL_Logging.Log.Verbose(string.Format("Saving Content Manager integration config: {0}", configFilePath));
         var settings = new JsonSerializerSettings();
         settings.NullValueHandling = NullValueHandling.Ignore;
         var saveString = JsonConvert.SerializeObject(config, Formatting.Indented, settings);
@@ -247,7 +245,7 @@ namespace RapidRedact
       }
       catch (Exception ex)
       {
-        MIVITIX_Logging.Log.Error(ex, "Error during SaveConfig");
+        OCL_Logging.Log.Error(ex, "Error during SaveConfig");
       }
     }
     
@@ -313,7 +311,7 @@ namespace RapidRedact
         // faster way of checking for available record values in cache
         if (_recordsTypeCache.ContainsKey(recordUri))
         {
-          MIVITIX_Logging.Log.Verbose("Checking cached record type");
+          OCL_Logging.Log.Verbose("Checking cached record type");
           return _recordsTypeCache[recordUri] == recordTypeUri;
         }
         else
@@ -451,7 +449,7 @@ namespace RapidRedact
         {
           if (project.Source != ProjectSourceType.ContentManager)
           {
-            MIVITIX_Logging.Log.Warning(string.Format("Unable to save '{0}' project '{1}' to CM", project.Source, project.Id));
+            OCL_Logging.Log.Warning(string.Format("Unable to save '{0}' project '{1}' to CM", project.Source, project.Id));
             return;
           }
 
@@ -495,7 +493,7 @@ namespace RapidRedact
         }
         catch (Exception ex)
         {
-          MIVITIX_Logging.Log.Error(ex, "Error during SaveProjectToContentManager");
+          OCL_Logging.Log.Error(ex, "Error during SaveProjectToContentManager");
         }
       }
     }
@@ -530,11 +528,11 @@ namespace RapidRedact
 
     private static void UpdateCaches(long recordUri)
     {
-      MIVITIX_Logging.Log.Verbose("ContentManagerHelper-UpdateCaches");
+      OCL_Logging.Log.Verbose("ContentManagerHelper-UpdateCaches");
       var record = ContentManagerConnection.GetRecord(recordUri);
       if (record == null)
       {
-        MIVITIX_Logging.Log.Warning(string.Format("No record found with URI '{0}'", recordUri));
+        OCL_Logging.Log.Warning(string.Format("No record found with URI '{0}'", recordUri));
         return;
       }
 
@@ -552,7 +550,7 @@ namespace RapidRedact
 
         if (originalUri == -1)
         {
-          MIVITIX_Logging.Log.Warning(string.Format("Original record associated with Redact working record {0} not found.", recordUri));
+          OCL_Logging.Log.Warning(string.Format("Original record associated with Redact working record {0} not found.", recordUri));
           return;
         }
 
@@ -564,7 +562,7 @@ namespace RapidRedact
 
         if (record == null)
         {
-          MIVITIX_Logging.Log.Warning(string.Format("No record found with URI '{0}'", originalUri));
+          OCL_Logging.Log.Warning(string.Format("No record found with URI '{0}'", originalUri));
           return;
         }
       }
@@ -700,7 +698,7 @@ namespace RapidRedact
       }
       if (cmItem == null)
       {
-        MIVITIX_Logging.Log.Error("Unexpected: UpdateProjectCurrentVersion project doesn't have ContentManagerItem");
+        OCL_Logging.Log.Error("Unexpected: UpdateProjectCurrentVersion project doesn't have ContentManagerItem");
         return;
       }
 
@@ -738,12 +736,12 @@ namespace RapidRedact
           return fieldValue.Value;
         }
 
-        MIVITIX_Logging.Log.Warning(string.Format("Record doesn't contain '{0}' value", fieldName));
+        OCL_Logging.Log.Warning(string.Format("Record doesn't contain '{0}' value", fieldName));
         return defaultValue;
       }
       catch (Exception ex)
       {
-        MIVITIX_Logging.Log.Error(ex, string.Format("Error during GetConfigValue for field '{0}'", fieldName));
+        OCL_Logging.Log.Error(ex, string.Format("Error during GetConfigValue for field '{0}'", fieldName));
         return defaultValue;
       }
     }
@@ -754,7 +752,7 @@ namespace RapidRedact
 
     private static Project CreateProjectFromOpenGovRecord(ICmRecord record) // static scenario where we either take an existing project or create new one if a project uri does not exist
     {
-      MIVITIX_Logging.Log.Verbose("ContentManagerHelper-CreateProjectFromOpenGovRecord");
+      OCL_Logging.Log.Verbose("ContentManagerHelper-CreateProjectFromOpenGovRecord");
 
       var uriValue = record.GetFieldValueLong(_projectUriFieldName);
       if (!uriValue.HasValue)
@@ -774,7 +772,7 @@ namespace RapidRedact
         {
           if (childRecord.RecordType.Uri == ProjectRecordTypeUri)
           {
-            MIVITIX_Logging.Log.Warning("In OpenGov scenario project file shouldn't exist in input container");
+            OCL_Logging.Log.Warning("In OpenGov scenario project file shouldn't exist in input container");
           }
           else
           {
@@ -797,7 +795,7 @@ namespace RapidRedact
 
     private static Project InitProjectFromOpenGovRecord(ICmRecord record, out bool save)
     {
-      MIVITIX_Logging.Log.Verbose("ContentManagerHelper-InitProjectFromOpenGovRecord");
+      OCL_Logging.Log.Verbose("ContentManagerHelper-InitProjectFromOpenGovRecord");
       var uriValue = GetConfigValue(record, _projectUriFieldName, 0);
       var stringValue = uriValue.ToString();
       if (string.IsNullOrEmpty(stringValue) || stringValue == "0")
@@ -834,7 +832,7 @@ namespace RapidRedact
         }
         catch (Exception ex)
         {
-          MIVITIX_Logging.Log.Error(ex, "Error during InitProjectFromOpenGovRecord, creating new project");
+          OCL_Logging.Log.Error(ex, "Error during InitProjectFromOpenGovRecord, creating new project");
           var project = CreateNewProject(record);
           project.ContentManagerConfig = DefaultConfig;
           SetConfigFromFields(project.ContentManagerConfig, record);
@@ -964,7 +962,7 @@ namespace RapidRedact
       }
       catch (Exception ex)
       {
-        MIVITIX_Logging.Log.Error(ex, "Error during InitializeDefaultConfig");
+        OCL_Logging.Log.Error(ex, "Error during InitializeDefaultConfig");
         _defaultConfig = MakeDefaultConfig();
       }
     }
@@ -995,7 +993,7 @@ namespace RapidRedact
       }
       catch (Exception ex)
       {
-        MIVITIX_Logging.Log.Error(ex, "Error during InitializeDocumentConfig");
+        OCL_Logging.Log.Error(ex, "Error during InitializeDocumentConfig");
         _documentConfig = MakeDefaultConfig();
       }
     }
@@ -1034,13 +1032,13 @@ namespace RapidRedact
     {
       try
       {
-        MIVITIX_Logging.Log.Verbose(string.Format("Loading Content Manager integration config: {0}", filePath));
+        OCL_Logging.Log.Verbose(string.Format("Loading Content Manager integration config: {0}", filePath));
         var loadString = File.ReadAllText(filePath);
         return JsonConvert.DeserializeObject<ContentManagerConfig>(loadString);
       }
       catch (Exception ex)
       {
-        MIVITIX_Logging.Log.Error(ex, "Error during LoadConfig");
+        OCL_Logging.Log.Error(ex, "Error during LoadConfig");
         return null;
       }
     }

@@ -1,6 +1,6 @@
 using System;
 
-namespace BeldaNor
+namespace RapidRedact
 {
     public class ContentManagerItem
     {

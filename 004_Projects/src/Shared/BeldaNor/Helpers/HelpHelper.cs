@@ -5,9 +5,9 @@ using System.IO;
 using System.Reflection;
 using Microsoft.Win32;
 using OCL_Logging;
-using BeldaNor.Processes;
+using RapidRedact.Processes;
 
-namespace BeldaNor
+namespace RapidRedact
 {
     public static class HelpHelper
     {

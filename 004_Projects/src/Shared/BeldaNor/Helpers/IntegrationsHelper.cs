@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace BeldaNor
+namespace RapidRedact
 {
     public static class IntegrationsHelper
     {
@@ -98,7 +98,7 @@ namespace BeldaNor
 
         public static string GetTempDirPath(string tag)
         {
-            var workingDir = $"{BeldaNorTempFileHelper.RootFolder} {tag}";
+            var workingDir = $"{RapidRedactTempFileHelper.RootFolder} {tag}";
             if (!Directory.Exists(workingDir))
             {
                 Directory.CreateDirectory(workingDir);

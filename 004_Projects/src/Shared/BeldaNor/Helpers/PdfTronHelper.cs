@@ -5,7 +5,7 @@ using pdftron;
 using pdftron.PDF;
 using pdftron.SDF;
 
-namespace BeldaNor
+namespace RapidRedact
 {
     public static class PdfTronHelper
     {

@@ -36,7 +36,7 @@ namespace ScanningTool
             catch (Exception ex)
             {
                 OCL_Logging.Log.Error(ex, "Failed to run Scanning Tool.");
-                RapidRedact.Notifier.ShowError("Scanning Tool", "An error occurred, the document will now close.");
+                RapidRedact.Notifier.ShowError("Scanning Tool", "An error occurred, the document will now close.", RapidRedact.Notifier.NoOwner);
             }
 
             OCL_Trapeze.Trapeze.LogAnyLeaks();

@@ -51,6 +51,30 @@ namespace RapidRedact
         /// <summary>
         /// Typical destinations (file system, e-mail, printer, Trim and Nuxeo)
         /// </summary>
-        Standard = File + Email + Printer + Trim + Ecm
+        Standard = File + Email + Printer + Trim + Ecm,
+
+        /// <summary>Tablet device destination</summary>
+        TabletDevice = 0x40,
+
+        /// <summary>Remote client (the scanning tool's caller)</summary>
+        RemoteClient = 0x80,
+
+        /// <summary>Hosted client</summary>
+        HostedClient = 0x100,
+
+        /// <summary>Embedded client</summary>
+        Embedded     = 0x200,
+
+        /// <summary>Logging destination</summary>
+        Logging      = 0x400,
+
+        /// <summary>Him destination</summary>
+        Him          = 0x800,
+
+        /// <summary>Documents held by the viewer (Trapeze)</summary>
+        TRAPEZE      = 0x1000,
+
+        /// <summary>Every destination</summary>
+        All          = 0x1FFF
     }
 }

@@ -13,6 +13,8 @@ namespace RapidRedact
         /// <summary>Too long.</summary>
         TimedOut = 2,
         /// <summary>Need the password.</summary>
-        PasswordRequired = 3
+        PasswordRequired = 3,
+        /// <summary>The job failed.</summary>
+        Fail = 4
     }
 }
