@@ -61,6 +61,8 @@ namespace RapidRedact
 			}
 		}
 
+		public static string ShortProductName => "Redaction Suite";
+
 		public static string ContactUrl => "www.contoso.example";
 
 		public static string ContactEmail => "redactsupport@contoso.example";

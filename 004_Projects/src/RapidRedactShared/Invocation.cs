@@ -17,7 +17,7 @@ namespace RapidRedact
 
         static Invocation()
         {
-            ChannelServices.RegisterChannel(new IpcClientChannel(), true);
+            ChannelServices.RegisterChannel(new IpcClientChannel(), Type.GetType("Mono.Runtime") == null);
         }
 
         protected static string ProgramDirectoryPath

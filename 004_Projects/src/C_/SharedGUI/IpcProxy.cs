@@ -26,7 +26,7 @@ namespace RapidRedact
       Log.Info(string.Format("Registering IPC singleton server on port {0}, service {1} for proxy {2}", ipcPortName, ipcServiceName, proxyType.FullName));
 
       // Register the IPC channel
-      var ipcServerChannel = new IpcServerChannel(ipcPortName);
+      var ipcServerChannel = new IpcServerChannel(ipcPortName, ipcPortName);
       ChannelServices.RegisterChannel(ipcServerChannel, false);
 
       // Register this instance as a singleton

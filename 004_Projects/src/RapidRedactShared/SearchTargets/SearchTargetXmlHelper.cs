@@ -476,6 +476,7 @@ namespace RapidRedact.SearchTargets
 			{
 				Log.Info("Dropping canned redaction target; canned redaction targets not licensed");
 				_searchName = null;
+				_exemptionCodes = new List<ExemptionCode>();
 				return;
 			}
 			AddSearchTarget(searchTargets, target);
@@ -493,6 +494,7 @@ namespace RapidRedact.SearchTargets
 			{
 				Log.Info("Dropping bracketed text redaction target; bracketed text redactions not licensed");
 				_bracketTypeId = null;
+				_exemptionCodes = new List<ExemptionCode>();
 				return;
 			}
 			AddSearchTarget(searchTargets, target);
