@@ -107,7 +107,7 @@ namespace ScanningTool
             }
         }
 
-        private void ConfigureTrapezePlugin(OnstreamLicence licence)
+        private void ConfigureTrapezePlugin(LorrovikLicence licence)
         {
             _trapezePlugin.Enable(Command.AllAnnotationCommands, false);
             _trapezePlugin.KeepRedactedPages = false;
@@ -150,7 +150,7 @@ namespace ScanningTool
             if (scannedFileInfo.Length == 0)
             {
                 FileHelper.DeleteFile(_scannedDocPath);
-                Close();
+                BeginInvoke(new MethodInvoker(Close)); // once Initialise enables the form again: Mono ignores Close on a disabled form
                 return;
             }
 
@@ -585,7 +585,6 @@ namespace ScanningTool
             try
             {
                 Log.Verbose("CloseButton_Click");
-                FileHelper.DeleteFile(_scannedDocPath);
                 Close();
             }
             catch (Exception ex)

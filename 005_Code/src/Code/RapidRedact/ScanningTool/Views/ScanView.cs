@@ -28,6 +28,7 @@ namespace ScanningTool.Views
         {
             BackColor = Theme.Current.Layer1BGC;
 
+            if (_trapezePlugin == null) return; // none without a licence: the form shows "Scanning Not Licensed"
             _trapezePlugin.Size = pluginPlaceholderPanel.Size;
             Controls.Add(_trapezePlugin);
         }
