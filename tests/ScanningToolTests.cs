@@ -27,8 +27,6 @@ namespace RapidRedact.Tests
     public class ScanningToolTests : IDisposable
     {
         private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
-        private static int helpRequests;
-        private static bool docMgrServed;
         private readonly string scannerFolder = Path.Combine(Path.GetTempPath(), "scanner-" + Guid.NewGuid().ToString("N"));
         private readonly AnswerNotifier notifier = new AnswerNotifier();
         private readonly List<StackTrace> licenceRefusals = new List<StackTrace>();
@@ -166,11 +164,11 @@ namespace RapidRedact.Tests
         public void HelpAsksDocMgrToShowHelp()
         {
             StartBehindLicence(pages: 1);
-            int before = helpRequests;
+            int before = TestDocMgr.HelpRequests;
 
             Call(form, "helpToolStripMenuItem_Click", form, EventArgs.Empty);
 
-            Assert.Equal(before + 1, helpRequests);
+            Assert.Equal(before + 1, TestDocMgr.HelpRequests);
         }
 
         [Fact]
@@ -240,34 +238,11 @@ namespace RapidRedact.Tests
             scanView.SetTrapezePlugin(viewer);
             Set(form, "_notifier", notifier);
             Set(form, "_allowedDestinations", DestTypes.RemoteClient | DestTypes.HostedClient | DestTypes.Embedded);
-            Set(form, "_documentManager", DocMgrInThisProcess());
+            Set(form, "_documentManager", TestDocMgr.Invocation(notifier));
             Call(form, "SetFinishedScanningButtonState", false, "Please scan the document before proceeding to redaction.");
 
             form.Show();
             Pump();
-        }
-
-        /// <summary>A DocumentManagerInvocation talking to a DocumentManagerProxy that this process serves.</summary>
-        private DocumentManagerInvocation DocMgrInThisProcess()
-        {
-            var process = Process.GetCurrentProcess();
-            var invocation = (DocumentManagerInvocation)FormatterServices.GetUninitializedObject(typeof(DocumentManagerInvocation));
-            Set(invocation, "process", process);
-            Set(invocation, "notifier", notifier);
-            Set(invocation, "proxy", typeof(DocumentManagerInvocation).GetMethod("GetDocumentManagerProxy", Members).Invoke(null, new object[] { process }));
-            if (!docMgrServed)
-            {
-                docMgrServed = true;
-                try
-                {
-                    DocumentManagerProxy.RegisterServer(null, null, null, null, null, null, (s, e) => helpRequests++, null, null);
-                }
-                catch (Exception) when (ChannelServices.GetChannel("RR_Document_Manager_" + process.Id) != null)
-                {
-                    // Another test serves it already; the handler is added all the same.
-                }
-            }
-            return invocation;
         }
 
         private void MakePages(int count, string name)

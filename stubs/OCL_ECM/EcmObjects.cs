@@ -19,6 +19,7 @@ namespace OCL_ECM
         public EcmObjectRef Parent { get; set; }
         public EcmObjectRef Definition { get; set; }
         public EcmObjectRef LatestOpenableVersion { get; set; }
+        public int CurrentVersionNumber { get; set; }
     }
 
     public class EcmFolder

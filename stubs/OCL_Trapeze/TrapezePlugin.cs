@@ -1,6 +1,7 @@
 // Stand-in for OCL_Trapeze.TrapezePlugin, the engine's document viewer control, and its event arguments
 // (NonFileDocRetrievedEventArgs, PagesDeletedEventArgs, PagesInsertedEventArgs). A plain Windows Forms
-// control: opens a TIFF, PDF (pages rendered by pdftoppm) or plain image into memory, shows the current page
+// control: opens a TIFF, PDF (pages rendered by pdftoppm) or plain image into memory (or appends one to the
+// document, as page files arrive for review), shows the current page
 // with its annotations on top (redactions as filled black rectangles), moves between pages, zooms, rotates and
 // deletes pages, takes redaction annotations per page, and saves the document as a TIFF with the redactions
 // burnt in (and the OCR words under them dropped). Viewer features it does not have (printing, thumbnails,
@@ -164,8 +165,35 @@ namespace OCL_Trapeze
         /// <summary>Opens a TIFF, PDF or image file into the viewer and shows its first page.</summary>
         public void Open(string path, bool autoOpen, int databaseIndex)
         {
+            List<Page> loaded = LoadPages(path, out DocumentTypes type);
+            CloseDocument(false);
+            lock (pages)
+                pages.AddRange(loaded);
+            documentPath = path;
+            documentIsTiff = type == DocumentTypes.Tiff;
+            currentPageNum = pages.Count > 0 ? 1 : 0;
+            DocumentChanged = false;
+            Log.Info($"TrapezePlugin: opened \"{path}\" ({pages.Count} pages)");
+            ShowPage();
+        }
+
+        /// <summary>Appends the pages of a TIFF, PDF or image file (a page file sent for review) to the document.</summary>
+        public void AppendPages(string path)
+        {
+            List<Page> loaded = LoadPages(path, out _);
+            lock (pages)
+                pages.AddRange(loaded);
+            if (currentPageNum == 0 && pages.Count > 0)
+                currentPageNum = 1;
+            DocumentChanged = true;
+            Log.Info($"TrapezePlugin: appended {loaded.Count} pages from \"{path}\" ({pages.Count} pages)");
+            ShowPage();
+        }
+
+        private static List<Page> LoadPages(string path, out DocumentTypes type)
+        {
             var loaded = new List<Page>();
-            DocumentTypes type = TrapezeFile.GetDocumentType(path);
+            type = TrapezeFile.GetDocumentType(path);
             try
             {
                 switch (type)
@@ -224,16 +252,7 @@ namespace OCL_Trapeze
                     page.Image.Dispose();
                 throw;
             }
-
-            CloseDocument(false);
-            lock (pages)
-                pages.AddRange(loaded);
-            documentPath = path;
-            documentIsTiff = type == DocumentTypes.Tiff;
-            currentPageNum = pages.Count > 0 ? 1 : 0;
-            DocumentChanged = false;
-            Log.Info($"TrapezePlugin: opened \"{path}\" ({pages.Count} pages)");
-            ShowPage();
+            return loaded;
         }
 
         /// <summary>Opens a document; false (and logged) if it cannot be opened.</summary>

@@ -34,14 +34,14 @@ namespace RapidRedact
 
 		#region General
 
-		public static LogLevels LoggingLevel => GetEnum(nameof(LoggingLevel), LogLevels.Info);
+		public static LogLevels LoggingLevel { get => GetEnum(nameof(LoggingLevel), LogLevels.Info); set => SetEnum(nameof(LoggingLevel), value); }
 
-		public static bool LightTheme => GetBool(nameof(LightTheme), true);
+		public static bool LightTheme { get => GetBool(nameof(LightTheme), true); set => SetBool(nameof(LightTheme), value); }
 
 		/// <summary>Culture name of the user interface language, or "Default" for the system's.</summary>
 		public static string RedactLanguageLocaleCode { get => GetString(nameof(RedactLanguageLocaleCode), "Default"); set => SetString(nameof(RedactLanguageLocaleCode), value); }
 
-		public static bool RememberWindowPositions => GetBool(nameof(RememberWindowPositions), true);
+		public static bool RememberWindowPositions { get => GetBool(nameof(RememberWindowPositions), true); set => SetBool(nameof(RememberWindowPositions), value); }
 
 		public static bool MouseWheelZooms => GetBool(nameof(MouseWheelZooms), false);
 
@@ -58,11 +58,11 @@ namespace RapidRedact
 
 		public static bool ShowRedactedOutputDialog => GetBool(nameof(ShowRedactedOutputDialog), true);
 
-		public static bool ShowOpenDialogAfterRedaction => GetBool(nameof(ShowOpenDialogAfterRedaction), false);
+		public static bool ShowOpenDialogAfterRedaction { get => GetBool(nameof(ShowOpenDialogAfterRedaction), false); set => SetBool(nameof(ShowOpenDialogAfterRedaction), value); }
 
 		public static bool ShowTemplatesDialog => GetBool(nameof(ShowTemplatesDialog), true);
 
-		public static bool SaveReportingData => GetBool(nameof(SaveReportingData), false);
+		public static bool SaveReportingData { get => GetBool(nameof(SaveReportingData), false); set => SetBool(nameof(SaveReportingData), value); }
 
 		public static bool DisableTrapezeDebugWarnings => GetBool(nameof(DisableTrapezeDebugWarnings), false);
 
@@ -81,7 +81,7 @@ namespace RapidRedact
 
 		#region Redaction and output
 
-		public static bool AutoFinalise => GetBool(nameof(AutoFinalise), false);
+		public static bool AutoFinalise { get => GetBool(nameof(AutoFinalise), false); set => SetBool(nameof(AutoFinalise), value); }
 
 		public static bool UseRedactionMixColour => GetBool(nameof(UseRedactionMixColour), false);
 
@@ -110,7 +110,7 @@ namespace RapidRedact
 		public static string CustomAuditFileNamePrefix => GetString(nameof(CustomAuditFileNamePrefix), "A - ");
 
 		/// <summary>Old setting, now only the default of the output's own "open file" value.</summary>
-		public static bool OpenRedactedOutput => GetBool(nameof(OpenRedactedOutput), true);
+		public static bool OpenRedactedOutput { get => GetBool(nameof(OpenRedactedOutput), true); set => SetBool(nameof(OpenRedactedOutput), value); }
 
 		public static void DeleteOpenRedactedOutput() => DeleteValue(nameof(OpenRedactedOutput));
 
@@ -123,9 +123,9 @@ namespace RapidRedact
 
 		#region Folders
 
-		public static bool DefaultFoldersEnabled => GetBool(nameof(DefaultFoldersEnabled), false);
+		public static bool DefaultFoldersEnabled { get => GetBool(nameof(DefaultFoldersEnabled), false); set => SetBool(nameof(DefaultFoldersEnabled), value); }
 
-		public static bool DefaultFoldersDeleteInputFiles => GetBool(nameof(DefaultFoldersDeleteInputFiles), false);
+		public static bool DefaultFoldersDeleteInputFiles { get => GetBool(nameof(DefaultFoldersDeleteInputFiles), false); set => SetBool(nameof(DefaultFoldersDeleteInputFiles), value); }
 
 		public static string DefaultFoldersInputFolderPath { get => GetString(nameof(DefaultFoldersInputFolderPath), InDocuments("Input")); set => SetString(nameof(DefaultFoldersInputFolderPath), value); }
 

@@ -181,7 +181,7 @@ namespace WelcomeLauncher
 
         private void ShowSettings()
         {
-            var f = new SettingsForm(trapeze, trapezePlugin, documentManager);
+            var f = new SettingsForm(trapeze, trapezePlugin, DocumentManager);
             f.ShowDialog(this);
 
             _mainPresenter.UpdateDefaultFoldersButtonText();

@@ -47,6 +47,12 @@ namespace RapidRedact
 				}
 			}
 
+			DestTypes named;
+			if (System.Enum.TryParse(destName, true, out named))
+			{
+				return named;	// DocMgr writes the destinations as DestTypes names (e.g. "All", "Logging")
+			}
+
 			throw new CommandLineException(string.Format(@"{0} is not a valid destination", destName));
 		}
 

@@ -135,7 +135,10 @@ namespace RapidRedact.RedactPageWorkers
 							return;
 						}
 
-						RedactPage(false, _generation, pageNum, _searchTargets, _template);
+						new RedactPageWorker(_trapezePlugin, _clearPageDelegate, _redactPageDelegate, _getPagePropertiesDelegate,
+											 _getOcrTextDelegate, _getOcrRectsDelegate, _insertRedactionAnnotationDelegate,
+											 _pageRedactedDelegate) { ShowWarningDelegate = ShowWarningDelegate }
+							.RedactPage(false, _generation, pageNum, _searchTargets, _template);
 						Log.Verbose(string.Format(@"Master worker has started a worker for page {0}.", pageNum));
 						UpdateProgress(@"Indexing Pages", _trapezePlugin.PageCount);
 						Thread.Sleep(1);

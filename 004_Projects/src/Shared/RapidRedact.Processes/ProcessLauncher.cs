@@ -202,7 +202,33 @@ namespace RapidRedact.Processes
             {
                 if (process.SessionId == sessionId) result.Add(process);
             }
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                // Mono names every managed program's process after the runtime ("mono-sgen"): find it by its exe instead
+                foreach (Process process in Process.GetProcesses())
+                {
+                    if (process.SessionId == sessionId &&
+                        string.Equals(GetMonoProgramName(process.Id), baseName, StringComparison.OrdinalIgnoreCase)) result.Add(process);
+                }
+            }
             return result;
+        }
+
+        /// <summary>The name of the program (exe without extension) that a Mono process runs, or null.</summary>
+        private static string GetMonoProgramName(int processId)
+        {
+            try
+            {
+                string[] args = File.ReadAllText($"/proc/{processId}/cmdline").Split('\0');
+                string program = args.Skip(1).FirstOrDefault(arg => !arg.StartsWith("-"));
+                return Path.GetFileName(args[0]).StartsWith("mono") && program != null &&
+                       program.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)
+                    ? Path.GetFileNameWithoutExtension(program) : null;
+            }
+            catch (Exception)
+            {
+                return null; // the process has gone, or is not ours to read
+            }
         }
 
         /// <summary>
