@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.Remoting.Channels;
 using RapidRedact.Processes;
 
 namespace RapidRedact.Tests
@@ -24,12 +25,19 @@ namespace RapidRedact.Tests
                 {
                     if (invocation == null)
                     {
-                        ReviewToolProxy.RegisterServer(
-                            (sender, e) => Record($"page {e.PageNum}/{e.TotalPages} {e.FilePath}"),
-                            (sender, e) => Record($"all pages sent {e.DocumentComplete}"),
-                            (sender, e) => Record($"message {e.Title}: {e.Text}"),
-                            (sender, e) => e.JobID = JobId,
-                            (sender, e) => Record($"shut down {e.Force}"));
+                        try
+                        {
+                            ReviewToolProxy.RegisterServer(
+                                (sender, e) => Record($"page {e.PageNum}/{e.TotalPages} {e.FilePath}"),
+                                (sender, e) => Record($"all pages sent {e.DocumentComplete}"),
+                                (sender, e) => Record($"message {e.Title}: {e.Text}"),
+                                (sender, e) => e.JobID = JobId,
+                                (sender, e) => Record($"shut down {e.Force}"));
+                        }
+                        catch (Exception) when (ChannelServices.GetChannel($"RR_Reviewing_Tool_{Process.GetCurrentProcess().Id}") != null)
+                        {
+                            // Another test serves it already; the handlers are added all the same.
+                        }
                         invocation = (ReviewToolInvocation)Activator.CreateInstance(typeof(ReviewToolInvocation),
                             BindingFlags.NonPublic | BindingFlags.Instance, null,
                             new object[] { Process.GetCurrentProcess(), new MessageBoxNotifier(null) }, null);

@@ -26,7 +26,8 @@ namespace RapidRedact.Tests
     /// Document Manager to redact is licence-checked by DocumentManagerInvocation and refused here: the tests see
     /// the request reach that check (its subscription dialog, shown over the launcher, is cancelled).
     /// </summary>
-    public class WelcomeLauncherTests : IClassFixture<WelcomeLauncherTests.LauncherFixture>
+    [Collection(WelcomeLauncherCollection.Name)]
+    public class WelcomeLauncherTests
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private readonly LauncherFixture _launcher;
@@ -394,7 +395,7 @@ namespace RapidRedact.Tests
                         Form.Load -= Handler<EventHandler>(Form, "MainWelcomeFormV2_Load");
                         SetField(Form, "notifier", Notifier);
                         SetField(Form, "documentManager", TestDocMgr.Invocation(Notifier));
-                        global::RapidRedact.LauncherProxy.RegisterServer(Handler<JobCompleteHandler>(Form, "DocumentManager_JobComplete"),
+                        TestLauncher.Serve(Handler<JobCompleteHandler>(Form, "DocumentManager_JobComplete"),
                             Handler<PrintAbortHandler>(Form, "DocumentManager_PrintAbort"),
                             Handler<ShutDownHandler>(Form, "DocumentManager_ShutDown"),
                             Handler<RedactProjectHandler>(Form, "DocumentManager_RedactProject"));
@@ -497,6 +498,7 @@ namespace RapidRedact.Tests
 
             public void Dispose()
             {
+                TestLauncher.Serve(null, null, null, null);
                 try
                 {
                     Ui(() =>

@@ -78,7 +78,8 @@ namespace OCL_ECM
                 Parent = Ref(obj.ParentId),
                 Definition = obj.DefinitionId == null ? null : new EcmObjectRef { Id = obj.DefinitionId, Type = "definition" },
                 LatestOpenableVersion = latest == null ? null
-                    : new EcmObjectRef { Id = EcmStoredVersion.MakeId(obj.Id, latest.Number), Type = "version" }
+                    : new EcmObjectRef { Id = EcmStoredVersion.MakeId(obj.Id, latest.Number), Type = "version" },
+                CurrentVersionNumber = latest?.Number ?? 0
             };
         });
 

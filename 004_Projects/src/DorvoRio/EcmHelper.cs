@@ -984,7 +984,7 @@ namespace RapidRedact
                             docId = alias.Original.Id;
                             docType = alias.Original.Type;
                         }
-                        if (docType != _documentTypeName)
+                        if (docType != _documentTypeName || project.Items.ContainsKey(docId))
                         {
                             continue;
                         }

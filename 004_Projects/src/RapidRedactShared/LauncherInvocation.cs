@@ -190,10 +190,10 @@ namespace RapidRedact
 
         private void WelcomeLauncherToFront()
         {
-            process = ProcessLauncher.GetExistingInstance(welcomeLauncherProcessName);
-            if (process != null)
+            Process welcomeLauncher = ProcessLauncher.GetExistingInstance(welcomeLauncherProcessName);
+            if (welcomeLauncher != null)
             {
-                ProcessLauncher.SetForegroundOk(process);
+                ProcessLauncher.SetForegroundOk(welcomeLauncher);
             }
         }
 

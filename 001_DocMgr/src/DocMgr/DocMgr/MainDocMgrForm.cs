@@ -28,7 +28,7 @@ namespace DocMgr
             CustomisationHelper.Customise(this);
             notifyIcon.Text = CustomisationHelper.Customise(notifyIcon.Text);
 
-            if (LicenseHelper.Current.IsExpired)
+            if (LicenseHelper.Current?.IsExpired == true)
             {
                 _notifier.ShowWarning("License Expired", "The license for this copy of Objective Redact has expired.\n\nPlease contact your supplier to obtain an updated license.");
             }
@@ -394,9 +394,9 @@ namespace DocMgr
 
         private void exitToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            LauncherInvocation.BroadcastShutDown(exitApp: true, notifier: _notifier);
-            Processes.ReviewToolInvocation.BroadcastShutDown(exitApp: true, notifier: _notifier);
-            ScanningToolInvocation.BroadcastShutDown(exitApp: true, notifier: _notifier);
+            LauncherInvocation.BroadcastShutDown(force: true, notifier: _notifier);
+            Processes.ReviewToolInvocation.BroadcastShutDown(force: true, notifier: _notifier);
+            ScanningToolInvocation.BroadcastShutDown(force: true, notifier: _notifier);
 
             Close();
         }

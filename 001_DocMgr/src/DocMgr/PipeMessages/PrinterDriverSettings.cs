@@ -112,7 +112,7 @@ namespace DocMgr.PipeMessages
             _settingsPopulated = true;
         }
 
-        internal void BinaryWrite(FileStream pipe, TrapezePlugin trapezePlugin)
+        internal void BinaryWrite(Stream pipe, TrapezePlugin trapezePlugin)
         {
             var rawData = new byte[PrinterDriverSettingsByteCount];
             using (var writer = new BinaryWriter(new MemoryStream(rawData)))
@@ -183,7 +183,7 @@ namespace DocMgr.PipeMessages
                 writer.Write(0); // structLength
 
                 writer.Write((byte)12); // ActivationExpiresYear
-                writer.Write((byte)LicenseHelper.Current.Version);
+                writer.Write((byte)(LicenseHelper.Current?.Version ?? 0));
                 writer.Write((byte)85); // TrapezePluginMajorVersion
                 writer.Write((byte)85); // TrapezePluginMinorVersion
                 writer.Write(39321); // LicensedTrapezeResellerVersion

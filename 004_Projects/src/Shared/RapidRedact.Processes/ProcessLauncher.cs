@@ -110,6 +110,11 @@ namespace RapidRedact.Processes
                         WindowStyle = windowStyle
                     }
                 };
+                // Mono cannot shell-execute a document: xdg-open opens it.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    process.StartInfo = new ProcessStartInfo("xdg-open", $"\"{fullyQualifiedPath.Replace('\\', '/')}\"") { UseShellExecute = false };
+                }
 
                 if (process.Start())
                 {
@@ -202,32 +207,28 @@ namespace RapidRedact.Processes
             {
                 if (process.SessionId == sessionId) result.Add(process);
             }
+            // Under Mono every program is a process named "mono" (or "mono-sgen"): its .exe is on its command line.
             if (Type.GetType("Mono.Runtime") != null)
             {
-                // Mono names every managed program's process after the runtime ("mono-sgen"): find it by its exe instead
                 foreach (Process process in Process.GetProcesses())
                 {
-                    if (process.SessionId == sessionId &&
-                        string.Equals(GetMonoProgramName(process.Id), baseName, StringComparison.OrdinalIgnoreCase)) result.Add(process);
+                    if (process.SessionId == sessionId && IsMonoRunning(process, baseName) && result.All(p => p.Id != process.Id)) result.Add(process);
                 }
             }
             return result;
         }
 
-        /// <summary>The name of the program (exe without extension) that a Mono process runs, or null.</summary>
-        private static string GetMonoProgramName(int processId)
+        private static bool IsMonoRunning(Process process, string name)
         {
             try
             {
-                string[] args = File.ReadAllText($"/proc/{processId}/cmdline").Split('\0');
-                string program = args.Skip(1).FirstOrDefault(arg => !arg.StartsWith("-"));
-                return Path.GetFileName(args[0]).StartsWith("mono") && program != null &&
-                       program.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)
-                    ? Path.GetFileNameWithoutExtension(program) : null;
+                if (!process.ProcessName.StartsWith("mono")) return false;
+                string exe = File.ReadAllText($"/proc/{process.Id}/cmdline").Split('\0').Skip(1).FirstOrDefault(arg => !arg.StartsWith("-"));
+                return exe != null && string.Equals(Path.GetFileName(exe), name + ".exe", StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
             {
-                return null; // the process has gone, or is not ours to read
+                return false;
             }
         }
 

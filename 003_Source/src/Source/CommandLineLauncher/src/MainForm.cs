@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using OCL_CommandLine;
 using OCL_Logging;
 using OCL_Trapeze;
-using OCL_Trapeze.Options;
 using RapidRedact;
 using CommandLineLauncher.Actions;
 

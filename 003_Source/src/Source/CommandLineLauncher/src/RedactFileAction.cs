@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using OCL_Logging;
 using OCL_Persist;
 using OCL_Trapeze;
-using OCL_Trapeze.Options;
 using RapidRedact;
 
 namespace CommandLineLauncher
@@ -66,7 +65,8 @@ namespace CommandLineLauncher
 
                 if (Path.GetExtension(this._filePath).ToLower() == ".redactproj")
                 {
-                    this.SendProject(parent, ProjectSourceType.FileSystem, this._filePath, documentManager);
+                    this.SendProject(parent, ProjectSourceType.FileSystem, Path.GetFullPath(this._filePath), documentManager);
+                    this._successful = true;
                     return;
                 }
 

@@ -1,0 +1,9 @@
+using RapidRedact;
+
+namespace CommandLineLauncher
+{
+    internal static class ProductInfo
+    {
+        public static string Product => CustomisationHelper.ProductName;
+    }
+}
