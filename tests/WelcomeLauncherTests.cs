@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
@@ -11,7 +12,11 @@ using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows.Forms;
 using OCL_Logging;
+using OCL_Persist;
 using RapidRedact.Licence_dialogs;
+using RapidRedact.Reporting.Browser;
+using RapidRedact.SearchTargets;
+using ScanReviewTool;
 using WelcomeLauncher;
 using WelcomeLauncher.Presenters;
 using Xunit;
@@ -25,14 +30,16 @@ namespace RapidRedact.Tests
     /// members. The Document Manager is this test process, serving a DocumentManagerProxy. Every request to the
     /// Document Manager to redact is licence-checked by DocumentManagerInvocation and refused here: the tests see
     /// the request reach that check (its subscription dialog, shown over the launcher, is cancelled).
+    /// A stand-in DocMgr.exe process runs too (the project view and the Review Tool look for the Document Manager by
+    /// its process).
     /// </summary>
     [Collection(WelcomeLauncherCollection.Name)]
-    public class WelcomeLauncherTests
+    public class WelcomeLauncherTests : IClassFixture<FakeDocMgr>
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private readonly LauncherFixture _launcher;
 
-        public WelcomeLauncherTests(LauncherFixture launcher)
+        public WelcomeLauncherTests(LauncherFixture launcher, FakeDocMgr docMgr)
         {
             _launcher = launcher;
             _launcher.Reset();
@@ -314,6 +321,199 @@ namespace RapidRedact.Tests
             }
         }
 
+        [Fact]
+        public void DroppedFolderBecomesAProjectOfItsFilesAndEverySavedProjectIsLoaded()
+        {
+            string folder = _launcher.MakeFolder("case");
+            string tiff = _launcher.MakeTiff(Path.Combine("case", "a.tif"));
+            string audio = Path.Combine(folder, "call.mp3");
+            File.WriteAllText(audio, "");
+            var saved = new[] { "Saved 1", "Saved 2" }
+                .Select(title => new Project(ProjectSourceType.FileSystem, title, folder).SaveToDir(Project.PersistedProjectsDir)).ToList();
+            var projectsView = AllPresenters.MainWelcomePresenter.ProjectsView;
+            try
+            {
+                // What a dropped folder does behind the RedactProjects gate, then the view's first showing behind it
+                _launcher.Ui(() => Call(_launcher.Form, "HandleDirectoryProjectApproach", folder));
+                _launcher.Ui(() => Call(_launcher.Form, "LoadPersistedProjects"));
+
+                Assert.True(projectsView.Visible);
+                var project = projectsView.ProjectViews.First().Project;
+                Assert.Equal("case", project.Title);
+                Assert.Equal(ProjectItemStatus.Unprocessed, project.Items[tiff].Status);
+                Assert.Equal(ProjectItemStatus.Unsupported, project.Items[audio].Status);
+                Assert.Subset(new HashSet<string>(projectsView.ProjectViews.Select(v => v.Project.Title)),
+                    new HashSet<string> { "case", "Saved 1", "Saved 2" });
+            }
+            finally
+            {
+                saved.ForEach(File.Delete);
+            }
+        }
+
+        [Fact]
+        public void ProjectItemsAreSentOneByOneAsEachJobCompletes()
+        {
+            var view = MakeProjectView("queue", "a.tif", "b.tif");
+            var queue = (IDictionary)Field(_launcher.Form, "_queue");
+
+            _launcher.Ui(() => ((Button)Field(view, "_redactButton")).PerformClick()); // Redact All
+
+            // One item is sent (the request reaches DocumentManagerInvocation's licence check), the other waits
+            Assert.Equal(new[] { nameof(FormEnterSubscription) }, _launcher.Dialogs);
+            string waiting = (string)queue.Keys.Cast<object>().Single();
+            string sent = view.Project.Items.Keys.Single(k => k != waiting);
+
+            _launcher.Remember(LauncherJob.MakeFileJob(71, sent));
+            _launcher.LauncherProxy.JobComplete(71, JobResult.Success);
+
+            Assert.Equal(ProjectItemStatus.Processed, view.Project.Items[sent].Status);
+            Assert.Empty(queue);
+            Assert.Equal(2, _launcher.Dialogs.Count); // the waiting item was sent
+
+            // A double-clicked item is sent at once
+            _launcher.Ui(() =>
+            {
+                var list = (ListView)Field(view, "_listView");
+                list.Items.Cast<ListViewItem>().Single(i => i.Tag == view.Project.Items[waiting]).Selected = true;
+                Call(view, "List_ItemActivate", list, EventArgs.Empty);
+            });
+            Assert.Equal(3, _launcher.Dialogs.Count);
+        }
+
+        [Fact]
+        public void FiltersListOnlyTheItemsOfTheStatusesShown()
+        {
+            var view = MakeProjectView("filters", "a.tif", "b.tif", "call.mp3");
+            var items = view.Project.Items.Values.ToDictionary(i => Path.GetFileName(i.FilePath));
+            var showRedacted = (ToolStripMenuItem)Field(view, "_showRedactedMenuItem");
+            var showUnsupported = (ToolStripMenuItem)Field(view, "_showUnsupportedMenuItem");
+            string[] Listed() => (string[])_launcher.Form.Invoke(new Func<string[]>(() => ((ListView)Field(view, "_listView")).Items
+                .Cast<ListViewItem>().Select(i => i.SubItems[1].Text).OrderBy(n => n).ToArray()));
+            _launcher.Ui(() => items["a.tif"].Status = ProjectItemStatus.Processed);
+            try
+            {
+                _launcher.Ui(() => showRedacted.PerformClick());
+                Assert.Equal(new[] { "b.tif", "call.mp3" }, Listed());
+                _launcher.Ui(() => showUnsupported.PerformClick());
+                Assert.Equal(new[] { "b.tif" }, Listed());
+                _launcher.Ui(() => items["b.tif"].Status = ProjectItemStatus.Processed); // redacted while redacted items are hidden
+                Assert.Empty(Listed());
+                _launcher.Ui(() => showRedacted.PerformClick());
+                Assert.Equal(new[] { "a.tif", "b.tif" }, Listed());
+            }
+            finally
+            {
+                _launcher.Ui(() =>
+                {
+                    if (!showRedacted.Checked) showRedacted.PerformClick();
+                    if (!showUnsupported.Checked) showUnsupported.PerformClick();
+                });
+            }
+        }
+
+        [Fact]
+        public void RedactionTargetsEditorOpensWithTheProjectsTargetsAndWhatItReturnsIsSavedToTheProject()
+        {
+            var view = MakeProjectView("targets", "a.tif");
+            var template = new Template(Guid.NewGuid(), "Invoices", "/tmp/invoice.tif");
+            view.Project.SetRedactionTargets(new List<SearchTarget> { new PlainTextSearchTarget(Guid.NewGuid(), "Smith", false, true, null, true) });
+            view.Project.SetRedactionTemplate(template);
+            string shown = null;
+            _launcher.DialogAction = dialog =>
+            {
+                // The editor reads the sticky targets and template, which the licence withholds here: behind that gate
+                Call(dialog, "ShowTargets", new StickySearchTargetList("Default search targets").Value,
+                    TemplateHelper.GetTemplate(RegistryHelper.GetString("Current template", StickyValue.RegistryKeyPath, null)));
+                var list = (ListView)dialog.Controls.Find("targetsListView", true).Single();
+                shown = string.Join(";", list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text)) + " " +
+                        dialog.Controls.Find("templateComboBox", true).Single().Text;
+                dialog.Controls.Find("textTextBox", true).Single().Text = "Jones";
+                dialog.Controls.OfType<Button>().Single(b => b.Text == "Add").PerformClick();
+                ((Button)dialog.AcceptButton).PerformClick();
+            };
+
+            _launcher.Ui(() => Call(view, "RedactionTargetsMenuItem_Click", null, EventArgs.Empty));
+
+            Assert.Equal(new[] { nameof(AutomaticRedactionsForm) }, _launcher.Dialogs);
+            Assert.Equal("Smith Invoices", shown);
+            Assert.Equal(new[] { "Smith", "Jones" }, view.Project.GetRedactionTargets().Select(t => ((PlainTextSearchTarget)t).PlainTextTarget));
+            Assert.Equal(template.Id, view.Project.GetRedactionTemplate().Id);
+        }
+
+        [Fact]
+        public void RedactionTargetsEditorRefusesAnInvalidPattern()
+        {
+            var errors = new RecordingNotifier();
+            _launcher.Ui(() =>
+            {
+                using (var editor = new AutomaticRedactionsForm(null, errors, null, null))
+                {
+                    ((ComboBox)editor.Controls.Find("kindComboBox", true).Single()).SelectedItem = "Regular expression";
+                    editor.Controls.Find("textTextBox", true).Single().Text = @"(\d{2}";
+                    Call(editor, "AddButton_Click", null, EventArgs.Empty);
+                    Assert.Empty(editor.SearchTargets);
+                }
+            });
+
+            Assert.Equal("Automatic Redactions", Assert.Single(errors.Messages).Title);
+        }
+
+        [Fact]
+        public void ReportsAreRefusedUnlicensedAndBehindTheGateTheBrowserListsWhatTheReviewToolKept()
+        {
+            string reports = Path.Combine(_launcher.MakeFolder("reports"), "kept");
+            using (new SettingsRestorer())
+            {
+                Settings.SaveReportingData = false;
+                _launcher.Ui(() => Call(_launcher.Form, "ReportsButton_Click", _launcher.Form, EventArgs.Empty));
+                Assert.Equal(new[] { nameof(ReportingNotLicensedForm) }, _launcher.Dialogs);
+
+                // Behind the Reporting gate: reporting data is not kept yet, so its location is asked for first
+                _launcher.DialogAction = dialog =>
+                {
+                    dialog.Controls.Find("folderTextBox", true).Single().Text = reports;
+                    ((Button)dialog.AcceptButton).PerformClick();
+                };
+                bool confirmed = false;
+                _launcher.Ui(() => confirmed = (bool)Call(_launcher.Form, "ConfirmReportingDataSettings"));
+                Assert.True(confirmed && Settings.SaveReportingData && Directory.Exists(reports));
+                Assert.Equal(reports, Settings.ReportingDataFolderPath);
+
+                // The Review Tool finalises a document and keeps its record there
+                string document = _launcher.MakeTiff("reported.tif");
+                Settings.DefaultFoldersRedactedOutputFolderPath = _launcher.MakeFolder("reported");
+                var tool = new MainReviewForm(new ReviewToolCommandLine(new[] { "31", "/destinations", "File", "/autofinalise", "/defaultfolders", "/file", document }));
+                var giveUp = new System.Windows.Forms.Timer { Interval = 60000, Enabled = true };
+                giveUp.Tick += (s, e) => tool.Close();
+                Application.Run(tool);
+                giveUp.Dispose();
+
+                string[] row = null;
+                _launcher.Ui(() =>
+                {
+                    using (var browser = new ReportBrowserForm())
+                    {
+                        var item = ((ListView)browser.Controls.Find("reportListView", true).Single()).Items.Cast<ListViewItem>().Single();
+                        row = item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray();
+                    }
+                });
+                Assert.Equal(new[] { "1", "0", document }, row.Skip(1));
+            }
+        }
+
+        private ProjectView MakeProjectView(string folderName, params string[] fileNames)
+        {
+            string folder = _launcher.MakeFolder(folderName);
+            foreach (var name in fileNames)
+            {
+                _launcher.MakeTiff(Path.Combine(folderName, name));
+            }
+            // What a dropped folder does behind the RedactProjects gate
+            _launcher.Ui(() => Call(_launcher.Form, "HandleDirectoryProjectApproach", folder));
+            return AllPresenters.MainWelcomePresenter.ProjectsView.ProjectViews.Single();
+        }
+
         private void Drop(string path)
         {
             var data = new DataObject(DataFormats.FileDrop, new[] { path });
@@ -343,9 +543,13 @@ namespace RapidRedact.Tests
             private readonly string _output = Settings.DefaultFoldersRedactedOutputFolderPath;
             private readonly bool _delete = Settings.DefaultFoldersDeleteInputFiles;
             private readonly bool _light = Settings.LightTheme;
+            private readonly bool _saveReporting = Settings.SaveReportingData;
+            private readonly string _reporting = Settings.ReportingDataFolderPath;
 
             public void Dispose()
             {
+                Settings.SaveReportingData = _saveReporting;
+                Settings.ReportingDataFolderPath = _reporting;
                 Settings.DefaultFoldersInputFolderPath = _input;
                 Settings.DefaultFoldersRedactedOutputFolderPath = _output;
                 Settings.DefaultFoldersDeleteInputFiles = _delete;
@@ -436,6 +640,9 @@ namespace RapidRedact.Tests
 
             public Action<Form> SettingsAction { get; set; }
 
+            /// <summary>What to do with any other dialog (but the licence's) instead of cancelling it.</summary>
+            public Action<Form> DialogAction { get; set; }
+
             private int helpRequestsAtReset;
 
             public int HelpRequests => TestDocMgr.HelpRequests - helpRequestsAtReset;
@@ -455,6 +662,11 @@ namespace RapidRedact.Tests
                     FileToChoose = null;
                     Password = null;
                     SettingsAction = null;
+                    DialogAction = null;
+                    ((IDictionary)Field(Form, "_queue")).Clear();
+                    var projectsView = AllPresenters.MainWelcomePresenter.ProjectsView;
+                    projectsView.ProjectViews.ForEach(v => v.Dispose());
+                    projectsView.ProjectViews.Clear();
                     helpRequestsAtReset = TestDocMgr.HelpRequests;
                 });
             }
@@ -548,6 +760,10 @@ namespace RapidRedact.Tests
                     else if (dialog is SettingsForm && SettingsAction != null)
                     {
                         SettingsAction(dialog);
+                    }
+                    else if (DialogAction != null && !(dialog is FormEnterSubscription))
+                    {
+                        DialogAction(dialog);
                     }
                     else
                     {

@@ -1,5 +1,5 @@
 // Stand-in for the outside UI library OCL_UI: Theme (the colours and fonts of the current theme),
-// DefaultTheme (the built-in themes, chosen by name) and ThemeHelper (applies the theme to menus).
+// and DefaultTheme (the built-in themes, chosen by name).
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -91,33 +91,6 @@ namespace OCL_UI
             }
 
             return theme;
-        }
-    }
-
-    /// <summary>Applies the current theme to menus.</summary>
-    public static class ThemeHelper
-    {
-        /// <summary>Colours the menu and its items with the theme and removes its drop shadow.</summary>
-        public static void InitializeMenu(ToolStripDropDown menu)
-        {
-            menu.DropShadowEnabled = false;
-            menu.BackColor = Theme.Current.FieldBGC;
-            menu.ForeColor = Theme.Current.MainTC;
-            ColourItems(menu.Items);
-        }
-
-        private static void ColourItems(ToolStripItemCollection items)
-        {
-            foreach (ToolStripItem item in items)
-            {
-                item.BackColor = Theme.Current.FieldBGC;
-                item.ForeColor = Theme.Current.MainTC;
-                if (item is ToolStripMenuItem menuItem && menuItem.HasDropDownItems)
-                {
-                    menuItem.DropDown.DropShadowEnabled = false;
-                    ColourItems(menuItem.DropDownItems);
-                }
-            }
         }
     }
 }

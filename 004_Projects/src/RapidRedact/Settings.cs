@@ -64,6 +64,9 @@ namespace RapidRedact
 
 		public static bool SaveReportingData { get => GetBool(nameof(SaveReportingData), false); set => SetBool(nameof(SaveReportingData), value); }
 
+		/// <summary>Folder where the reporting data is kept (one record a finalised document) when <see cref="SaveReportingData"/> is set.</summary>
+		public static string ReportingDataFolderPath { get => GetString(nameof(ReportingDataFolderPath), InDocuments("Reporting Data")); set => SetString(nameof(ReportingDataFolderPath), value); }
+
 		public static bool DisableTrapezeDebugWarnings => GetBool(nameof(DisableTrapezeDebugWarnings), false);
 
 		/// <summary>Talk to the staging licence server instead of the live one.</summary>

@@ -292,7 +292,10 @@ namespace WelcomeLauncher
             var project = new Project(ProjectSourceType.FileSystem, projectName, dirPath);
             foreach (var filePath in Directory.GetFiles(dirPath))
             {
-                var item = new ProjectItem(project, filePath);
+                var item = new ProjectItem(project, filePath)
+                {
+                    Status = IntegrationsHelper.GetDefaultProjectItemStatus(Path.GetExtension(filePath))
+                };
                 project.Items.Add(filePath, item);
             }
 
@@ -981,6 +984,7 @@ namespace WelcomeLauncher
                         var jobID = RedactFile(item.FilePath, false, null);
                         var job = LauncherJob.MakeFileJob(jobID, item.FilePath);
                         Add(job);
+                        item.Status = ProjectItemStatus.BeingProcessed;
                         return jobID;
                     }
                     catch (Exception e)
@@ -1261,6 +1265,7 @@ namespace WelcomeLauncher
 
             var job = CurrentJobsByID[jobID];
             CurrentJobsByID.Remove(jobID);
+            SetProjectItemStatus(job, result);
 
             switch (result)
             {
@@ -1277,6 +1282,23 @@ namespace WelcomeLauncher
                     // Includes errors, as result is not a valid state
                     JobFailed(job, result);
                     break;
+            }
+        }
+
+        /// <summary>The project item that the job redacted (if any) is redacted, or not, as the job ended.</summary>
+        private void SetProjectItemStatus(LauncherJob job, JobResult result)
+        {
+            if (job.FilePath == null || result == JobResult.PasswordRequired)
+            {
+                return; // a scan, or the file is sent again with its password
+            }
+
+            foreach (var projectView in _mainPresenter.ProjectsView.ProjectViews)
+            {
+                if (projectView.Project.Items.TryGetValue(job.FilePath, out var item))
+                {
+                    item.Status = result == JobResult.Success ? ProjectItemStatus.Processed : ProjectItemStatus.Unprocessed;
+                }
             }
         }
 
@@ -1474,29 +1496,34 @@ namespace WelcomeLauncher
                     return;
                 }
 
-                if (!Directory.Exists(Project.PersistedProjectsDir))
-                {
-                    Log.Verbose($"Projects directory '{Project.PersistedProjectsDir}' doesn't exist");
-                    return;
-                }
-
-                foreach (var filePath in Directory.GetFiles(Project.PersistedProjectsDir))
-                {
-                    try
-                    {
-                        var projectView = new ProjectView(Project.Load(filePath));
-                        projectView.ProjectItemActivated += ProjectView_ItemActivated;
-                        _mainPresenter.ProjectsView.Add(projectView);
-                    }
-                    catch (Exception ex)
-                    {
-                        Log.Error(ex, "Failed to load/display persisted project");
-                    }
-                }
+                LoadPersistedProjects();
             }
             catch (Exception ex)
             {
                 Log.Error(ex, $"Error during {nameof(ProjectsView_Load)}");
+            }
+        }
+
+        private void LoadPersistedProjects()
+        {
+            if (!Directory.Exists(Project.PersistedProjectsDir))
+            {
+                Log.Verbose($"Projects directory '{Project.PersistedProjectsDir}' doesn't exist");
+                return;
+            }
+
+            foreach (var filePath in Directory.GetFiles(Project.PersistedProjectsDir))
+            {
+                try
+                {
+                    var projectView = new ProjectView(Project.Load(filePath));
+                    projectView.ProjectItemActivated += ProjectView_ItemActivated;
+                    _mainPresenter.ProjectsView.Add(projectView);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "Failed to load/display persisted project");
+                }
             }
         }
 

@@ -9,6 +9,7 @@ using OCL_Persist;
 using OCL_Trapeze;
 using RapidRedact;
 using RapidRedact.RedactPageWorkers;
+using RapidRedact.Reporting;
 using RapidRedact.SearchTargets;
 using RapidRedactShared;
 
@@ -320,6 +321,11 @@ namespace ScanReviewTool
             }
             Log.Info($"Finalised job {_cmd.JobId} to \"{redactedFile.Path}\"");
 
+            if (Settings.SaveReportingData)
+            {
+                WriteReportingRecord();
+            }
+
             if (_cmd.ThenDelete && _cmd.SourceFilePath != null)
             {
                 FileHelper.DeleteFile(_cmd.SourceFilePath);
@@ -327,6 +333,27 @@ namespace ScanReviewTool
 
             EndJob(JobResult.Success);
             Close();
+        }
+
+        /// <summary>Adds the finalised document to the reporting data (file, pages, redactions, date).</summary>
+        private void WriteReportingRecord()
+        {
+            try
+            {
+                var record = new ReportRecord
+                {
+                    FilePath = _cmd.SourceFilePath ?? DocumentName,
+                    Pages = _trapezePlugin.PageCount,
+                    Redactions = Enumerable.Range(1, _trapezePlugin.PageCount)
+                                           .Sum(pageNum => _trapezePlugin.GetAnnotations(pageNum).OfType<RR_RectangleRedactionAnnotation>().Count()),
+                    Date = DateTime.Now
+                };
+                record.Write(Settings.ReportingDataFolderPath);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, $"Failed to write the reporting data of job {_cmd.JobId} to \"{Settings.ReportingDataFolderPath}\"");
+            }
         }
 
         private void EndJob(JobResult result)

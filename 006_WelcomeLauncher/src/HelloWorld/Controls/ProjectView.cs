@@ -978,6 +978,7 @@ namespace WelcomeLauncher
                         break;
                     }
                 }
+                this.UpdateVisibleProjectItem(sender as ProjectItem, this.GetVisibleStatuses());
             }
             catch (Exception ex)
             {
