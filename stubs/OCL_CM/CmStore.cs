@@ -17,6 +17,31 @@ using OCL_Logging;
 
 namespace OCL_CM_Common
 {
+    /// <summary>A connection to a store folder: what both client libraries' connections do.</summary>
+    public abstract class CmStoreConnection : ICmConnection
+    {
+        private readonly CmStore store;
+
+        private protected CmStoreConnection(CmStore store)
+        {
+            this.store = store;
+        }
+
+        public string DownloadDocument(long uri, string directory, string fileName) => store.DownloadDocument(uri, directory, fileName);
+
+        public ICmRecord GetRecord(long uri, List<string> properties = null) => store.GetRecord(uri);
+
+        public List<ICmRecord> GetRecords(string query, List<string> properties = null) => store.GetRecords(query);
+
+        public List<CmRecordType> GetRecordTypes(string status) => store.GetRecordTypes(status);
+
+        public long UploadDocument(UploadDocumentParams uploadParams) => store.UploadDocument(uploadParams);
+
+        public void UpdateCustomField(ICmRecord record, string fieldName, long value) => store.UpdateCustomField(record, fieldName, value);
+
+        public void Dispose() => store.Dispose();
+    }
+
     internal sealed class CmStore
     {
         private const string RecordFileName = "record.json";

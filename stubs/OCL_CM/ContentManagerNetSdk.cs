@@ -18,13 +18,10 @@ namespace OCL_CM_NET_SDK
         public int Port { get; set; }
     }
 
-    public sealed class ContentManagerNetSdk : ICmConnection
+    public sealed class ContentManagerNetSdk : CmStoreConnection
     {
-        private readonly CmStore store;
-
-        private ContentManagerNetSdk(CmStore store)
+        private ContentManagerNetSdk(CmStore store) : base(store)
         {
-            this.store = store;
         }
 
         private static string DefaultDatabasePath => Path.Combine(
@@ -85,19 +82,5 @@ namespace OCL_CM_NET_SDK
                 return new CmConnectResult { Connected = false, Exception = ex, Message = ex.Message };
             }
         }
-
-        public string DownloadDocument(long uri, string directory, string fileName) => store.DownloadDocument(uri, directory, fileName);
-
-        public ICmRecord GetRecord(long uri, List<string> properties = null) => store.GetRecord(uri);
-
-        public List<ICmRecord> GetRecords(string query, List<string> properties = null) => store.GetRecords(query);
-
-        public List<CmRecordType> GetRecordTypes(string status) => store.GetRecordTypes(status);
-
-        public long UploadDocument(UploadDocumentParams uploadParams) => store.UploadDocument(uploadParams);
-
-        public void UpdateCustomField(ICmRecord record, string fieldName, long value) => store.UpdateCustomField(record, fieldName, value);
-
-        public void Dispose() => store.Dispose();
     }
 }

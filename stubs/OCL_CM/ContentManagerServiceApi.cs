@@ -23,13 +23,10 @@ namespace OCL_CM_Service_API
         internal string Username { get; set; }
     }
 
-    public sealed class ContentManagerServiceApi : ICmConnection
+    public sealed class ContentManagerServiceApi : CmStoreConnection
     {
-        private readonly CmStore store;
-
-        private ContentManagerServiceApi(CmStore store)
+        private ContentManagerServiceApi(CmStore store) : base(store)
         {
-            this.store = store;
         }
 
         public static CmConnectResult Connect(ConnectParams connectParams, out ContentManagerServiceApi connection)
@@ -48,19 +45,5 @@ namespace OCL_CM_Service_API
                 return new CmConnectResult { Connected = false, Exception = ex, Message = ex.Message };
             }
         }
-
-        public string DownloadDocument(long uri, string directory, string fileName) => store.DownloadDocument(uri, directory, fileName);
-
-        public ICmRecord GetRecord(long uri, List<string> properties = null) => store.GetRecord(uri);
-
-        public List<ICmRecord> GetRecords(string query, List<string> properties = null) => store.GetRecords(query);
-
-        public List<CmRecordType> GetRecordTypes(string status) => store.GetRecordTypes(status);
-
-        public long UploadDocument(UploadDocumentParams uploadParams) => store.UploadDocument(uploadParams);
-
-        public void UpdateCustomField(ICmRecord record, string fieldName, long value) => store.UpdateCustomField(record, fieldName, value);
-
-        public void Dispose() => store.Dispose();
     }
 }
