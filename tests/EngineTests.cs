@@ -232,7 +232,12 @@ namespace RapidRedact.Tests
         [Fact]
         public void RedactPageInsertsARedactionOverEachMatchAndTheTemplate()
         {
-            string page = MakePage("letter.png", "Call 555 123 4567 today", "Regards, Jane");
+            string[] lines = { "Call 555 123 4567 today", "Regards, Jane" };
+            string page = MakePage("letter.png", lines);
+            OcrText text; // the page's text, as the Document Manager's OCR stores it
+            using (TiffDocument document = TiffDocument.OpenExisting(MakePage("letter.tif", lines), false))
+            using (WinHandle dib = document.GetDibWithoutAnnotations(1, true))
+                text = new OcrText(dib);
             var redactions = new List<RR_RectangleRedactionAnnotation>();
             var fullPages = new List<int>();
             double dpi = 0;
@@ -252,8 +257,8 @@ namespace RapidRedact.Tests
                         e.YResolution = y;
                         dpi = (double)x.numerator / x.denominator;
                     },
-                    (sender, e) => e.OcrText = e.OcrTextPageNum == 1 ? plugin.GetOcrText(1).Text : "",
-                    (sender, e) => e.Rectangles = plugin.GetOcrText(e.PageNum).GetRectangles(e.Start, e.End),
+                    (sender, e) => e.OcrText = e.OcrTextPageNum == 1 ? text.Text : "",
+                    (sender, e) => e.Rectangles = text.GetRectangles(e.Start, e.End),
                     (sender, e) => redactions.Add(e.Annotation),
                     (sender, e) => { });
                 var targets = new List<SearchTarget>

@@ -1,16 +1,23 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.CSharp;
+using Newtonsoft.Json.Linq;
+using OCL_Persist;
 using OCL_Trapeze;
+using RapidRedact.Licence_dialogs;
 using RapidRedact.Processes;
+using RapidRedact.SearchTargets;
 using ScanReviewTool;
 using Xunit;
 
@@ -45,16 +52,7 @@ class FakeDocMgr
 
         public FakeDocMgr()
         {
-            string folder = ScanReviewToolTests.MakeTempFolder();
-            string exePath = Path.Combine(folder, "DocMgr.exe");
-            var parameters = new CompilerParameters(new[] { "System.dll", "System.Runtime.Remoting.dll", Path.Combine(ScanReviewToolTests.BinFolder, "RapidRedactShared.dll") }, exePath)
-            {
-                GenerateExecutable = true
-            };
-            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, Source);
-            Assert.False(results.Errors.HasErrors, string.Join("\n", results.Errors.Cast<CompilerError>()));
-
-            _process = ScanReviewToolTests.StartMono(exePath, "", folder);
+            _process = ScanReviewToolTests.StartMono(ScanReviewToolTests.Compile("DocMgr.exe", Source), "", ScanReviewToolTests.MakeTempFolder());
             _process.OutputDataReceived += (sender, e) => { if (e.Data != null) Lines.Add(e.Data); };
             _process.BeginOutputReadLine();
             Assert.True(Lines.TryTake(out string ready, 30000) && ready == "ready", "the stand-in Document Manager did not start");
@@ -72,95 +70,195 @@ class FakeDocMgr
         }
     }
 
+    /// <summary>
+    /// The Review Tool. It checks the licence before it opens a document, and here that check refuses; the tests of
+    /// its jobs begin just behind it (StartJob), and behind the feature checks that refuse here (the targets file,
+    /// ECM), by calling the form's private members.
+    /// </summary>
     [Collection("Review Tool processes")]
-    public class ScanReviewToolTests : IClassFixture<FakeDocMgr>
+    public class ScanReviewToolTests : IClassFixture<FakeDocMgr>, IDisposable
     {
         internal static readonly string BinFolder = AppDomain.CurrentDomain.BaseDirectory;
         private static readonly string ToolPath = Path.Combine(BinFolder, "ScanReviewTool.exe");
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         private readonly FakeDocMgr _docMgr;
+        private readonly RegistryRestorer _registry = new RegistryRestorer();
+        private readonly string _folder = MakeTempFolder();
+        private readonly string _output;
 
         public ScanReviewToolTests(FakeDocMgr docMgr)
         {
             _docMgr = docMgr;
             while (_docMgr.NextLine(0) != null) { } // what earlier tests left
+            _output = Directory.CreateDirectory(Path.Combine(_folder, "output")).FullName;
+            _registry.Set(StickyValue.RegistryKeyPath, "Redacted output", _output); // where finalised documents go
+        }
+
+        public void Dispose()
+        {
+            _registry.Dispose();
         }
 
         [Fact]
-        public void FileSourceShowsThePagesWithTheTargetsRedactionBoxes()
+        public void TheLicenceIsCheckedFirstAndWithoutOneNothingIsOpened()
         {
-            string folder = MakeTempFolder();
-            string tiff = MakePageFile(folder, "doc.tif", "Smith");
-            var cmd = new ReviewToolCommandLine(new[] { "21", "/destinations", "File", "/targetsfile", MakeTargetsFile(folder), "/file", tiff });
-
-            var form = new MainReviewForm(cmd);
+            string tiff = MakePageFile(_folder, "doc.tif", "Smith");
+            var form = new MainReviewForm(new ReviewToolCommandLine(new[] { "31", "/destinations", "File", "/autofinalise", "/file", tiff }));
             TrapezePlugin viewer = form.Controls.OfType<TrapezePlugin>().Single();
-            Button finaliseButton = form.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Finalise");
-            WinRect[] boxes = null;
-            var stopwatch = Stopwatch.StartNew();
-            var timer = new System.Windows.Forms.Timer { Interval = 200 };
-            timer.Tick += (sender, e) =>
+            bool asked = false;
+            EventHandler cancel = (sender, e) =>
             {
-                if (!finaliseButton.Enabled && stopwatch.Elapsed.TotalSeconds < 60) return;
-                timer.Stop();
-                boxes = viewer.GetAnnotations(1).OfType<RR_RectangleRedactionAnnotation>().Select(a => a.Rect).ToArray();
-                form.Close();
+                Form dialog = Application.OpenForms.OfType<FormEnterSubscription>().FirstOrDefault(f => f.Visible);
+                if (dialog != null)
+                {
+                    asked = true;
+                    dialog.DialogResult = DialogResult.Cancel;
+                }
             };
-            timer.Start();
-            Application.Run(form);
+            Application.Idle += cancel;
+            try
+            {
+                Application.Run(form);
+            }
+            finally
+            {
+                Application.Idle -= cancel;
+            }
 
-            WinRect box = Assert.Single(boxes);
-            Assert.True(box.Left >= TargetLeft - 20 && box.Left < TargetLeft + 40 && box.Top < 150 && box.Bottom > 150, $"box {box}");
-            Assert.Equal("JobComplete 21 Cancelled", _docMgr.NextLine(30000));
+            Assert.True(asked);
+            Assert.Equal(0, viewer.PageCount);
+            Assert.Empty(Directory.GetFiles(_output));
+            Assert.Equal("JobComplete 31 Cancelled", _docMgr.NextLine(30000));
         }
 
         [Fact]
-        public void AutoFinaliseWritesTheRedactedFileIntoTheOutputFolderAndReportsTheJob()
+        public void FileJobOpensTheDocumentAndAutoFinalisesItThenDeletesTheSource()
         {
-            string home = MakeTempFolder();
-            string tiff = MakePageFile(home, "doc.tif", "Smith");
-            RunTool(home, $"22 /destinations \"All\" /autofinalise /defaultfolders /targetsfile \"{MakeTargetsFile(home)}\" /file \"{tiff}\" /delete");
+            string tiff = MakePageFile(_folder, "doc.tif", "Smith");
+            var form = new MainReviewForm(new ReviewToolCommandLine(new[] { "22", "/destinations", "All", "/autofinalise", "/defaultfolders", "/file", tiff, "/delete" }));
+
+            Call(form, "StartJob");
+            WaitFor(form, () => form.IsDisposed);
 
             Assert.Equal("JobComplete 22 Success", _docMgr.NextLine(30000));
-            string output = Assert.Single(Directory.GetFiles(home, "R - doc.tif", SearchOption.AllDirectories));
-            Assert.Equal("Redacted Files", Path.GetFileName(Path.GetDirectoryName(output)));
+            Assert.True(File.Exists(Path.Combine(_output, "R - doc.tif")), "default folders are not licensed: the document goes to the redacted output folder");
             Assert.False(File.Exists(tiff));
-            using (var image = new Bitmap(output))
-            {
-                Assert.True(IsBlack(image, TargetLeft + 5, 150), "the target's text is not blacked out");
-                Assert.False(IsBlack(image, 110, 150), "text other than the target's is blacked out");
-            }
         }
 
         [Fact]
-        public void PrinterSourceBuildsTheDocumentFromThePagesSentAndRedactsIt()
+        public void PrinterJobRedactsThePagesSentWithTheTargetsAndFinalisesThem()
         {
-            string home = MakeTempFolder();
-            string targets = MakeTargetsFile(home);
-            using (Process tool = StartMono(ToolPath, $"23 /destinations \"File\" /autofinalise /defaultfolders /targetsfile \"{targets}\" /printer /basefilename \"printed\"", home))
-            {
-                try
-                {
-                    ReviewToolInvocation invocation = FindTool(tool);
-                    invocation.AddPageFile(1, 2, MakePageFile(home, "page1.tif", "Jones"));
-                    invocation.AddPageFile(2, 2, MakePageFile(home, "page2.tif", "Smith"));
-                    invocation.AllPagesSent(true);
-                    Assert.True(tool.WaitForExit(90000), "the Review Tool did not finalise");
-                }
-                finally
-                {
-                    if (!tool.HasExited) tool.Kill();
-                }
-            }
+            string targets = MakeTargetsFile(_folder, "<RedactionTargets><PlainTextTarget TargetText=\"smith\" WholeWord=\"true\" /></RedactionTargets>");
+            var form = PrinterJob("23", "/autofinalise", "/targetsfile", targets);
+            form.AddPage(null, new AddPageEventArgs(1, 2, MakePageFile(_folder, "page1.tif", "Jones")));
+            form.AddPage(null, new AddPageEventArgs(2, 2, MakePageFile(_folder, "page2.tif", "Smith")));
+            form.AllPagesSent(null, new AllPagesSentEventArgs(true));
+
+            Call(form, "RedactDocument", Call(form, "ReadTargetsFile"), null); // behind the SearchTargets check
+            WaitFor(form, () => form.IsDisposed);
 
             Assert.Equal("JobComplete 23 Success", _docMgr.NextLine(30000));
-            string output = Assert.Single(Directory.GetFiles(home, "R - printed.tif", SearchOption.AllDirectories));
-            using (var image = new Bitmap(output))
+            using (var image = new Bitmap(Path.Combine(_output, "R - printed.tif")))
             {
                 Assert.Equal(2, image.GetFrameCount(FrameDimension.Page));
                 Assert.False(IsBlack(image, TargetLeft + 5, 150), "page 1 has no target");
                 image.SelectActiveFrame(FrameDimension.Page, 1);
                 Assert.True(IsBlack(image, TargetLeft + 5, 150), "the target's text on page 2 is not blacked out");
+                Assert.False(IsBlack(image, 110, 150), "text other than the target's is blacked out");
+            }
+        }
+
+        [Fact]
+        public void UnreadableTargetsAreShownAndTheDocumentIsNotAutoFinalised()
+        {
+            var missing = PrinterJob("24", "/autofinalise", "/targetsfile", Path.Combine(_folder, "missing.xml"));
+            Assert.Null(Call(missing, "ReadTargetsFile"));
+            Assert.Equal("Redaction Targets", Messages(missing).Single());
+            missing.Dispose();
+
+            var form = PrinterJob("25", "/autofinalise", "/targetsfile", MakeTargetsFile(_folder, "<RedactionTargets><PlainTextTarget"));
+            form.AddPage(null, new AddPageEventArgs(1, 1, MakePageFile(_folder, "page1.tif", "Smith")));
+            Call(form, "RedactDocument", Call(form, "ReadTargetsFile"), null);
+            WaitFor(form, () => FinaliseButton(form).Enabled);
+
+            Assert.Equal("Redaction Targets", Messages(form).Single());
+            Assert.False(form.IsDisposed);
+            Assert.Null(_docMgr.NextLine(2000));
+            form.Dispose();
+        }
+
+        [Fact]
+        public void AnIncompleteDocumentIsToldAndNotAutoFinalised()
+        {
+            var form = PrinterJob("26", "/autofinalise");
+            form.AddPage(null, new AddPageEventArgs(1, 2, MakePageFile(_folder, "page1.tif", "Smith")));
+            Call(form, "StartJob");
+            form.AllPagesSent(null, new AllPagesSentEventArgs(false));
+            WaitFor(form, () => FinaliseButton(form).Enabled);
+
+            Assert.Equal("Document Incomplete", Messages(form).Single());
+            Assert.False(form.IsDisposed);
+            Assert.Empty(Directory.GetFiles(_output));
+            form.Dispose();
+        }
+
+        [Fact]
+        public void SearchingAgainReplacesTheTemplatesRedactions()
+        {
+            var form = PrinterJob("27");
+            form.AddPage(null, new AddPageEventArgs(1, 1, MakePageFile(_folder, "page1.tif", "Smith")));
+            var template = new Template(Guid.NewGuid(), "Cover", "cover.tif", new List<TemplateRedaction> { new TemplateRedaction("Cover", PageSet.AllPages) });
+            TrapezePlugin viewer = form.Controls.OfType<TrapezePlugin>().Single();
+
+            for (int search = 1; search <= 2; search++)
+            {
+                FinaliseButton(form).Enabled = false;
+                Call(form, "RedactDocument", new List<SearchTarget>(), template); // behind the Templates check
+                WaitFor(form, () => FinaliseButton(form).Enabled);
+            }
+
+            Assert.Single(viewer.GetAnnotations(1));
+            form.Dispose();
+        }
+
+        [Fact]
+        public void AFinalisedEcmRecordIsSavedToEcmLinkedToItsOriginalAndItsProjectIsTold()
+        {
+            string ecm = Directory.CreateDirectory(Path.Combine(_folder, "ecm", "objects", "A1")).Parent.Parent.FullName;
+            File.WriteAllText(Path.Combine(ecm, "objects", "A1", "object.json"),
+                "{ Type: 'document', Name: 'Letter', ParentId: 'fIN', Extension: 'tif', Versions: [{ Number: 1, Released: true, FileName: 'v1.tif' }] }");
+            Directory.CreateDirectory(Path.Combine(ecm, "objects", "fIN"));
+            File.WriteAllText(Path.Combine(ecm, "objects", "fIN", "object.json"), "{ Type: 'folder', Name: 'Inbox' }");
+            _registry.Set(RegistryRestorer.SettingsKey, nameof(Settings.EcmServerUrl), new Uri(ecm).AbsoluteUri);
+            _registry.Set(RegistryRestorer.SettingsKey, nameof(Settings.EcmAuthMethod), "IntegratedWindows");
+            EcmHelper.EcmInstance = null;
+            string redacted = MakePageFile(_folder, "R - Letter.tif", "Smith");
+            var form = new MainReviewForm(new ReviewToolCommandLine(new[] { "28", "/destinations", "Standard", "/origin", "ECM:A1", "/file", redacted }));
+
+            using (var project = new CompletionMonitor()) // as an open ECM project listens
+            {
+                ((Task)Call(form, "SaveToEcm", redacted)).Wait(30000); // behind the EcmIntegration check
+                Assert.Equal("ECM:A1", project.GetNotification());
+            }
+
+            string linked = (string)JObject.Parse(File.ReadAllText(Path.Combine(ecm, "objects", "A1", "object.json")))["Links"].Single()["TargetId"];
+            JObject copy = JObject.Parse(File.ReadAllText(Path.Combine(ecm, "objects", linked, "object.json")));
+            Assert.Equal("fIN", (string)copy["ParentId"]);
+            Assert.Equal(File.ReadAllBytes(redacted), File.ReadAllBytes(Directory.GetFiles(Path.Combine(ecm, "objects", linked), "v1.*").Single()));
+            EcmHelper.EcmInstance = null;
+            form.Dispose();
+        }
+
+        [Fact]
+        public void CompletionMonitorPassesAStatusFromAnotherProcess()
+        {
+            string sender = Compile("SendStatus.exe", "class SendStatus { static void Main() { RapidRedact.CompletionMonitor.SendNotification(\"ECM:A7\", true); } }");
+            using (var monitor = new CompletionMonitor())
+            using (Process process = StartMono(sender, "", _folder))
+            {
+                Assert.True(process.WaitForExit(30000));
+                Assert.Equal("ECM:A7", monitor.GetNotification());
             }
         }
 
@@ -196,16 +294,17 @@ class FakeDocMgr
             {
                 try
                 {
-                    ReviewToolInvocation invocation = FindTool(tool);
-                    Assert.Equal(24, invocation.GetJobId());
-                    invocation.ShutDown(false);
-                    Assert.True(tool.WaitForExit(30000), "the Review Tool did not shut down");
+                    Assert.Equal(24, FindTool(tool).GetJobId()); // while the tool asks for its licence
                 }
                 finally
                 {
                     if (!tool.HasExited) tool.Kill();
                 }
             }
+
+            var form = PrinterJob("29");
+            form.ShutDown(null, new ShutDownEventArgs(false));
+            WaitFor(form, () => form.IsDisposed);
             Assert.Null(_docMgr.NextLine(2000)); // the Document Manager ends the job itself
         }
 
@@ -218,6 +317,19 @@ class FakeDocMgr
             string folder = Path.Combine(Path.GetTempPath(), "ScanReviewToolTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        /// <summary>Compiles a small program against the shared library into a folder of its own.</summary>
+        internal static string Compile(string exeName, string source)
+        {
+            string exePath = Path.Combine(MakeTempFolder(), exeName);
+            var parameters = new CompilerParameters(new[] { "System.dll", "System.Runtime.Remoting.dll", Path.Combine(BinFolder, "RapidRedactShared.dll") }, exePath)
+            {
+                GenerateExecutable = true
+            };
+            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, source);
+            Assert.False(results.Errors.HasErrors, string.Join("\n", results.Errors.Cast<CompilerError>()));
+            return exePath;
         }
 
         /// <summary>Starts a program under Mono with its own home folder (logs, registry, documents).</summary>
@@ -236,12 +348,33 @@ class FakeDocMgr
             return Process.Start(startInfo);
         }
 
-        private static void RunTool(string home, string arguments)
+        /// <summary>A Review Tool window for a printer job (its pages come from the Document Manager).</summary>
+        private static MainReviewForm PrinterJob(string jobId, params string[] options)
         {
-            using (Process tool = StartMono(ToolPath, arguments, home))
+            var form = new MainReviewForm(new ReviewToolCommandLine(
+                new[] { jobId, "/destinations", "File", "/printer", "/basefilename", "printed" }.Concat(options).ToArray()));
+            typeof(MainReviewForm).GetField("_notifier", Any).SetValue(form, new RecordingNotifier());
+            return form;
+        }
+
+        private static List<string> Messages(MainReviewForm form) => ((RecordingNotifier)typeof(MainReviewForm).GetField("_notifier", Any).GetValue(form)).Messages;
+
+        private static Button FinaliseButton(Form form) =>
+            form.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Finalise");
+
+        private static object Call(object target, string name, params object[] args) =>
+            target.GetType().GetMethods(Any).Single(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
+
+        /// <summary>Runs the form's messages until the condition holds (a minute at most).</summary>
+        private static void WaitFor(Form form, Func<bool> condition)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            while (!condition() && stopwatch.Elapsed.TotalSeconds < 60)
             {
-                if (!tool.WaitForExit(90000)) tool.Kill();
+                Application.DoEvents();
+                Thread.Sleep(20);
             }
+            Assert.True(condition(), "the Review Tool did not get there");
         }
 
         private static ReviewToolInvocation FindTool(Process tool)
@@ -257,10 +390,13 @@ class FakeDocMgr
             throw new TimeoutException("the Review Tool did not answer");
         }
 
-        /// <summary>A one-page TIFF: "Invoice for John" and, further along the same line, the given name.</summary>
+        /// <summary>
+        /// A one-page TIFF: "Invoice for John" and, further along the same line, the given name; with the page's text,
+        /// as the Document Manager's OCR stores it.
+        /// </summary>
         private static string MakePageFile(string folder, string fileName, string name)
         {
-            string path = Path.Combine(folder, fileName);
+            string image = Path.Combine(folder, "image-" + fileName);
             using (var page = new Bitmap(1700, 600))
             using (Graphics graphics = Graphics.FromImage(page))
             using (var font = new Font(FontFamily.GenericSansSerif, 40, GraphicsUnit.Pixel))
@@ -269,15 +405,24 @@ class FakeDocMgr
                 graphics.Clear(Color.White);
                 graphics.DrawString("Invoice for John", font, Brushes.Black, 100, 125);
                 graphics.DrawString(name, font, Brushes.Black, TargetLeft, 125);
-                page.Save(path, ImageFormat.Tiff);
+                page.Save(image, ImageFormat.Tiff);
             }
+            string path = Path.Combine(folder, fileName);
+            using (TiffDocument source = TiffDocument.OpenExisting(image, false))
+            using (TiffDocument document = TiffDocument.CreateNew(path, true))
+            using (WinHandle dib = source.GetDibWithoutAnnotations(1, true))
+            using (var text = new OcrText(dib))
+            {
+                document.AppendPage(source, 1, CopyTiffFlags.None, text);
+            }
+            File.Delete(image);
             return path;
         }
 
-        private static string MakeTargetsFile(string folder)
+        private static string MakeTargetsFile(string folder, string xml)
         {
-            string path = Path.Combine(folder, "targets.xml");
-            File.WriteAllText(path, "<RedactionTargets><PlainTextTarget TargetText=\"smith\" WholeWord=\"true\" /></RedactionTargets>");
+            string path = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(path, xml);
             return path;
         }
 
@@ -285,6 +430,17 @@ class FakeDocMgr
         {
             using (var copy = new Bitmap(image))
                 return Enumerable.Range(0, 20).All(dx => copy.GetPixel(x + dx, y).GetBrightness() < 0.1);
+        }
+
+        /// <summary>Records the titles of the messages the form shows.</summary>
+        private sealed class RecordingNotifier : global::RapidRedact.Notifier
+        {
+            public readonly List<string> Messages = new List<string>();
+
+            protected override void ShowMessage(string title, string text, OCL_Logging.LogLevels level, string errorId)
+            {
+                Messages.Add(title);
+            }
         }
 
         #endregion

@@ -480,14 +480,13 @@ namespace RapidRedact.Tests
                 Assert.True(confirmed && Settings.SaveReportingData && Directory.Exists(reports));
                 Assert.Equal(reports, Settings.ReportingDataFolderPath);
 
-                // The Review Tool finalises a document and keeps its record there
+                // The Review Tool, behind its licence and Reporting checks, keeps the record of the document it finalises
                 string document = _launcher.MakeTiff("reported.tif");
-                Settings.DefaultFoldersRedactedOutputFolderPath = _launcher.MakeFolder("reported");
-                var tool = new MainReviewForm(new ReviewToolCommandLine(new[] { "31", "/destinations", "File", "/autofinalise", "/defaultfolders", "/file", document }));
-                var giveUp = new System.Windows.Forms.Timer { Interval = 60000, Enabled = true };
-                giveUp.Tick += (s, e) => tool.Close();
-                Application.Run(tool);
-                giveUp.Dispose();
+                using (var tool = new MainReviewForm(new ReviewToolCommandLine(new[] { "31", "/destinations", "File", "/file", document })))
+                {
+                    Call(tool, "StartJob");
+                    Call(tool, "WriteReportingRecord");
+                }
 
                 string[] row = null;
                 _launcher.Ui(() =>

@@ -44,7 +44,7 @@ namespace OCL_Trapeze
             public double XDpi;
             public double YDpi;
             public int BitCount;
-            public OcrText Ocr;                       // null until known
+            public OcrText Ocr;                       // the text stored with the page; null if none
             public PageAnnotations Annotations = new PageAnnotations();
         }
 
@@ -345,14 +345,10 @@ namespace OCL_Trapeze
                 canvas.Invalidate();
         }
 
-        /// <summary>The text of a page: the document's own, else recognised by OCR (and kept).</summary>
+        /// <summary>The text stored with a page (empty if none): the viewer does no OCR of its own.</summary>
         public OcrText GetOcrText(int pageNum)
         {
-            Page page = GetPage(pageNum);
-            if (page.Ocr == null)
-                using (WinHandle dib = Dib.FromBitmap(page.Image, page.BitCount == 1 ? 1 : 24, page.XDpi, page.YDpi))
-                    page.Ocr = new OcrText(dib);
-            return page.Ocr;
+            return GetPage(pageNum).Ocr ?? OcrText.FromWords(new OcrText.Word[0]);
         }
 
         public void GetPageProperties(int pageNum, out int width, out int height,
@@ -560,7 +556,7 @@ namespace OCL_Trapeze
                 page.XDpi = page.YDpi;
                 page.YDpi = xDpi;
             }
-            page.Ocr = null; // word boxes no longer match; recognised again when asked for
+            page.Ocr = null; // word boxes no longer match
             DocumentChanged = true;
             ShowPage();
         }

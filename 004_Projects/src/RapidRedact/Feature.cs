@@ -3,8 +3,7 @@ using OCL_Licensing;
 namespace RapidRedact
 {
 	/// <summary>
-	/// A licensable feature. Each feature is one bit of the licence key, from bit 32 on
-	/// (bits 0 to 31 hold product, version, expiry and licence kind, see OfflineLicense).
+	/// A licensable feature, enabled or not by the licence.
 	/// </summary>
 	public sealed class Feature
 	{

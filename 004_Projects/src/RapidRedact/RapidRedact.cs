@@ -184,6 +184,10 @@ namespace RapidRedact
 			{
 				return guid;
 			}
+			if (Type.GetType("Mono.Runtime") != null && File.Exists("/etc/machine-id"))
+			{
+				return File.ReadAllText("/etc/machine-id").Trim(); // Mono's registry has no machine GUID: the system's machine ID
+			}
 			throw new Exception("Registry key 'SOFTWARE\\Microsoft\\Cryptography\\MachineGuid' required for license purposes not found.");
 		}
 
@@ -216,7 +220,7 @@ namespace RapidRedact
 			using (var key = baseKey.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadSubTree))
 			{
 				var defaultValue = "GUID not found";
-				String machineGuid = (String)key.GetValue("MachineGuid", defaultValue);
+				String machineGuid = (String)key?.GetValue("MachineGuid", defaultValue);
 				if (!String.IsNullOrEmpty(machineGuid) && machineGuid != defaultValue)
 				{
 					return machineGuid;

@@ -246,7 +246,7 @@ namespace RapidRedact
 		/// Whether pages are watermarked: set by <see cref="AdjustTrialSettings"/> for a trial licence.
 		/// Until a licence has been set it is on, as no licence counts as a trial.
 		/// </summary>
-		public static bool AddWatermark => GetBool(nameof(AddWatermark), true);
+		public static bool AddWatermark { get; private set; } = true;
 
 		public static string WatermarkText
 		{
@@ -260,22 +260,22 @@ namespace RapidRedact
 		/// <summary>The watermark to put on each page, or null for none.</summary>
 		public static Watermark Watermark => AddWatermark ? new Watermark(WatermarkText) : null;
 
-		/// <summary>Trial watermark text sent by the licence server (null or empty for the default).</summary>
-		public static string TrialLicenseWatermarkText { get => GetString(nameof(TrialLicenseWatermarkText), ""); set => SetString(nameof(TrialLicenseWatermarkText), value); }
+		/// <summary>Trial watermark text sent by the licence server (null or empty for the default); kept in memory only.</summary>
+		public static string TrialLicenseWatermarkText { get; set; }
 
 		/// <summary>
 		/// Adjusts the settings to the licence just set: a trial licence watermarks every page, a full one does not.
 		/// </summary>
 		public static void AdjustTrialSettings(bool isTrial)
 		{
-			SetBool(nameof(AddWatermark), isTrial);
+			AddWatermark = isTrial;
 		}
 
 		/// <summary>When product information is next sent to the licence server (UTC).</summary>
 		public static DateTime SendProductInfoWhen { get => GetDateTime(nameof(SendProductInfoWhen), DateTime.MinValue); set => SetDateTime(nameof(SendProductInfoWhen), value); }
 
-		/// <summary>When the licence must next be validated with the licence server; empty if not known.</summary>
-		public static string ValidateNext { get => GetString(nameof(ValidateNext), ""); set => SetString(nameof(ValidateNext), value); }
+		/// <summary>When the licence must next be validated with the licence server, as the server said; kept in memory only.</summary>
+		public static string ValidateNext { get; set; }
 
 		#endregion
 

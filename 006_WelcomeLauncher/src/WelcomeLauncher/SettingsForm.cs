@@ -27,8 +27,7 @@ namespace WelcomeLauncher
                 nameof(Settings.RememberWindowPositions), nameof(Settings.ShowOpenDialogAfterRedaction) },
             new[] { "Default Folders", nameof(Settings.DefaultFoldersEnabled), nameof(Settings.DefaultFoldersInputFolderPath),
                 nameof(Settings.DefaultFoldersRedactedOutputFolderPath), nameof(Settings.DefaultFoldersDeleteInputFiles) },
-            new[] { "Output", nameof(Settings.AutoFinalise), nameof(Settings.OpenRedactedOutput) },
-            new[] { "Reporting", nameof(Settings.SaveReportingData) }
+            new[] { "Output", nameof(Settings.AutoFinalise), nameof(Settings.OpenRedactedOutput) }
         };
 
         private readonly StickyString _selectedGroup = new StickyString("Selected settings group", "General");

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using OCL_ECM;
 using OCL_Logging;
 using OCL_Persist;
 using OCL_Trapeze;
@@ -31,10 +33,14 @@ namespace ScanReviewTool
         private readonly Button _finaliseButton;
         private readonly HashSet<int> _redactedPages = new HashSet<int>();
         private bool _jobEnded;
+        private bool _started;           // the licence checked out and the job began
+        private bool _allPagesSent;
+        private bool _canAutoFinalise;   // not when the document is incomplete or its targets unread
 
         public MainReviewForm(ReviewToolCommandLine cmd)
         {
             _cmd = cmd;
+            _canAutoFinalise = cmd.AutoFinalise;
             _notifier = new MessageBoxNotifier(this);
 
             Text = $"{DocumentName} - {RapidRedact.RapidRedact.ShortProductName} Review";
@@ -88,7 +94,19 @@ namespace ScanReviewTool
         public void AllPagesSent(object sender, AllPagesSentEventArgs e)
         {
             Log.Info($"All pages sent ({_trapezePlugin.PageCount} pages), document complete: {e.DocumentComplete}");
-            BeginInvoke(new Action(RedactDocument));
+            BeginInvoke(new Action(() =>
+            {
+                _allPagesSent = true;
+                if (!e.DocumentComplete)
+                {
+                    _canAutoFinalise = false;
+                    _notifier.ShowWarning("Document Incomplete", $"Not all of the pages of \"{DocumentName}\" were received: the document is incomplete and is not finalised automatically.");
+                }
+                if (_started)
+                {
+                    RedactDocument();
+                }
+            }));
         }
 
         public void ShowMessage(object sender, ShowMessageEventArgs e)
@@ -115,12 +133,18 @@ namespace ScanReviewTool
 
         private void MainReviewForm_Load(object sender, EventArgs e)
         {
-            if (_cmd.ShowLicenceMessages && !LicenseHelper.LicenceChecksOutOk(this, true))
+            if (!LicenseHelper.LicenceChecksOutOk(this, _cmd.ShowLicenceMessages))
             {
                 Close();
                 return;
             }
+            StartJob();
+        }
 
+        /// <summary>Opens the document of a file job and redacts it; a printer job's pages are redacted once all are in.</summary>
+        private void StartJob()
+        {
+            _started = true;
             if (_cmd.Source == Source.File)
             {
                 try
@@ -134,6 +158,10 @@ namespace ScanReviewTool
                     Close();
                     return;
                 }
+                RedactDocument();
+            }
+            else if (_allPagesSent)
+            {
                 RedactDocument();
             }
         }
@@ -150,8 +178,16 @@ namespace ScanReviewTool
 
         private void RedactDocument()
         {
-            List<SearchTarget> searchTargets = GetSearchTargets();
-            Template template = SearchTargetsHelper.GetStickyTemplate();
+            RedactDocument(GetSearchTargets(), SearchTargetsHelper.GetStickyTemplate());
+        }
+
+        private void RedactDocument(List<SearchTarget> searchTargets, Template template)
+        {
+            if (searchTargets == null)
+            {
+                _canAutoFinalise = false; // the targets could not be read: the user decides
+                searchTargets = new List<SearchTarget>();
+            }
             Log.Info($"Auto-redacting {_trapezePlugin.PageCount} pages with {searchTargets.Count} targets and {(template == null ? "no template" : "template " + template.Name)}");
             if (searchTargets.Count == 0 && template == null)
             {
@@ -168,27 +204,40 @@ namespace ScanReviewTool
             worker.RedactAllPages(Generation, searchTargets, template);
         }
 
+        /// <summary>The targets of the targets file where the licence allows it, else the saved ones; null if the file cannot be read.</summary>
         private List<SearchTarget> GetSearchTargets()
         {
-            if (!_cmd.HasTargetsFile)
+            if (!_cmd.HasTargetsFile || !Feature.SearchTargets.Licensed)
             {
                 return SearchTargetsHelper.GetStickySearchTargets();
             }
+            return ReadTargetsFile();
+        }
 
+        private List<SearchTarget> ReadTargetsFile()
+        {
             try
             {
                 using (TextReader reader = new StreamReader(_cmd.TargetsFilePath))
                 {
-                    return Path.GetExtension(_cmd.TargetsFilePath).Equals(".csv", StringComparison.OrdinalIgnoreCase)
-                        ? new SearchTargetCsvHelper(reader, _notifier).SearchTargets
-                        : new SearchTargetXmlHelper(reader).SearchTargets;
+                    if (Path.GetExtension(_cmd.TargetsFilePath).Equals(".csv", StringComparison.OrdinalIgnoreCase))
+                    {
+                        var csv = new SearchTargetCsvHelper(reader, _notifier); // shows its own errors
+                        return csv.BadCsv ? null : csv.SearchTargets;
+                    }
+                    var xml = new SearchTargetXmlHelper(reader);
+                    if (!xml.BadXml)
+                    {
+                        return xml.SearchTargets;
+                    }
                 }
+                _notifier.ShowError("Redaction Targets", $"The redaction targets file \"{_cmd.TargetsFilePath}\" is not valid.");
             }
             catch (IOException ex)
             {
                 _notifier.ShowError("Redaction Targets", ex, $"Failed to read the redaction targets file \"{_cmd.TargetsFilePath}\".");
-                return new List<SearchTarget>();
             }
+            return null;
         }
 
         private void ClearPage(object sender, ClearPageEventArgs e)
@@ -198,7 +247,8 @@ namespace ScanReviewTool
             _trapezePlugin.ClearAnnotations(e.PageNum);
             foreach (RR_Annotation annotation in annotations)
             {
-                if (!targetIds.Contains(annotation.GetProperty(RR_Annotation.Properties.RedactionTargetId) ?? ""))
+                if (annotation.Type != Template.RedactionSource && // the template is searched again too
+                    !targetIds.Contains(annotation.GetProperty(RR_Annotation.Properties.RedactionTargetId) ?? ""))
                 {
                     _trapezePlugin.InsertAnnotation(e.PageNum, annotation);
                 }
@@ -290,7 +340,7 @@ namespace ScanReviewTool
             Log.Info($"Auto-redaction done: {redactions} redactions on {_trapezePlugin.PageCount} pages");
             _statusLabel.Text = $"{redactions} redactions on {_trapezePlugin.PageCount} pages";
             _finaliseButton.Enabled = true;
-            if (_cmd.AutoFinalise)
+            if (_canAutoFinalise)
             {
                 FinaliseDocument();
             }
@@ -300,10 +350,10 @@ namespace ScanReviewTool
 
         #region Finalise
 
-        private void FinaliseDocument()
+        private async void FinaliseDocument()
         {
             var redactedFile = new RedactedFile(new DestinationType(DestinationMedia.File, DocumentFormats.Tiff));
-            if (_cmd.UseDefaultFolders)
+            if (_cmd.UseDefaultFolders && Feature.DefaultFolders.Licensed)
             {
                 redactedFile.ToDefaultFolder(DocumentName);
             }
@@ -321,7 +371,20 @@ namespace ScanReviewTool
             }
             Log.Info($"Finalised job {_cmd.JobId} to \"{redactedFile.Path}\"");
 
-            if (Settings.SaveReportingData)
+            if (EcmHelper.IsEcmPath(_cmd.Origin) && _cmd.AllowedDestinations.HasFlag(DestTypes.Ecm) && Feature.EcmIntegration.Licensed)
+            {
+                try
+                {
+                    await SaveToEcm(redactedFile.Path);
+                }
+                catch (Exception ex)
+                {
+                    _notifier.ShowError("Finalise", ex, $"Failed to save the redacted document to ECM ({_cmd.Origin}).");
+                    return;
+                }
+            }
+
+            if (Settings.SaveReportingData && Feature.Reporting.Licensed)
             {
                 WriteReportingRecord();
             }
@@ -333,6 +396,17 @@ namespace ScanReviewTool
 
             EndJob(JobResult.Success);
             Close();
+        }
+
+        /// <summary>Saves the redacted document to ECM, linked to the record it was made from, and tells the record's project.</summary>
+        private async Task SaveToEcm(string redactedFilePath)
+        {
+            EcmDocument original = await EcmHelper.EcmInstance.GetDocument(EcmHelper.GetObjectId(_cmd.Origin));
+            await EcmHelper.LoadRedactDefinitions();
+            string documentId = await EcmHelper.SaveDocument(original, redactedFilePath, EcmHelper.DocumentConfig.Redacted,
+                                                             EcmHelper.GetDefinitionId(EcmHelper.RedactedDefinitionName));
+            Log.Info($"Saved the redacted document of {_cmd.Origin} to ECM as {documentId}");
+            CompletionMonitor.SendNotification(_cmd.Origin, false);
         }
 
         /// <summary>Adds the finalised document to the reporting data (file, pages, redactions, date).</summary>

@@ -37,6 +37,11 @@ namespace RapidRedact
 		/// </summary>
 		private const int _msgOffset = _posSize * 2;
 		private const int _bufferSize = _msgSize * _numMsg + _posSize * 2;
+		/// <summary>
+		/// Mono keeps a named map within one process: there the map is backed by a file of its name in the temp folder
+		/// </summary>
+		private static readonly bool _backedByFile = Type.GetType("Mono.Runtime") != null;
+		private static string BackingFilePath => Path.Combine(Path.GetTempPath(), _monitorName);
 		private MemoryMappedFile _monitor;
 		private MemoryMappedViewStream _stream;
 
@@ -46,7 +51,9 @@ namespace RapidRedact
 		{
 			try
 			{
-				_monitor = MemoryMappedFile.CreateOrOpen(_monitorName, _bufferSize);
+				_monitor = _backedByFile
+					? MemoryMappedFile.CreateFromFile(BackingFilePath, FileMode.OpenOrCreate, null, _bufferSize)
+					: MemoryMappedFile.CreateOrOpen(_monitorName, _bufferSize);
 				_stream = _monitor.CreateViewStream(0, _bufferSize, MemoryMappedFileAccess.ReadWrite);
 				using (var reader = new BinaryReader(_stream, Encoding.UTF8, true))
 				{
@@ -146,7 +153,9 @@ namespace RapidRedact
 			Log.Verbose(@"SendNotification");
 			try
 			{
-				using (MemoryMappedFile monitor = MemoryMappedFile.OpenExisting(_monitorName))
+				using (MemoryMappedFile monitor = _backedByFile
+					? MemoryMappedFile.CreateFromFile(BackingFilePath, FileMode.Open, null, _bufferSize)
+					: MemoryMappedFile.OpenExisting(_monitorName))
 				using (var stream = monitor.CreateViewStream(0, _bufferSize, MemoryMappedFileAccess.ReadWrite))
 				{
 					if (!stream.CanWrite)

@@ -432,7 +432,7 @@ namespace RapidRedact
                 { "productId", "OR" },
                 { "productVersion", RapidRedact.AssemblyVersion.ToString() },
                 { "userName", WindowsIdentity.GetCurrent().Name},
-                { "userId", WindowsIdentity.GetCurrent().User.ToString()},
+                { "userId", Type.GetType("Mono.Runtime") == null ? WindowsIdentity.GetCurrent().User.ToString() : Environment.UserName},
                 { "userEmail", email },
                 { "clientTime", $"{DateTime.Now.ToString("O", CultureInfo.InvariantCulture)}" }
             };
@@ -687,7 +687,7 @@ namespace RapidRedact
 
         private static string GetMaxTouches()
         {
-            return GetSystemMetrics(95).ToString();
+            return Type.GetType("Mono.Runtime") == null ? GetSystemMetrics(95).ToString() : "0";
         }
 
         /// <summary>
