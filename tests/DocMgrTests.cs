@@ -5,13 +5,13 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using DocMgr;
-using DocMgr.Jobs;
 using OCL_Trapeze;
 using RapidRedact.Processes;
 using Xunit;
@@ -21,6 +21,7 @@ namespace RapidRedact.Tests
     /// <summary>
     /// The Document Manager's form, created and run in the test process as Program.Main runs it, and a Review
     /// Tool and a launcher served in the test process that record what the Document Manager sends them.
+    /// DocMgr's internal and private members are reached by reflection.
     /// </summary>
     public sealed class DocMgrFixture : IDisposable
     {
@@ -42,7 +43,7 @@ namespace RapidRedact.Tests
                                                (s, e) => { }, (s, e) => { }, (s, e) => { });
             }
             catch (Exception) { } // already served by another test class: the handlers are added all the same
-            TestLauncher.Serve((s, e) => Record($"JobComplete {e.JobID} {e.Result}"), (s, e) => { },
+            TestLauncher.Serve((s, e) => Record($"JobComplete {e.JobID} {e.Result}"), (s, e) => Record("PrintAbort"),
                                (s, e) => Record($"ShutDown {e.Force}"),
                                (s, e) => Record($"RedactProject {e.SourceType} {e.SourceData}"));
 
@@ -53,7 +54,7 @@ namespace RapidRedact.Tests
             {
                 try
                 {
-                    form = new MainDocMgrForm(new DocMgrCommandLine(new string[0]));
+                    form = NewForm();
                     form.Load += (s, e) => loaded.Set();
                     Application.Run(form);
                 }
@@ -74,6 +75,13 @@ namespace RapidRedact.Tests
         }
 
         internal T Get<T>(string field) => (T)typeof(MainDocMgrForm).GetField(field, Private).GetValue(Form);
+
+        /// <summary>A form as Program.Main makes it, with an empty command line.</summary>
+        internal static MainDocMgrForm NewForm() =>
+            (MainDocMgrForm)Activator.CreateInstance(typeof(MainDocMgrForm), Private, null, new[]
+            {
+                Activator.CreateInstance(typeof(MainDocMgrForm).Assembly.GetType("DocMgr.DocMgrCommandLine"), new object[] { new string[0] })
+            }, null);
 
         internal void Record(string what)
         {
@@ -99,14 +107,15 @@ namespace RapidRedact.Tests
             (ReviewToolInvocation)Activator.CreateInstance(typeof(ReviewToolInvocation), Private, null,
                 new object[] { Process.GetCurrentProcess(), Get<Notifier>("_notifier") }, null);
 
-        /// <summary>Lets the launchers' broadcasts reach the launcher served in the test process.</summary>
+        /// <summary>
+        /// Lets the launchers' broadcasts reach the launcher served in the test process (afresh: each broadcast
+        /// points the invocation at the Welcome Launcher running, if any).
+        /// </summary>
         internal void AddTestLauncher()
         {
             var launchers = (IDictionary)typeof(LauncherInvocation).GetField("launchersByProcessID", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            int pid = Process.GetCurrentProcess().Id;
-            if (!launchers.Contains(pid))
-                launchers.Add(pid, Activator.CreateInstance(typeof(LauncherInvocation), Private, null,
-                    new object[] { Process.GetCurrentProcess(), Get<Notifier>("_notifier") }, null));
+            launchers[Process.GetCurrentProcess().Id] = Activator.CreateInstance(typeof(LauncherInvocation), Private, null,
+                new object[] { Process.GetCurrentProcess(), Get<Notifier>("_notifier") }, null);
         }
 
         public void Dispose()
@@ -124,7 +133,9 @@ namespace RapidRedact.Tests
     public class DocMgrTests : IClassFixture<DocMgrFixture>
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
         private static readonly string Bin = Path.GetDirectoryName(typeof(MainDocMgrForm).Assembly.Location);
+        private static readonly Type DocMgrJob = typeof(MainDocMgrForm).Assembly.GetType("DocMgr.Jobs.DocMgrJob");
         private readonly DocMgrFixture _docMgr;
 
         public DocMgrTests(DocMgrFixture docMgr)
@@ -132,14 +143,31 @@ namespace RapidRedact.Tests
             _docMgr = docMgr;
         }
 
-        private static DocMgrJob Job(int jobId) =>
-            ((Dictionary<int, DocMgrJob>)typeof(DocMgrJob).GetField("JobsByJobId", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[jobId];
+        private static object Job(int jobId) =>
+            ((IDictionary)DocMgrJob.GetField("JobsByJobId", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[jobId];
 
         private static object Call(object target, string method, params object[] args) =>
-            target.GetType().GetMethod(method, Private, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
+            target.GetType().GetMethod(method, Any, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
 
-        private static void SetTool(DocMgrJob job, ReviewToolInvocation tool) =>
-            typeof(DocMgrJob).GetField("Tool", Private).SetValue(job, tool);
+        private static object Property(object target, string name) => target.GetType().GetProperty(name, Any).GetValue(target);
+
+        private static void SetTool(object job, ReviewToolInvocation tool) =>
+            DocMgrJob.GetField("Tool", Private).SetValue(job, tool);
+
+        /// <summary>What "Start job" does once the spooler has named the print job: the pending job is taken.</summary>
+        private object GetNewJob(string printJobName, int printerJobId) =>
+            typeof(MainDocMgrForm).Assembly.GetType("DocMgr.Jobs.RedactFromPrinterJob").GetMethod("GetNewJob").Invoke(null,
+                new object[] { "notepad.exe", printJobName, 1234, 0x1000, _docMgr.Get<Notifier>("_notifier"), printerJobId, _docMgr.Get<object>("_cmd") });
+
+        /// <summary>DocMgr's listener for the printer driver, on a pipe of its own.</summary>
+        private IDisposable NewListener(string pipeName) =>
+            (IDisposable)Activator.CreateInstance(typeof(MainDocMgrForm).Assembly.GetType("DocMgr.PrinterDriverListener"), new object[]
+            {
+                pipeName, _docMgr.Get<Notifier>("_notifier"), _docMgr.Get<object>("_cmd"), _docMgr.Get<Trapeze>("_trapeze"), _docMgr.Get<TrapezePlugin>("_trapezePlugin")
+            });
+
+        private static IDictionary JobsByPrinterJobId(IDisposable listener) =>
+            (IDictionary)listener.GetType().GetField("_jobsByPrinterJobId", Private).GetValue(listener);
 
         private string MakePage(int pageNum)
         {
@@ -242,8 +270,8 @@ namespace RapidRedact.Tests
         {
             string tiff = MakeTiff("file.tif", 2);
             int jobId = _docMgr.DocMgr.RedactFile(DestTypes.File, tiff, false, null, false, false, null);
-            DocMgrJob job = Job(jobId);
-            Assert.Null(job.ToolInvocation);    // no licence: the Review Tool is refused
+            object job = Job(jobId);
+            Assert.Null(Property(job, "ToolInvocation"));    // no licence: the Review Tool is refused
 
             string args = Call(job, "CommonArgs").ToString();
             Assert.StartsWith($"{jobId} /destinations \"File\"", args);
@@ -273,7 +301,7 @@ namespace RapidRedact.Tests
         {
             string pdf = MakePdf("file.pdf", "Page one secret", "Page two secret");
             int jobId = _docMgr.DocMgr.RedactFile(DestTypes.File, pdf, false, null, false, false, null);
-            DocMgrJob job = Job(jobId);
+            object job = Job(jobId);
             SetTool(job, _docMgr.ReviewTool());    // behind the refused start of the Review Tool
             try
             {
@@ -304,22 +332,20 @@ namespace RapidRedact.Tests
         [Fact]
         public void PrintJob_PagesFromThePrinterDriverReachTheReviewTool()
         {
-            var notifier = _docMgr.Get<Notifier>("_notifier");
-            var cmd = _docMgr.Get<DocMgrCommandLine>("_cmd");
             int jobId = _docMgr.DocMgr.RedactFileFromPrinter(DestTypes.File, Path.Combine(_docMgr.Folder, "Report.txt"), false, null, false);
 
             // What "Start job" does once the spooler has named the print job: the pending job is taken, and started.
-            RedactFromPrinterJob job = RedactFromPrinterJob.GetNewJob("notepad.exe", "Report.txt - Notepad", 1234, 0x1000, notifier, 42, cmd);
-            Assert.Equal(jobId, job.Id);
-            Assert.Throws<InvalidOperationException>(() => job.Start());   // no licence: the Review Tool is refused
+            object job = GetNewJob("Report.txt - Notepad", 42);
+            Assert.Equal(jobId, Property(job, "Id"));
+            Assert.IsType<InvalidOperationException>(Assert.Throws<TargetInvocationException>(() => Call(job, "Start")).InnerException);   // no licence: the Review Tool is refused
             SetTool(job, _docMgr.ReviewTool());
 
             string pipeName = "DocMgrTests" + Guid.NewGuid().ToString("N");
             try
             {
-                using (var listener = new PrinterDriverListener(pipeName, notifier, cmd, _docMgr.Get<Trapeze>("_trapeze"), _docMgr.Get<TrapezePlugin>("_trapezePlugin")))
+                using (IDisposable listener = NewListener(pipeName))
                 {
-                    listener.JobsByPrinterJobId.Add(42, job);
+                    JobsByPrinterJobId(listener).Add(42, job);
                     var driver = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "PrinterDriver.exe")}\" --pipe {pipeName} 42 \"{MakePage(1)}\" \"{MakePage(2)}\"")
                     {
                         UseShellExecute = false,
@@ -339,7 +365,7 @@ namespace RapidRedact.Tests
                 List<string> pages = _docMgr.WaitFor("AddPage", 2).Where(p => p.Contains("DocMgr/Report/")).ToList();
                 Assert.Equal(new[] { "AddPage 1/0", "AddPage 2/0" }, pages.Select(p => p.Substring(0, 11)));
                 Assert.True(File.Exists(pages[1].Substring(12)));
-                Assert.Equal(2, job.PageCount);
+                Assert.Equal(2, Property(job, "PageCount"));
             }
             finally
             {
@@ -348,14 +374,35 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void PrintJob_EndedWithoutItsEndJobIsAbortedAndTheLaunchersAreTold()
+        {
+            _docMgr.AddTestLauncher();
+            string source = Path.Combine(_docMgr.Folder, "Unended.txt");
+            File.WriteAllText(source, "");
+            _docMgr.DocMgr.RedactFileFromPrinter(DestTypes.File, source, false, null, true);
+            object job = GetNewJob("Unended.txt - Notepad", 44);
+
+            string pipeName = "DocMgrTests" + Guid.NewGuid().ToString("N");
+            using (IDisposable listener = NewListener(pipeName))
+            {
+                JobsByPrinterJobId(listener).Add(44, job);
+                using (var driver = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut))
+                    driver.Connect(10000);  // and gone without ending the job
+
+                _docMgr.WaitFor("PrintAbort");
+                Assert.Empty(JobsByPrinterJobId(listener));
+            }
+            Assert.False(File.Exists(source));  // the job was to delete its source
+        }
+
+        [Fact]
         public void CancelPrinterJob_DropsThePendingJob()
         {
-            var notifier = _docMgr.Get<Notifier>("_notifier");
             int jobId = _docMgr.DocMgr.RedactRecordFromPrinter(DestTypes.File, "DOC9 XY", Path.Combine(_docMgr.Folder, "Memo.txt"), false);
             _docMgr.DocMgr.CancelPrinterJob(jobId);
 
-            RedactFromPrinterJob job = RedactFromPrinterJob.GetNewJob("notepad.exe", "Memo.txt - Notepad", 1234, 0x1000, notifier, 43, _docMgr.Get<DocMgrCommandLine>("_cmd"));
-            Assert.NotEqual(jobId, job.Id);
+            object job = GetNewJob("Memo.txt - Notepad", 43);
+            Assert.NotEqual(jobId, Property(job, "Id"));
         }
 
         [Fact]
@@ -367,7 +414,7 @@ namespace RapidRedact.Tests
             _docMgr.DocMgr.JobComplete(jobId, JobResult.Success);
 
             _docMgr.WaitFor($"JobComplete {jobId} Success");
-            Assert.True((bool)typeof(DocMgrJob).GetField("Completed", Private).GetValue(Job(jobId)));
+            Assert.True((bool)DocMgrJob.GetField("Completed", Private).GetValue(Job(jobId)));
         }
 
         [Fact]
@@ -379,7 +426,7 @@ namespace RapidRedact.Tests
 
             _docMgr.DocMgr.RedactProject(ProjectSourceType.FileSystem, project);
 
-            _docMgr.WaitFor($"RedactProject FileSystem {project}");
+            Assert.Equal(new[] { $"RedactProject FileSystem {project}" }, _docMgr.WaitFor("RedactProject"));
             foreach (Process welcomeLauncher in ProcessLauncher.GetProcessesByName("WelcomeLauncher")
                          .Where(p => p.StartTime >= started && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(Bin)))
                 welcomeLauncher.Kill();     // the one DocMgr started
@@ -406,7 +453,7 @@ namespace RapidRedact.Tests
         public void TrayMenu_ListsTheRunningReviewTools()
         {
             int jobId = _docMgr.DocMgr.RedactRecord(DestTypes.File, "DOC7 EF", MakeTiff("menu.tif", 1), false);
-            DocMgrJob job = Job(jobId);
+            object job = Job(jobId);
             SetTool(job, _docMgr.ReviewTool());
             try
             {
@@ -431,7 +478,7 @@ namespace RapidRedact.Tests
         public void TrayExit_ShutsDownTheLaunchersAndCloses()
         {
             _docMgr.AddTestLauncher();
-            var form = new MainDocMgrForm(new DocMgrCommandLine(new string[0]));
+            var form = DocMgrFixture.NewForm();
 
             Call(form, "exitToolStripMenuItem_Click", form, EventArgs.Empty);
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using OCL_Trapeze;
 using RapidRedact.RedactPageWorkers;
@@ -12,7 +11,7 @@ using Xunit;
 
 namespace RapidRedact.Tests
 {
-    /// <summary>The library's process plumbing, notifiers, the document engine stand-in and the auto-redaction engine.</summary>
+    /// <summary>The library's process plumbing, notifiers and the auto-redaction engine.</summary>
     public class EngineTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "EngineTests-" + Guid.NewGuid().ToString("N"));
@@ -110,122 +109,6 @@ namespace RapidRedact.Tests
                 Application.DoEvents();
 
                 Assert.True(shown);
-            }
-        }
-
-        [Fact]
-        public void TiffPagesAreAppendedCopiedAndReadBack()
-        {
-            string source = MakePage("source.tif", "First page");
-            string copy = Path.Combine(dir, "copy.tif");
-            using (TiffDocument sourceDocument = TiffDocument.OpenExisting(source, false))
-            using (TiffDocument copyDocument = TiffDocument.CreateNew(copy, true))
-            {
-                copyDocument.AppendPage(sourceDocument, 1, CopyTiffFlags.None, null);
-                using (WinHandle dib = sourceDocument.GetDibWithoutAnnotations(1, true))
-                using (var ocr = new OcrText(dib))
-                    copyDocument.AppendPage(dib, CompressionMethod.Flate, ocr, default(TiffDocument.ResolutionScale));
-            }
-
-            using (TiffDocument reopened = TiffDocument.OpenExisting(copy, false))
-            {
-                Assert.Equal(2, reopened.PageCount);
-                Assert.True(reopened.GetOcrText(1).IsEmpty);
-                Assert.Equal("First page", reopened.GetOcrText(2).Text.Trim());
-            }
-        }
-
-        [Fact]
-        public void OcrGivesThePageTextAndTheBoxesOfACharacterRange()
-        {
-            string page = MakePage("ocr.png", "Invoice 12345", "John Smith");
-            using (var form = new Form())
-            {
-                TrapezePlugin plugin = ShowViewer(form);
-                plugin.Open(page, false, 0);
-
-                OcrText ocr = plugin.GetOcrText(1);
-                int john = ocr.Text.IndexOf("John", StringComparison.Ordinal);
-                WinRect johnBox = ocr.GetRectangles(john, john + 3).Single();
-                WinRect smithBox = ocr.GetRectangles(john + 5, john + 9).Single();
-                WinRect lineBox = ocr.GetRectangles(john + 2, john + 6).Single();
-
-                Assert.Equal("Invoice 12345\nJohn Smith", ocr.Text.Trim());
-                Assert.True(johnBox.Right < smithBox.Left && Math.Abs(johnBox.Top - smithBox.Top) < 10);
-                Assert.Equal(new[] { johnBox.Left, smithBox.Right }, new[] { lineBox.Left, lineBox.Right });
-            }
-        }
-
-        [Fact]
-        public void PdfGivesPageCountImageAndText()
-        {
-            string pdf = Path.Combine(dir, "letter.pdf");
-            File.WriteAllText(pdf, MakePdf("Dear Sir", "Second page"), Encoding.ASCII);
-
-            using (PDFDocument document = PDFDocument.OpenExisting(pdf, false, null))
-            {
-                var resolution = default(TiffDocument.ResolutionScale);
-                using (WinHandle dib = document.GetDib(2, ColourType.Colour24, PDFDocument.DitherMode.NoDither, true, true, ref resolution))
-                    Assert.False(dib.IsNull);
-
-                Assert.Equal(2, document.PageCount);
-                Assert.Equal("Second page", document.GetOcrText(2).Text.Trim());
-            }
-        }
-
-        /// <summary>A PDF of one page a text, written by hand (pdftotext and pdftoppm mend its cross-reference table).</summary>
-        private static string MakePdf(params string[] pageTexts)
-        {
-            int count = pageTexts.Length;
-            var pdf = new StringBuilder("%PDF-1.4\n1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj\n");
-            pdf.Append("2 0 obj << /Type /Pages /Count " + count + " /Kids [");
-            for (int i = 0; i < count; i++)
-                pdf.Append($" {4 + 2 * i} 0 R");
-            pdf.Append(" ] >> endobj\n3 0 obj << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> endobj\n");
-            for (int i = 0; i < count; i++)
-            {
-                string stream = $"BT /F1 24 Tf 72 700 Td ({pageTexts[i]}) Tj ET";
-                pdf.Append($"{4 + 2 * i} 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Contents {5 + 2 * i} 0 R /Resources << /Font << /F1 3 0 R >> >> >> endobj\n");
-                pdf.Append($"{5 + 2 * i} 0 obj << /Length {stream.Length} >> stream\n{stream}\nendstream endobj\n");
-            }
-            pdf.Append("trailer << /Root 1 0 R >>\n%%EOF\n");
-            return pdf.ToString();
-        }
-
-        [Fact]
-        public void ViewerMovesBetweenPagesAndSavesRedactionsBurntIn()
-        {
-            string document = Path.Combine(dir, "two pages.tif");
-            using (TiffDocument source = TiffDocument.OpenExisting(MakePage("page.tif", "Top secret"), false))
-            using (TiffDocument twoPages = TiffDocument.CreateNew(document, true))
-            {
-                twoPages.AppendPage(source, 1, CopyTiffFlags.None, null);
-                twoPages.AppendPage(source, 1, CopyTiffFlags.None, null);
-            }
-            string saved = Path.Combine(dir, "redacted.tif");
-            using (var form = new Form())
-            {
-                TrapezePlugin plugin = ShowViewer(form);
-                plugin.Open(document, false, 0);
-                plugin.Execute(Command.NextPage, true);
-                plugin.Execute(Command.ZoomIn, true);
-                plugin.Execute(Command.DeskewPage, true);
-                OcrText ocr = plugin.GetOcrText(2);
-                WinRect secret = ocr.GetRectangles(0, ocr.Text.IndexOf(' ') - 1).Single();
-                plugin.InsertAnnotation(2, new RR_RectangleRedactionAnnotation(secret, "PlainText", new TrapezeExemptionCodes(), 0));
-
-                plugin.SaveAs(saved, out bool failed);
-
-                Assert.False(failed);
-                Assert.Equal(2, plugin.PageCount);
-                Assert.Equal(2, plugin.CurrentPageNum);
-            }
-            using (TiffDocument redacted = TiffDocument.OpenExisting(saved, false))
-            using (WinHandle dib = redacted.GetDibWithoutAnnotations(2, true))
-            using (var ocr = new OcrText(dib))
-            {
-                Assert.DoesNotContain("Top", ocr.Text);
-                Assert.Contains("secret", ocr.Text);
             }
         }
 

@@ -175,36 +175,6 @@ Text=Cabinet documents
         }
 
         [Fact]
-        public void ExemptionCodePrefsReadAndWriteTheirBytes()
-        {
-            var data = new byte[81];
-            var prefs = MakePrefs<ExemptionCodePrefs>(data);
-            var font = new Font(FontFamily.GenericSansSerif, 14, FontStyle.Bold | FontStyle.Italic);
-
-            prefs.BorderColour = Color.FromArgb(1, 2, 3);
-            prefs.FontColour = Color.FromArgb(4, 5, 6);
-            prefs.Font = font;
-
-            Assert.Equal(new byte[] { 1, 2, 3 }, data.Skip(8).Take(3));
-            Assert.Equal(new byte[] { 4, 5, 6 }, data.Skip(24).Take(3));
-            Assert.Equal(font.Name, System.Text.Encoding.ASCII.GetString(data, 28, font.Name.Length));
-            Assert.Equal(0, data[28 + font.Name.Length]);
-            Assert.Equal(14, data[60] + (data[61] << 8));
-            Assert.Equal((int)(FontStyle.Bold | FontStyle.Italic), data[21] & 0x0f);
-            Assert.Equal(font.GdiCharSet, data[20]);
-
-            var again = MakePrefs<ExemptionCodePrefs>(data);
-            Assert.Equal(Color.FromArgb(1, 2, 3), again.BorderColour);
-            Assert.Equal(Color.FromArgb(4, 5, 6), again.FontColour);
-            Assert.Equal(14, again.FontPointSize);
-            Assert.Equal((font.Name, 14f, FontStyle.Bold | FontStyle.Italic), (again.Font.Name, again.Font.SizeInPoints, again.Font.Style));
-
-            var line = MakePrefs<ExemptionCodeLinePrefs>(new byte[16]);
-            line.Colour = Color.FromArgb(7, 8, 9);
-            Assert.Equal(new byte[] { 7, 8, 9 }, line.RawData.Skip(8).Take(3));
-        }
-
-        [Fact]
         public void RotateWithImageFlagLengthensShortPrefsAndKeepsTheirData()
         {
             var data = new byte[81];

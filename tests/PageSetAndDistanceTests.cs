@@ -43,6 +43,14 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void PageListIsReadWholeOrRefused()
+        {
+            Assert.Equal("2-4, 7", PageSet.Parse(" 2 - 4 ,7").ToString());
+            Assert.False(PageSet.TryParse("abc 3, 4", out _));
+            Assert.False(PageSet.TryParse("3-1", out _));
+        }
+
+        [Fact]
         public void PageNumbersCollapseIntoSortedRanges()
         {
             // 3 before 5; 4 joins 3 and 5; 2 extends the start; 4 again is inside; 9 after; 7 before 9; 8 joins 7 and 9

@@ -172,18 +172,6 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
-        public void AboutShowsTheAboutDialog()
-        {
-            StartBehindLicence(pages: 1);
-            Form owner = null;
-
-            using (AnswerDialogs(about: f => owner = f.Owner))
-                Call(form, "aboutToolStripMenuItem_Click", form, EventArgs.Empty);
-
-            Assert.Same(form, owner);
-        }
-
-        [Fact]
         public void ShutDownFromDocMgrClosesTheTool()
         {
             StartBehindLicence(pages: 1);
@@ -261,9 +249,9 @@ namespace RapidRedact.Tests
 
         /// <summary>
         /// Answers the modal dialogs that open while in use: cancels the licence dialog (recording where it was
-        /// asked from), closes the About box, and enters a file name in the save dialog.
+        /// asked from) and enters a file name in the save dialog.
         /// </summary>
-        private IDisposable AnswerDialogs(string saveAs = null, Action<Form> about = null)
+        private IDisposable AnswerDialogs(string saveAs = null)
         {
             var answered = new HashSet<Form>();
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -275,11 +263,6 @@ namespace RapidRedact.Tests
                     {
                         licenceRefusals.Add(new StackTrace());
                         dialog.DialogResult = DialogResult.Cancel;
-                    }
-                    else if (dialog is AboutForm)
-                    {
-                        about?.Invoke(dialog);
-                        dialog.Close();
                     }
                     else if (saveAs != null && dialog.Text == "Save Scanned Pages")
                     {

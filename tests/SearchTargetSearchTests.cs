@@ -28,6 +28,12 @@ namespace RapidRedact.Tests
             Assert.Equal(new[] { "123 456 782" }, Found(new TaxFileNumSearchTarget(Guid.NewGuid(), null, false), Page));
         }
 
+        [Fact]
+        public void PhoneNumberMayHaveItsAreaCodeInBrackets()
+        {
+            Assert.Equal(new[] { "(555) 867-5309" }, Found(new PhoneNumSearchTarget(Guid.NewGuid(), null, false), "Call (555) 867-5309 now"));
+        }
+
         [Theory]
         [InlineData(false, false, 3)]   // "Secret", "secrets", "SECRET"
         [InlineData(true, false, 1)]    // only "secrets"

@@ -136,6 +136,14 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void CsvQuotedTargetMayHoldDoubledQuotes()
+        {
+            var csv = new SearchTargetCsvHelper(new StringReader("\"He said \"\"hi\"\"\",X1\n"), new RecordingNotifier());
+
+            Assert.Equal("He said \"hi\"", ((PlainTextSearchTarget)Assert.Single(csv.SearchTargets)).PlainTextTarget);
+        }
+
+        [Fact]
         public void CsvReadingGivesUpAfterThreeBadLines()
         {
             var notifier = new RecordingNotifier();

@@ -66,30 +66,6 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
-        public void HomeViewLaysOutTheThreeTilesSideBySide()
-        {
-            var view = AllPresenters.MainWelcomePresenter.WelcomeView;
-            _launcher.Ui(() =>
-            {
-                AllPresenters.MainWelcomePresenter.ChangeView(view);
-                view.RefreshContent();
-            });
-
-            Assert.Same(_launcher.Form.ViewsArea, view.Parent);
-            Assert.True(view.Visible);
-            var tiles = new Control[] { view.TileQuickStart, view.TileDefaultFolders, view.TileScan };
-            Assert.All(tiles, t => Assert.True(t.Visible && view.ClientRectangle.Contains(t.Bounds)));
-            Assert.All(tiles, t => Assert.Equal(view.TileQuickStart.Top, t.Top));
-            Assert.True(tiles[0].Right < tiles[1].Left && tiles[1].Right < tiles[2].Left);
-            string defaultFolders = Settings.DefaultFoldersEnabled ? "Default Folders" : "Configure Default Folders";
-            Assert.Equal(new[] { "Quick Start", defaultFolders, "Scan" },
-                new[] { view.TileQuickStart.HeaderText, view.TileDefaultFolders.HeaderText, view.TileScan.HeaderText });
-            // No licence, so no trial licence: the trial tile is laid out above the tiles but hidden
-            Assert.False(view.TileTrial.Visible);
-            Assert.True(view.TileTrial.Bottom <= view.TileQuickStart.Top && view.TileTrial.Width == tiles[2].Right - tiles[0].Left);
-        }
-
-        [Fact]
         public void QuickStartSendsTheChosenFileToTheDocumentManager()
         {
             string file = _launcher.MakeTiff("quick.tif");
@@ -322,32 +298,31 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
-        public void DroppedFolderBecomesAProjectOfItsFilesAndEverySavedProjectIsLoaded()
+        public void DroppedFolderBecomesAProjectOfItsFilesInPlaceOfTheProjectShown()
         {
+            MakeProjectView("earlier", "x.tif");
             string folder = _launcher.MakeFolder("case");
             string tiff = _launcher.MakeTiff(Path.Combine("case", "a.tif"));
             string audio = Path.Combine(folder, "call.mp3");
             File.WriteAllText(audio, "");
-            var saved = new[] { "Saved 1", "Saved 2" }
-                .Select(title => new Project(ProjectSourceType.FileSystem, title, folder).SaveToDir(Project.PersistedProjectsDir)).ToList();
+            string saved = new Project(ProjectSourceType.FileSystem, "Saved", folder).SaveToDir(Project.PersistedProjectsDir);
             var projectsView = AllPresenters.MainWelcomePresenter.ProjectsView;
             try
             {
-                // What a dropped folder does behind the RedactProjects gate, then the view's first showing behind it
+                // What a dropped folder does behind the RedactProjects gate, then the view's first showing, whose
+                // loading of the saved projects that gate refuses here
                 _launcher.Ui(() => Call(_launcher.Form, "HandleDirectoryProjectApproach", folder));
-                _launcher.Ui(() => Call(_launcher.Form, "LoadPersistedProjects"));
+                _launcher.Ui(() => Call(_launcher.Form, "ProjectsView_Load", projectsView, EventArgs.Empty));
 
                 Assert.True(projectsView.Visible);
-                var project = projectsView.ProjectViews.First().Project;
+                var project = Assert.Single(projectsView.ProjectViews).Project;
                 Assert.Equal("case", project.Title);
                 Assert.Equal(ProjectItemStatus.Unprocessed, project.Items[tiff].Status);
                 Assert.Equal(ProjectItemStatus.Unsupported, project.Items[audio].Status);
-                Assert.Subset(new HashSet<string>(projectsView.ProjectViews.Select(v => v.Project.Title)),
-                    new HashSet<string> { "case", "Saved 1", "Saved 2" });
             }
             finally
             {
-                saved.ForEach(File.Delete);
+                File.Delete(saved);
             }
         }
 

@@ -190,10 +190,10 @@ namespace RapidRedact
 
         private void WelcomeLauncherToFront()
         {
-            Process welcomeLauncher = ProcessLauncher.GetExistingInstance(welcomeLauncherProcessName);
-            if (welcomeLauncher != null)
+            process = ProcessLauncher.GetExistingInstance(welcomeLauncherProcessName);
+            if (process != null)
             {
-                ProcessLauncher.SetForegroundOk(welcomeLauncher);
+                ProcessLauncher.SetForegroundOk(process);
             }
         }
 

@@ -14,7 +14,7 @@ namespace RapidRedact
     public class PhoneNumSearchTarget : CannedSearchTarget
     {
         //RapidRedact uses the USTelephone regex from the RedactionExpression class.
-        private static string pattern = @"\b((\(\d{3}\)?)|(\d{3}))([\s-./]?)(\d{3})([\s-./]?)(\d{4})\b";
+        private static string pattern = @"((\(\d{3}\)?)|(\b\d{3}))([\s-./]?)(\d{3})([\s-./]?)(\d{4})\b";
         public static readonly string CannedSearchTargetName = "US Phone Numbers";
         public static readonly string redactionSource = "US_PhoneNumber";
 

@@ -41,6 +41,13 @@ namespace WelcomeLauncher
 
         public void Add(ProjectView projectView)
         {
+            foreach(var o in this.ProjectViews)
+            {
+                o.Dispose();
+            }
+            this.ProjectViews.Clear();
+            this._projectsPanel.Controls.Clear();
+
             this.ProjectViews.Add(projectView);
             this._projectsPanel.Controls.Add(projectView);
         }
@@ -52,7 +59,6 @@ namespace WelcomeLauncher
                 Name = "projectsFlowLayoutPanel",
                 BackColor = Theme.Current.Layer1BGC,
                 Dock = DockStyle.Fill,
-                AutoScroll = true,
                 AllowDrop = true
             };
             this._projectsPanel.HorizontalScroll.Visible = false;

@@ -1496,34 +1496,29 @@ namespace WelcomeLauncher
                     return;
                 }
 
-                LoadPersistedProjects();
+                if (!Directory.Exists(Project.PersistedProjectsDir))
+                {
+                    Log.Verbose($"Projects directory '{Project.PersistedProjectsDir}' doesn't exist");
+                    return;
+                }
+
+                foreach (var filePath in Directory.GetFiles(Project.PersistedProjectsDir))
+                {
+                    try
+                    {
+                        var projectView = new ProjectView(Project.Load(filePath));
+                        projectView.ProjectItemActivated += ProjectView_ItemActivated;
+                        _mainPresenter.ProjectsView.Add(projectView);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(ex, "Failed to load/display persisted project");
+                    }
+                }
             }
             catch (Exception ex)
             {
                 Log.Error(ex, $"Error during {nameof(ProjectsView_Load)}");
-            }
-        }
-
-        private void LoadPersistedProjects()
-        {
-            if (!Directory.Exists(Project.PersistedProjectsDir))
-            {
-                Log.Verbose($"Projects directory '{Project.PersistedProjectsDir}' doesn't exist");
-                return;
-            }
-
-            foreach (var filePath in Directory.GetFiles(Project.PersistedProjectsDir))
-            {
-                try
-                {
-                    var projectView = new ProjectView(Project.Load(filePath));
-                    projectView.ProjectItemActivated += ProjectView_ItemActivated;
-                    _mainPresenter.ProjectsView.Add(projectView);
-                }
-                catch (Exception ex)
-                {
-                    Log.Error(ex, "Failed to load/display persisted project");
-                }
             }
         }
 

@@ -45,8 +45,6 @@ namespace DocMgr
             new Thread(Listen) { IsBackground = true, Name = "Printer driver listener" }.Start();
         }
 
-        internal Dictionary<int, RedactFromPrinterJob> JobsByPrinterJobId => _jobsByPrinterJobId;
-
         public void Dispose()
         {
             _disposed = true;
@@ -98,27 +96,45 @@ namespace DocMgr
         private void Serve(PrinterDriverConnection driver)
         {
             var header = new byte[8];
-            while (ReadOk(header))
+            try
             {
-                int messageCode = BitConverter.ToInt32(header, 0);
-                int byteCount = BitConverter.ToInt32(header, 4);
-                var rawData = new byte[byteCount];
-                if (!ReadOk(rawData))
+                while (ReadOk(header))
                 {
-                    throw new EndOfStreamException($"The printer driver closed the pipe in the middle of message {messageCode}");
-                }
+                    int messageCode = BitConverter.ToInt32(header, 0);
+                    int byteCount = BitConverter.ToInt32(header, 4);
+                    var rawData = new byte[byteCount];
+                    if (!ReadOk(rawData))
+                    {
+                        throw new EndOfStreamException($"The printer driver closed the pipe in the middle of message {messageCode}");
+                    }
 
-                if (Array.IndexOf(ResponseMessageCodes, messageCode) >= 0)
-                {
-                    MessageWithResponse message = MessageWithResponse.MakeMessage(messageCode, rawData, byteCount);
-                    Log.Verbose($"Printer driver message: {message}");
-                    RunOnFormThread(() => message.SendResponseMessage(driver, _notifier, _trapezePlugin));
-                }
-                else
-                {
-                    driver.Send(ExecuteOk(messageCode, rawData, byteCount) ? 1u : 0u);
+                    if (Array.IndexOf(ResponseMessageCodes, messageCode) >= 0)
+                    {
+                        MessageWithResponse message = MessageWithResponse.MakeMessage(messageCode, rawData, byteCount);
+                        Log.Verbose($"Printer driver message: {message}");
+                        RunOnFormThread(() => message.SendResponseMessage(driver, _notifier, _trapezePlugin));
+                    }
+                    else
+                    {
+                        driver.Send(ExecuteOk(messageCode, rawData, byteCount) ? 1u : 0u);
+                    }
                 }
             }
+            finally
+            {
+                RunOnFormThread(AbortJobsWithoutEndJob);
+            }
+        }
+
+        /// <summary>The driver has gone: each print job it started and did not end is aborted, and the launchers told.</summary>
+        private void AbortJobsWithoutEndJob()
+        {
+            foreach (RedactFromPrinterJob job in _jobsByPrinterJobId.Values)
+            {
+                job.Abort();
+                LauncherInvocation.BroadcastPrintAbort(_notifier);
+            }
+            _jobsByPrinterJobId.Clear();
         }
 
         private bool ExecuteOk(int messageCode, byte[] rawData, int byteCount)

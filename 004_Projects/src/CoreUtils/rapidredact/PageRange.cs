@@ -139,7 +139,8 @@ namespace RapidRedact
 		{
 			int first, last;
 			if (!Int32.TryParse(s1, out first)
-			 || !Int32.TryParse(s2, out last))
+			 || !Int32.TryParse(s2, out last)
+			 || first < 1 || first > last)
 			{
 				result = null;
 				return false;

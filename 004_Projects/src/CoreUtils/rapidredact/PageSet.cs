@@ -313,7 +313,7 @@ namespace RapidRedact
 
 		//--- Fields ---
 
-		private static Regex pageListRegex = new Regex(@"(?:(?:^|,)\s*(\d+(?:\s*-\s*\d+)?))+\s*$");
+		private static Regex pageListRegex = new Regex(@"^(?:(?:^|,)\s*(\d+(?:\s*-\s*\d+)?)\s*)+$");
 
 		private PageSetTypes pageSetType;
 	}

@@ -21,7 +21,7 @@ namespace RapidRedact.SearchTargets
         private const int UnquotedCipherGroup = 4;
         private const int CipherOptionsGroup = 5;
 
-        private static readonly Regex CsvParser = new Regex("\\s*(?:\"([^\"]*)\"|([^,;]*))\\s*(?:,|;)\\s*(?:\"([^\"]*)\"|([^,;]*))\\s*(?:(?:,|;)\\s*(\\d+))?\\s*");
+        private static readonly Regex CsvParser = new Regex("\\s*(?:\"((?:[^\"]|\"\")*)\"|([^,;]*))\\s*(?:,|;)\\s*(?:\"((?:[^\"]|\"\")*)\"|([^,;]*))\\s*(?:(?:,|;)\\s*(\\d+))?\\s*");
 
         private readonly Notifier _notifier;
 
