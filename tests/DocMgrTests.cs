@@ -407,7 +407,8 @@ namespace RapidRedact.Tests
         {
             int jobId = _docMgr.DocMgr.RedactRecord(DestTypes.File, "DOC7 EF", MakeTiff("menu.tif", 1), false);
             DocMgrJob job = Job(jobId);
-            SetTool(job, _docMgr.ReviewTool());
+            ReviewToolInvocation tool = _docMgr.ReviewTool();
+            SetTool(job, tool);
             try
             {
                 var menu = _docMgr.Get<ContextMenuStrip>("contextMenuStrip");
@@ -419,7 +420,7 @@ namespace RapidRedact.Tests
 
                 Assert.Equal("&Open", items.First().Text);
                 Assert.Equal("E&xit", items.Last().Text);
-                Assert.Contains(items, item => item.Tag == job);
+                Assert.Equal(tool.ToString(), items.Single(item => item.Tag == job).Text);
             }
             finally
             {
@@ -432,11 +433,18 @@ namespace RapidRedact.Tests
         {
             _docMgr.AddTestLauncher();
             var form = new MainDocMgrForm(new DocMgrCommandLine(new string[0]));
+            typeof(MainDocMgrForm).GetField("_trapeze", Private).SetValue(form, new RapidRedactTrapeze()); // as Load makes it
+            IntPtr window = form.Handle; // as Application.Run makes it: closing then raises FormClosed
+            var tray = (NotifyIcon)typeof(MainDocMgrForm).GetField("notifyIcon", Private).GetValue(form);
+            bool trayDisposed = false;
+            tray.Disposed += (s, e) => trayDisposed = true;
 
             Call(form, "exitToolStripMenuItem_Click", form, EventArgs.Empty);
 
             _docMgr.WaitFor("ShutDown True");
             Assert.True(form.IsDisposed);
+            Assert.False(tray.Visible);
+            Assert.True(trayDisposed);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using OCL_Trapeze;
@@ -68,6 +69,24 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void EngineErrorInTheReviewToolReachesTheCallerWithItsMessage()
+        {
+            var reviewTool = TestReviewTool.Invocation;
+            AddPageHandler missingPage = (sender, e) => throw new TrapezeException($"Cannot open page file {e.FilePath}");
+            EventInfo pages = typeof(ReviewToolProxy).GetEvent("addPageEvent", BindingFlags.NonPublic | BindingFlags.Static);
+            pages.GetAddMethod(true).Invoke(null, new object[] { missingPage });
+            try
+            {
+                var error = Assert.Throws<TrapezeException>(() => reviewTool.AddPageFile(1, 1, "/tmp/missing.tif"));
+                Assert.Equal("Cannot open page file /tmp/missing.tif", error.Message);
+            }
+            finally
+            {
+                pages.GetRemoveMethod(true).Invoke(null, new object[] { missingPage });
+            }
+        }
+
+        [Fact]
         public void InterProcessNotifierShowsTheMessageInTheReviewTool()
         {
             new InterProcessNotifier(TestReviewTool.Invocation).ShowWarning("Low disk", "Only 1 MB left");
@@ -96,6 +115,31 @@ namespace RapidRedact.Tests
             new MessageBoxNotifier(null).ShowInfo("Saved", "The redacted file is saved");
 
             Assert.True(shown != null && shown.Contains("The redacted file is saved"), shown);
+        }
+
+        [Fact]
+        public void MessageBoxNotifierShowsAHidableErrorUntilTheUserHidesIt()
+        {
+            var shown = new List<string>();
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                HideOptionForm form = Application.OpenForms.OfType<HideOptionForm>().FirstOrDefault(f => f.DialogResult == DialogResult.None);
+                if (form == null)
+                    return;
+                shown.Add(string.Join("|", form.Controls.Cast<Control>().Select(c => c.Text)));
+                form.Controls.OfType<CheckBox>().Single().Checked = true;
+                form.DialogResult = DialogResult.OK;
+            };
+            timer.Start();
+            var notifier = new MessageBoxNotifier(null);
+            string errorId = Guid.NewGuid().ToString();
+
+            notifier.ShowHidableError("Closing Review Window", new Exception("Pipe broken"), "Failed to send Shut Down", errorId);
+            notifier.ShowHidableError("Closing Review Window", new Exception("Pipe broken"), "Failed to send Shut Down", errorId);
+            timer.Dispose();
+
+            Assert.Contains("Failed to send Shut Down", Assert.Single(shown));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -113,6 +114,26 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void UsageForm_WhiteTextIsReadableInTheLightTheme()
+        {
+            FieldInfo current = typeof(OCL_UI.Theme).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static);
+            object theme = current.GetValue(null);
+            OCL_UI.Theme.Initialize(OCL_UI.DefaultTheme.Light, Color.Teal, Color.Teal);
+            try
+            {
+                using (var form = new UsageForm())
+                {
+                    form.Show();
+                    Assert.All(form.Controls.OfType<Label>(), label => Assert.True(label.ForeColor.GetBrightness() - form.BackColor.GetBrightness() > 0.5f, label.Name));
+                }
+            }
+            finally
+            {
+                current.SetValue(null, theme);
+            }
+        }
+
+        [Fact]
         public void UnparsableCommandLine_UsageFormShowsTheError()
         {
             List<string> dialogs = CloseDialogs(() => StartBehindLicenceCheck(new RecordingNotifier(), "/bogus"));
@@ -161,6 +182,7 @@ namespace RapidRedact.Tests
 
             string error = Assert.Single(notifier.Messages);
             Assert.Contains("cannot open the document \"TRIM:REC/1234\"", error);
+            Assert.Contains("TRIM is not configured", error);
         }
 
         [Fact]

@@ -49,6 +49,7 @@ namespace RapidRedact.Tests
             Pump();
 
             Assert.Contains("Scanning Not Licensed", form.Text);
+            Assert.Empty(form.Sidebar.Controls); // menu, help and about need what the refused start did not make
             Assert.False(((ScanView)Get(form, "_scanView")).FinishedScanningButton.Enabled);
             Call(form, "CloseButton_Click", form, EventArgs.Empty);
             Pump();

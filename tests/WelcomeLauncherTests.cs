@@ -285,6 +285,32 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void AboutLinkOpensTheWebSiteInTheBrowser()
+        {
+            string opened = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            string browser = Path.ChangeExtension(opened, ".sh");
+            File.WriteAllText(browser, $"#!/bin/sh\necho \"$1\" > \"{opened}\"\n");
+            Process.Start("chmod", $"+x \"{browser}\"").WaitForExit();
+            string before = Environment.GetEnvironmentVariable("BROWSER");
+            Environment.SetEnvironmentVariable("BROWSER", browser);
+            try
+            {
+                var about = AllPresenters.MainWelcomePresenter.AboutView.Controls.OfType<RapidRedactSharedUI.About>().Single();
+                LinkLabel link = about.Controls.OfType<LinkLabel>().Single(l => l.Text == RapidRedact.ContactUrl);
+                _launcher.Ui(() => Call(link, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(link.Links[0])));
+
+                for (int i = 0; i < 100 && !File.Exists(opened); i++) Thread.Sleep(100);
+                Assert.Equal("http://" + RapidRedact.ContactUrl, File.ReadAllText(opened).Trim());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("BROWSER", before);
+                File.Delete(browser);
+                File.Delete(opened);
+            }
+        }
+
+        [Fact]
         public void DiagnosticModeStartsTheHelperAndLogsAtTheMostDetailedLevel()
         {
             string logs = Log.CurrentLogsDirectory;

@@ -1,7 +1,9 @@
 // Stand-in for OCL_Trapeze.Trapeze: the engine object the suite creates once per process (RapidRedactTrapeze
-// derives from it) and hands its viewer controls to. There are no document systems (TRIM, SharePoint) here.
+// derives from it) and hands its viewer controls to. Document systems (TRIM, SharePoint) are told from a record's
+// origin, but none is configured or available here.
 using System;
 using System.IO;
+using System.Linq;
 using OCL_Logging;
 
 namespace OCL_Trapeze
@@ -58,7 +60,9 @@ namespace OCL_Trapeze
 
         public ColourType GetDIBColourType(WinHandle hDib) => Dib.FromHandle(hDib).ColourType;
 
-        public DocumentSystems GetDocumentSystem(string docOrigin) => DocumentSystems.None;
+        /// <summary>The document system that a record's origin names as the suite's others do ("ECM:", "CM:"): "TRIM:..." or "SharePoint:...".</summary>
+        public DocumentSystems GetDocumentSystem(string docOrigin) => Enum.GetValues(typeof(DocumentSystems)).Cast<DocumentSystems>()
+            .FirstOrDefault(system => system != DocumentSystems.None && (docOrigin ?? "").StartsWith(system + ":", StringComparison.OrdinalIgnoreCase));
 
         /// <summary>The extension of a document's native format (for a file, its own extension).</summary>
         public string GetFileExtensionFromDocOrigin(string docOrigin) => Path.GetExtension(docOrigin ?? "");

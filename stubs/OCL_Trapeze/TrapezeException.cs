@@ -1,9 +1,11 @@
 // Stand-in for OCL_Trapeze.TrapezeException (the engine's error, with a numeric error code) and
 // TrapezeRRError (the engine's own error codes; Windows error codes such as 32, "file in use", are also used).
 using System;
+using System.Runtime.Serialization;
 
 namespace OCL_Trapeze
 {
+    [Serializable]
     public class TrapezeException : Exception
     {
         public TrapezeException(string message) : this(message, 0)
@@ -14,6 +16,10 @@ namespace OCL_Trapeze
             : base(message, innerException)
         {
             ErrorCode = errorCode;
+        }
+
+        protected TrapezeException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
         }
 
         public int ErrorCode { get; }

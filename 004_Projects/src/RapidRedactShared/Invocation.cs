@@ -82,7 +82,8 @@ namespace RapidRedact
                 // FRI-3599 Potential: the MainWindowTitle might change from wait-forever to document mode,
                 // possibly resulting in InvalidOperationException.
                 //     https://msdn.microsoft.com/en-us/library/system.diagnostics.process.mainwindowtitle(v=vs.110).aspx
-                return process.MainWindowTitle;
+                // Mono knows no window titles of processes: its MainWindowTitle is the text "null".
+                return Type.GetType("Mono.Runtime") != null ? ToString() : process.MainWindowTitle;
             }
             catch (Exception ex)
             {

@@ -411,6 +411,10 @@ namespace DocMgr
 
         private void MainDocMgrForm_FormClosed(object sender, FormClosedEventArgs e)
         {
+            // Mono's NotifyIcon does not join the form's components, so the form does not dispose it; its finaliser
+            // would then hide it after the program's windows are gone.
+            notifyIcon.Visible = false;
+            notifyIcon.Dispose();
             if (_printerDriverListener != null)
             {
                 _printerDriverListener.Dispose();

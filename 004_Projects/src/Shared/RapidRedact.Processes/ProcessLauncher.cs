@@ -271,7 +271,15 @@ namespace RapidRedact.Processes
             control.Cursor = Cursors.WaitCursor;
             try
             {
-                Process.Start(url);
+                // Mono cannot shell-execute a URL: xdg-open opens it.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    Process.Start(new ProcessStartInfo("xdg-open", $"\"{url}\"") { UseShellExecute = false });
+                }
+                else
+                {
+                    Process.Start(url);
+                }
             }
             finally
             {

@@ -350,20 +350,24 @@ namespace ScanningTool
             ViewsArea.Show(_scanView);
 
 
-            // Add the menu/context button to top
-            var buttonParams = new OdlSidebarButtonParams("menuButton", MenuButton_Click, buttonImageList.Images[0], buttonImageList.Images[1]);
-            menuButton = Sidebar.AddButtonToTop(buttonParams);
-            toolTip.SetToolTip(menuButton, "Menu");
+            // Menu, help and about need what the constructor makes once past the licence checks
+            if (_trapezePlugin != null)
+            {
+                // Add the menu/context button to top
+                var buttonParams = new OdlSidebarButtonParams("menuButton", MenuButton_Click, buttonImageList.Images[0], buttonImageList.Images[1]);
+                menuButton = Sidebar.AddButtonToTop(buttonParams);
+                toolTip.SetToolTip(menuButton, "Menu");
 
 
-            // Add the help and about buttons to bottom
-            buttonParams = new OdlSidebarButtonParams("helpButton", helpToolStripMenuItem_Click, SharedResources.help_16, SharedResources.help_16_hot);
-            var helpButton = Sidebar.AddButtonToBottom(buttonParams);
-            toolTip.SetToolTip(helpButton, "Help");
+                // Add the help and about buttons to bottom
+                buttonParams = new OdlSidebarButtonParams("helpButton", helpToolStripMenuItem_Click, SharedResources.help_16, SharedResources.help_16_hot);
+                var helpButton = Sidebar.AddButtonToBottom(buttonParams);
+                toolTip.SetToolTip(helpButton, "Help");
 
-            buttonParams = new OdlSidebarButtonParams("aboutButton", aboutToolStripMenuItem_Click, SharedResources.about_16, SharedResources.about_16_hot);
-            var aboutButton = Sidebar.AddButtonToBottom(buttonParams);
-            toolTip.SetToolTip(aboutButton, "About");
+                buttonParams = new OdlSidebarButtonParams("aboutButton", aboutToolStripMenuItem_Click, SharedResources.about_16, SharedResources.about_16_hot);
+                var aboutButton = Sidebar.AddButtonToBottom(buttonParams);
+                toolTip.SetToolTip(aboutButton, "About");
+            }
 
 
             // Wire up controls
