@@ -360,6 +360,7 @@ namespace RapidRedact.Tests
                         "Start job: 0",     // the spooler (winspool) is not here to name the job
                         "End page page1.png: 1", "End page page2.png: 1", "End job: 1"
                     }, output.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries));
+                    Assert.Empty(JobsByPrinterJobId(listener)); // ended: not aborted when the driver goes
                 }
 
                 List<string> pages = _docMgr.WaitFor("AddPage", 2).Where(p => p.Contains("DocMgr/Report/")).ToList();

@@ -353,11 +353,13 @@ class FakeDocMgr
         {
             var form = new MainReviewForm(new ReviewToolCommandLine(
                 new[] { jobId, "/destinations", "File", "/printer", "/basefilename", "printed" }.Concat(options).ToArray()));
-            typeof(MainReviewForm).GetField("_notifier", Any).SetValue(form, new RecordingNotifier());
+            typeof(MainReviewForm).GetField("_notifier", Any).SetValue(form, new WelcomeLauncherTests.RecordingNotifier());
             return form;
         }
 
-        private static List<string> Messages(MainReviewForm form) => ((RecordingNotifier)typeof(MainReviewForm).GetField("_notifier", Any).GetValue(form)).Messages;
+        /// <summary>The titles of the messages the form showed.</summary>
+        private static List<string> Messages(MainReviewForm form) =>
+            ((WelcomeLauncherTests.RecordingNotifier)typeof(MainReviewForm).GetField("_notifier", Any).GetValue(form)).Messages.Select(m => m.Title).ToList();
 
         private static Button FinaliseButton(Form form) =>
             form.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Finalise");
@@ -430,17 +432,6 @@ class FakeDocMgr
         {
             using (var copy = new Bitmap(image))
                 return Enumerable.Range(0, 20).All(dx => copy.GetPixel(x + dx, y).GetBrightness() < 0.1);
-        }
-
-        /// <summary>Records the titles of the messages the form shows.</summary>
-        private sealed class RecordingNotifier : global::RapidRedact.Notifier
-        {
-            public readonly List<string> Messages = new List<string>();
-
-            protected override void ShowMessage(string title, string text, OCL_Logging.LogLevels level, string errorId)
-            {
-                Messages.Add(title);
-            }
         }
 
         #endregion

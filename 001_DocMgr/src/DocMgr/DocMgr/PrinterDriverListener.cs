@@ -75,6 +75,7 @@ namespace DocMgr
                     }
                     Log.Error(ex, "Failed to serve the printer driver");
                 }
+                RunOnFormThread(AbortJobsWithoutEndJob);
 
                 try
                 {
@@ -96,33 +97,26 @@ namespace DocMgr
         private void Serve(PrinterDriverConnection driver)
         {
             var header = new byte[8];
-            try
+            while (ReadOk(header))
             {
-                while (ReadOk(header))
+                int messageCode = BitConverter.ToInt32(header, 0);
+                int byteCount = BitConverter.ToInt32(header, 4);
+                var rawData = new byte[byteCount];
+                if (!ReadOk(rawData))
                 {
-                    int messageCode = BitConverter.ToInt32(header, 0);
-                    int byteCount = BitConverter.ToInt32(header, 4);
-                    var rawData = new byte[byteCount];
-                    if (!ReadOk(rawData))
-                    {
-                        throw new EndOfStreamException($"The printer driver closed the pipe in the middle of message {messageCode}");
-                    }
-
-                    if (Array.IndexOf(ResponseMessageCodes, messageCode) >= 0)
-                    {
-                        MessageWithResponse message = MessageWithResponse.MakeMessage(messageCode, rawData, byteCount);
-                        Log.Verbose($"Printer driver message: {message}");
-                        RunOnFormThread(() => message.SendResponseMessage(driver, _notifier, _trapezePlugin));
-                    }
-                    else
-                    {
-                        driver.Send(ExecuteOk(messageCode, rawData, byteCount) ? 1u : 0u);
-                    }
+                    throw new EndOfStreamException($"The printer driver closed the pipe in the middle of message {messageCode}");
                 }
-            }
-            finally
-            {
-                RunOnFormThread(AbortJobsWithoutEndJob);
+
+                if (Array.IndexOf(ResponseMessageCodes, messageCode) >= 0)
+                {
+                    MessageWithResponse message = MessageWithResponse.MakeMessage(messageCode, rawData, byteCount);
+                    Log.Verbose($"Printer driver message: {message}");
+                    RunOnFormThread(() => message.SendResponseMessage(driver, _notifier, _trapezePlugin));
+                }
+                else
+                {
+                    driver.Send(ExecuteOk(messageCode, rawData, byteCount) ? 1u : 0u);
+                }
             }
         }
 
@@ -145,6 +139,10 @@ namespace DocMgr
                 Log.Verbose($"Printer driver message: {message}");
                 bool ok = false;
                 RunOnFormThread(() => ok = message.Execute(_jobsByPrinterJobId, _notifier, _trapeze, _trapezePlugin));
+                if (ok && message is EndJobMessage)
+                {
+                    RunOnFormThread(_jobsByPrinterJobId.Clear); // the driver's job is ended: none is left to abort
+                }
                 return ok;
             }
             catch (Exception ex)
