@@ -407,14 +407,17 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
-        public void JobComplete_MarksTheJobDoneAndTellsTheLaunchers()
+        public void JobComplete_MarksTheJobDoneAndTellsTheLaunchersOfEachJob()
         {
             _docMgr.AddTestLauncher();
             int jobId = _docMgr.DocMgr.RedactRecord(DestTypes.File, "DOC5 CD", MakeTiff("done.tif", 1), false);
+            int nextJobId = _docMgr.DocMgr.RedactRecord(DestTypes.File, "DOC6 CD", MakeTiff("next.tif", 1), false);
 
             _docMgr.DocMgr.JobComplete(jobId, JobResult.Success);
+            _docMgr.DocMgr.JobComplete(nextJobId, JobResult.Success);
 
             _docMgr.WaitFor($"JobComplete {jobId} Success");
+            _docMgr.WaitFor($"JobComplete {nextJobId} Success");
             Assert.True((bool)DocMgrJob.GetField("Completed", Private).GetValue(Job(jobId)));
         }
 

@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json;
@@ -14,6 +15,7 @@ using OCL_ECM;
 using OCL_Logging;
 using RapidRedact.Licence_dialogs;
 using RapidRedact.SearchTargets;
+using ScanReviewTool;
 using WelcomeLauncher;
 using WelcomeLauncher.Presenters;
 using Xunit;
@@ -207,6 +209,42 @@ namespace RapidRedact.Tests
             var project = AllPresenters.MainWelcomePresenter.ProjectsView.ProjectViews.Single().Project;
             Assert.Equal("Inbox", project.Title);
             Assert.Equal(new[] { "A1" }, project.Items.Keys);
+        }
+
+        [Fact]
+        public void AnItemRedactedFromAnEcmProjectIsSavedToEcmLinkedToItsOriginalAndShownRedacted()
+        {
+            EcmObject("fIN", "folder", "Inbox");
+            string name = "Letter " + Guid.NewGuid().ToString("N");
+            EcmDocument("A1", "fIN", name);
+            Run("HandleEcmDropProjectsEnabled", new List<string> { "fIN" }); // the project, behind the RedactProjects check
+            var view = AllPresenters.MainWelcomePresenter.ProjectsView.ProjectViews.Single();
+            var list = (ListView)view.GetType().GetField("_listView", Any).GetValue(view);
+
+            // The item activated: its record job reaches DocumentManagerInvocation's licence check
+            _launcher.Ui(() =>
+            {
+                list.Items[0].Selected = true;
+                CallOn(view, "List_ItemActivate", list, EventArgs.Empty);
+            });
+            for (int i = 0; i < 100 && !NewLog().Contains("redact record ECM:A1"); i++) Thread.Sleep(100);
+            Assert.Contains("Starting job of type (File) to redact record ECM:A1", NewLog());
+            TempFile("ECM", name + ".tif");
+
+            // The Review Tool as the Document Manager starts it for that job, finalised: its ECM save, behind the EcmIntegration check
+            string redacted = Path.Combine(_folder, "R - Letter.tif");
+            MakeTiff(redacted);
+            using (var form = new MainReviewForm(new ReviewToolCommandLine(new[] { "28", "/destinations", "File", "/origin", "ECM:A1", "/file", redacted })))
+            {
+                ((Task)CallOn(form, "SaveToEcm", redacted)).Wait(30000);
+            }
+
+            string linked = (string)JObject.Parse(File.ReadAllText(Path.Combine(_ecm, "objects", "A1", "object.json")))["Links"].Single()["TargetId"];
+            JObject copy = JObject.Parse(File.ReadAllText(Path.Combine(_ecm, "objects", linked, "object.json")));
+            Assert.Equal("fIN", (string)copy["ParentId"]);
+            Assert.Equal(File.ReadAllBytes(redacted), File.ReadAllBytes(Directory.GetFiles(Path.Combine(_ecm, "objects", linked), "v1.*").Single()));
+            _launcher.Ui(() => CallOn(view, "Timer_Tick", null, EventArgs.Empty)); // the project's refresh
+            _launcher.Ui(() => Assert.Equal(ProjectItemStatus.Processed.GetDisplayText(), list.Items.Cast<ListViewItem>().Single().SubItems[2].Text));
         }
 
         [Fact]

@@ -69,16 +69,17 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
-        public void EngineErrorInTheReviewToolReachesTheCallerWithItsMessage()
+        public void EngineErrorInTheReviewToolReachesTheCallerWithItsMessageAndCode()
         {
             var reviewTool = TestReviewTool.Invocation;
-            AddPageHandler missingPage = (sender, e) => throw new TrapezeException($"Cannot open page file {e.FilePath}");
+            AddPageHandler missingPage = (sender, e) => throw new TrapezeException($"Cannot open page file {e.FilePath}", 32);
             EventInfo pages = typeof(ReviewToolProxy).GetEvent("addPageEvent", BindingFlags.NonPublic | BindingFlags.Static);
             pages.GetAddMethod(true).Invoke(null, new object[] { missingPage });
             try
             {
                 var error = Assert.Throws<TrapezeException>(() => reviewTool.AddPageFile(1, 1, "/tmp/missing.tif"));
                 Assert.Equal("Cannot open page file /tmp/missing.tif", error.Message);
+                Assert.Equal(32, error.ErrorCode); // "file in use", as the Welcome Launcher reads it
             }
             finally
             {

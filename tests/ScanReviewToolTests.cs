@@ -9,10 +9,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.CSharp;
-using Newtonsoft.Json.Linq;
 using OCL_Persist;
 using OCL_Trapeze;
 using RapidRedact.Licence_dialogs;
@@ -72,8 +70,8 @@ class FakeDocMgr
 
     /// <summary>
     /// The Review Tool. It checks the licence before it opens a document, and here that check refuses; the tests of
-    /// its jobs begin just behind it (StartJob), and behind the feature checks that refuse here (the targets file,
-    /// ECM), by calling the form's private members.
+    /// its jobs begin just behind it (StartJob), and behind the feature checks that refuse here (the targets file;
+    /// its ECM save is tried with the Welcome Launcher's ECM projects), by calling the form's private members.
     /// </summary>
     [Collection("Review Tool processes")]
     public class ScanReviewToolTests : IClassFixture<FakeDocMgr>, IDisposable
@@ -133,6 +131,16 @@ class FakeDocMgr
         }
 
         [Fact]
+        public void TheWindowFitsTheScreen()
+        {
+            var form = PrinterJob("29");
+            Rectangle screen = Screen.FromPoint(Cursor.Position).WorkingArea; // where CenterScreen shows it
+
+            Assert.True(form.Width <= screen.Width && form.Height <= screen.Height, $"{form.Size} is larger than {screen.Size}");
+            form.Dispose();
+        }
+
+        [Fact]
         public void FileJobOpensTheDocumentAndAutoFinalisesItThenDeletesTheSource()
         {
             string tiff = MakePageFile(_folder, "doc.tif", "Smith");
@@ -172,10 +180,13 @@ class FakeDocMgr
         [Fact]
         public void UnreadableTargetsAreShownAndTheDocumentIsNotAutoFinalised()
         {
-            var missing = PrinterJob("24", "/autofinalise", "/targetsfile", Path.Combine(_folder, "missing.xml"));
-            Assert.Null(Call(missing, "ReadTargetsFile"));
-            Assert.Equal("Redaction Targets", Messages(missing).Single());
-            missing.Dispose();
+            foreach (string unreadable in new[] { Path.Combine(_folder, "missing.xml"), _folder }) // a missing file; a folder
+            {
+                var missing = PrinterJob("24", "/autofinalise", "/targetsfile", unreadable);
+                Assert.Null(Call(missing, "ReadTargetsFile"));
+                Assert.Equal("Redaction Targets", Messages(missing).Single());
+                missing.Dispose();
+            }
 
             var form = PrinterJob("25", "/autofinalise", "/targetsfile", MakeTargetsFile(_folder, "<RedactionTargets><PlainTextTarget"));
             form.AddPage(null, new AddPageEventArgs(1, 1, MakePageFile(_folder, "page1.tif", "Smith")));
@@ -219,34 +230,6 @@ class FakeDocMgr
             }
 
             Assert.Single(viewer.GetAnnotations(1));
-            form.Dispose();
-        }
-
-        [Fact]
-        public void AFinalisedEcmRecordIsSavedToEcmLinkedToItsOriginalAndItsProjectIsTold()
-        {
-            string ecm = Directory.CreateDirectory(Path.Combine(_folder, "ecm", "objects", "A1")).Parent.Parent.FullName;
-            File.WriteAllText(Path.Combine(ecm, "objects", "A1", "object.json"),
-                "{ Type: 'document', Name: 'Letter', ParentId: 'fIN', Extension: 'tif', Versions: [{ Number: 1, Released: true, FileName: 'v1.tif' }] }");
-            Directory.CreateDirectory(Path.Combine(ecm, "objects", "fIN"));
-            File.WriteAllText(Path.Combine(ecm, "objects", "fIN", "object.json"), "{ Type: 'folder', Name: 'Inbox' }");
-            _registry.Set(RegistryRestorer.SettingsKey, nameof(Settings.EcmServerUrl), new Uri(ecm).AbsoluteUri);
-            _registry.Set(RegistryRestorer.SettingsKey, nameof(Settings.EcmAuthMethod), "IntegratedWindows");
-            EcmHelper.EcmInstance = null;
-            string redacted = MakePageFile(_folder, "R - Letter.tif", "Smith");
-            var form = new MainReviewForm(new ReviewToolCommandLine(new[] { "28", "/destinations", "Standard", "/origin", "ECM:A1", "/file", redacted }));
-
-            using (var project = new CompletionMonitor()) // as an open ECM project listens
-            {
-                ((Task)Call(form, "SaveToEcm", redacted)).Wait(30000); // behind the EcmIntegration check
-                Assert.Equal("ECM:A1", project.GetNotification());
-            }
-
-            string linked = (string)JObject.Parse(File.ReadAllText(Path.Combine(ecm, "objects", "A1", "object.json")))["Links"].Single()["TargetId"];
-            JObject copy = JObject.Parse(File.ReadAllText(Path.Combine(ecm, "objects", linked, "object.json")));
-            Assert.Equal("fIN", (string)copy["ParentId"]);
-            Assert.Equal(File.ReadAllBytes(redacted), File.ReadAllBytes(Directory.GetFiles(Path.Combine(ecm, "objects", linked), "v1.*").Single()));
-            EcmHelper.EcmInstance = null;
             form.Dispose();
         }
 

@@ -261,7 +261,7 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
-        public void AboutLinkOpensTheWebSiteInTheBrowser()
+        public void AboutAndLicenceLinksOpenTheWebSiteInTheBrowser()
         {
             string opened = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
             string browser = Path.ChangeExtension(opened, ".sh");
@@ -275,6 +275,12 @@ namespace RapidRedact.Tests
                 LinkLabel link = about.Controls.OfType<LinkLabel>().Single(l => l.Text == RapidRedact.ContactUrl);
                 _launcher.Ui(() => Call(link, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(link.Links[0])));
 
+                for (int i = 0; i < 100 && !File.Exists(opened); i++) Thread.Sleep(100);
+                Assert.Equal("http://" + RapidRedact.ContactUrl, File.ReadAllText(opened).Trim());
+                File.Delete(opened);
+
+                // The licence warning's purchase link: the address without a scheme
+                _launcher.Ui(() => Call(new FormLicenseWarning("Licence", "Expired", _launcher.Notifier), "purchaseContactLinkLabel_LinkClicked", null, null));
                 for (int i = 0; i < 100 && !File.Exists(opened); i++) Thread.Sleep(100);
                 Assert.Equal("http://" + RapidRedact.ContactUrl, File.ReadAllText(opened).Trim());
             }

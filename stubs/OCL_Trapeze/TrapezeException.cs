@@ -20,6 +20,13 @@ namespace OCL_Trapeze
 
         protected TrapezeException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            ErrorCode = info.GetInt32(nameof(ErrorCode));
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(ErrorCode), ErrorCode);
         }
 
         public int ErrorCode { get; }

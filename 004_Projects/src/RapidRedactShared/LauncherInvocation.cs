@@ -190,7 +190,7 @@ namespace RapidRedact
 
         private void WelcomeLauncherToFront()
         {
-            process = ProcessLauncher.GetExistingInstance(welcomeLauncherProcessName);
+            Process process = ProcessLauncher.GetExistingInstance(welcomeLauncherProcessName);
             if (process != null)
             {
                 ProcessLauncher.SetForegroundOk(process);

@@ -45,6 +45,8 @@ namespace ScanReviewTool
 
             Text = $"{DocumentName} - {RapidRedact.RapidRedact.ShortProductName} Review";
             ClientSize = new Size(850, 1000);
+            Rectangle workingArea = Screen.FromPoint(Cursor.Position).WorkingArea; // where CenterScreen puts it
+            Size = new Size(Math.Min(Width, workingArea.Width), Math.Min(Height, workingArea.Height));
             StartPosition = FormStartPosition.CenterScreen;
 
             var buttonPanel = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft };
@@ -233,7 +235,7 @@ namespace ScanReviewTool
                 }
                 _notifier.ShowError("Redaction Targets", $"The redaction targets file \"{_cmd.TargetsFilePath}\" is not valid.");
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) // a folder, or not allowed
             {
                 _notifier.ShowError("Redaction Targets", ex, $"Failed to read the redaction targets file \"{_cmd.TargetsFilePath}\".");
             }
@@ -371,7 +373,7 @@ namespace ScanReviewTool
             }
             Log.Info($"Finalised job {_cmd.JobId} to \"{redactedFile.Path}\"");
 
-            if (EcmHelper.IsEcmPath(_cmd.Origin) && _cmd.AllowedDestinations.HasFlag(DestTypes.Ecm) && Feature.EcmIntegration.Licensed)
+            if (EcmHelper.IsEcmPath(_cmd.Origin) && Feature.EcmIntegration.Licensed)
             {
                 try
                 {

@@ -271,10 +271,11 @@ namespace RapidRedact.Processes
             control.Cursor = Cursors.WaitCursor;
             try
             {
-                // Mono cannot shell-execute a URL: xdg-open opens it.
+                // Mono cannot shell-execute a URL: xdg-open opens it, given a scheme (it takes "www.…" for a file).
                 if (Type.GetType("Mono.Runtime") != null)
                 {
-                    Process.Start(new ProcessStartInfo("xdg-open", $"\"{url}\"") { UseShellExecute = false });
+                    string address = Uri.TryCreate(url, UriKind.Absolute, out _) ? url : "http://" + url;
+                    Process.Start(new ProcessStartInfo("xdg-open", $"\"{address}\"") { UseShellExecute = false });
                 }
                 else
                 {
