@@ -211,17 +211,5 @@ namespace RapidRedact.Tests
             Assert.True(phone.Left > 200 && phone.Right > name.Right && phone.Bottom < name.Top);
             Assert.Equal(new[] { 0, 0, (int)Math.Round(dpi), (int)Math.Round(dpi / 2) }, new[] { logo.Left, logo.Top, logo.Right, logo.Bottom });
         }
-
-        [Fact]
-        public void CompletionMonitorPassesEachStatusOnce()
-        {
-            using (var monitor = new CompletionMonitor())
-            {
-                Assert.True(CompletionMonitor.SendNotification("item 7 redacted", true));
-
-                Assert.Equal("item 7 redacted", monitor.GetNotification());
-                Assert.Equal("", monitor.GetNotification());
-            }
-        }
     }
 }

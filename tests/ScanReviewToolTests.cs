@@ -234,7 +234,7 @@ class FakeDocMgr
         }
 
         [Fact]
-        public void CompletionMonitorPassesAStatusFromAnotherProcess()
+        public void CompletionMonitorPassesAStatusFromAnotherProcessOnce()
         {
             string sender = Compile("SendStatus.exe", "class SendStatus { static void Main() { RapidRedact.CompletionMonitor.SendNotification(\"ECM:A7\", true); } }");
             using (var monitor = new CompletionMonitor())
@@ -242,6 +242,7 @@ class FakeDocMgr
             {
                 Assert.True(process.WaitForExit(30000));
                 Assert.Equal("ECM:A7", monitor.GetNotification());
+                Assert.Equal("", monitor.GetNotification());
             }
         }
 
