@@ -166,6 +166,19 @@ namespace RapidRedact.Tests
                 pipeName, _docMgr.Get<Notifier>("_notifier"), _docMgr.Get<object>("_cmd"), _docMgr.Get<Trapeze>("_trapeze"), _docMgr.Get<TrapezePlugin>("_trapezePlugin")
             });
 
+        private static readonly string LogFile = Path.Combine(OCL_Logging.Log.CurrentLogsDirectory, OCL_Logging.Log.ModuleName + ".log");
+
+        private static long LogLength() => File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
+
+        private static string LogSince(long start)
+        {
+            using (var stream = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(start, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
         private static IDictionary JobsByPrinterJobId(IDisposable listener) =>
             (IDictionary)listener.GetType().GetField("_jobsByPrinterJobId", Private).GetValue(listener);
 
@@ -333,20 +346,17 @@ namespace RapidRedact.Tests
         public void PrintJob_PagesFromThePrinterDriverReachTheReviewTool()
         {
             int jobId = _docMgr.DocMgr.RedactFileFromPrinter(DestTypes.File, Path.Combine(_docMgr.Folder, "Report.txt"), false, null, false);
-
-            // What "Start job" does once the spooler has named the print job: the pending job is taken, and started.
-            object job = GetNewJob("Report.txt - Notepad", 42);
-            Assert.Equal(jobId, Property(job, "Id"));
-            Assert.IsType<InvalidOperationException>(Assert.Throws<TargetInvocationException>(() => Call(job, "Start")).InnerException);   // no licence: the Review Tool is refused
+            object job = Job(jobId);
             SetTool(job, _docMgr.ReviewTool());
+            long logStart = LogLength();
 
             string pipeName = "DocMgrTests" + Guid.NewGuid().ToString("N");
             try
             {
                 using (IDisposable listener = NewListener(pipeName))
                 {
-                    JobsByPrinterJobId(listener).Add(42, job);
-                    var driver = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "PrinterDriver.exe")}\" --pipe {pipeName} 42 \"{MakePage(1)}\" \"{MakePage(2)}\"")
+                    JobsByPrinterJobId(listener).Add(42, job);    // where "Start job" puts the job it takes, were there a licence
+                    var driver = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "PrinterDriver.exe")}\" --pipe {pipeName} --document \"Report.txt - Notepad\" 42 \"{MakePage(1)}\" \"{MakePage(2)}\"")
                     {
                         UseShellExecute = false,
                         RedirectStandardOutput = true
@@ -357,11 +367,13 @@ namespace RapidRedact.Tests
                     Assert.Equal(new[]
                     {
                         "Get settings: 3272 bytes", "Check settings: 1", "Set settings: 1",
-                        "Start job: 0",     // the spooler (winspool) is not here to name the job
+                        "Start job: 0",     // the spooler named the job and the pending job was taken, but the Review Tool is refused: no licence
                         "End page page1.png: 1", "End page page2.png: 1", "End job: 1"
                     }, output.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries));
                     Assert.Empty(JobsByPrinterJobId(listener)); // ended: not aborted when the driver goes
                 }
+                Assert.Equal(42, Property(job, "PrinterJobId"));
+                Assert.Contains("Failed to start printer job: System.InvalidOperationException: Please open Sample Redaction Suite and enter a license", LogSince(logStart));
 
                 List<string> pages = _docMgr.WaitFor("AddPage", 2).Where(p => p.Contains("DocMgr/Report/")).ToList();
                 Assert.Equal(new[] { "AddPage 1/0", "AddPage 2/0" }, pages.Select(p => p.Substring(0, 11)));

@@ -201,6 +201,53 @@ namespace RapidRedact.Tests
             Log.Level = level;
         }
 
+        [Fact]
+        public void PrintedImage_GoesThroughThePrinterDriverAndStartJobTakesItsPendingJob()
+        {
+            // An image goes through the printer (RedactRecordAction.SendViaPrinter), here just behind
+            // DocumentManagerInvocation's licence check: the pending job, then the print verb
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string picture = Path.Combine(Directory.CreateDirectory(folder).FullName, "picture.png");
+            using (var bitmap = new Bitmap(300, 120)) bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
+            Assert.Equal(ProcessingMethod.Printer, Document.GetProcessingMethod(picture, null));
+            string bin = Path.GetDirectoryName(typeof(DocumentManagerInvocation).Assembly.Location);
+            string docMgrLog = Path.Combine(Log.CurrentLogsDirectory, "Document Manager.log");
+            long logStart = File.Exists(docMgrLog) ? new FileInfo(docMgrLog).Length : 0;
+
+            using (Process docMgr = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(bin, "DocMgr.exe")}\"") { UseShellExecute = false }))
+            {
+                try
+                {
+                    var proxy = (DocumentManagerProxy)Activator.GetObject(typeof(DocumentManagerProxy), $"ipc://RR_Document_Manager_{docMgr.Id}/DocumentManagement");
+                    int jobId = -1;
+                    for (int i = 0; i < 300 && jobId < 0; i++)
+                    {
+                        try { jobId = proxy.RedactRecordFromPrinter(DestTypes.File, "DOC7 PR", picture, false); } catch (Exception) { System.Threading.Thread.Sleep(100); }
+                    }
+
+                    Assert.True(RapidRedactPrinter.TryPrint(picture));
+
+                    string log;
+                    using (var stream = new FileStream(docMgrLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        stream.Seek(logStart, SeekOrigin.Begin);
+                        log = new StreamReader(stream).ReadToEnd();
+                    }
+                    Assert.Contains("Printer job \"picture.png\" from app \"C:\\Windows\\System32\\notepad.exe\" matches pending job.", log);
+                    Assert.Contains($"Got job redact-from-printer job #{jobId} (printer job #", log);
+                    Assert.Contains("Failed to start printer job: System.InvalidOperationException: Please open Sample Redaction Suite and enter a license", log);
+                    Assert.Empty(Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".winspool", "jobs")));
+                    Assert.False(RapidRedactPrinter.TryPrint(Path.Combine(bin, "RapidRedactShared.dll.config"))); // not an image: no print verb
+                    proxy.ShutDown();
+                }
+                finally
+                {
+                    if (!docMgr.WaitForExit(30000)) docMgr.Kill();
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
         /// <summary>Ends a DocMgr.exe that the invocation started from this build's folder during the test.</summary>
         private static void EndDocMgrStartedHere(List<int> before)
         {

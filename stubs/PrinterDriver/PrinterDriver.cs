@@ -5,8 +5,11 @@
 // text block, no non-text areas and the printer job ID) and "End job". Each message is a 32-bit code, a 32-bit
 // size and a data block of that size, laid out as the Document Manager's PipeMessages classes read them; the
 // answer to "Get settings" is its code, the size and the settings block, every other answer is 1 (done) or 0.
+// Before "Start job" the job is put in the print spooler's queue (its stand-in, stubs/WinSpool/winspool.c: a file
+// $HOME/.winspool/jobs/<job ID> of the printer's and the document's names, the first page's file name if no
+// --document is given), as the spooler does when an application prints; it leaves the queue when the driver ends.
 //
-//     PrinterDriver.exe [--pipe \\.\pipe\NAME] [--app PATH] <printer job ID> <page image>...
+//     PrinterDriver.exe [--pipe \\.\pipe\NAME] [--app PATH] [--document NAME] <printer job ID> <page image>...
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -28,14 +31,31 @@ namespace PrinterDriver
             var arguments = new List<string>(args);
             string pipeName = TakeOption(arguments, "--pipe") ?? $@"\\.\pipe\RapidRedactPipe{Process.GetCurrentProcess().SessionId}";
             string application = TakeOption(arguments, "--app") ?? @"C:\Windows\System32\notepad.exe";
+            string document = TakeOption(arguments, "--document");
             if (arguments.Count < 1)
             {
-                Console.Error.WriteLine(@"PrinterDriver.exe [--pipe \\.\pipe\NAME] [--app PATH] <printer job ID> <page image>...");
+                Console.Error.WriteLine(@"PrinterDriver.exe [--pipe \\.\pipe\NAME] [--app PATH] [--document NAME] <printer job ID> <page image>...");
                 return 2;
             }
             int printerJobId = int.Parse(arguments[0]);
             List<string> pages = arguments.GetRange(1, arguments.Count - 1);
+            string queuedJob = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".winspool", "jobs", printerJobId.ToString());
+            Directory.CreateDirectory(Path.GetDirectoryName(queuedJob));
+            File.WriteAllText(queuedJob, $"Objective Redact\n{document ?? (pages.Count > 0 ? Path.GetFileName(pages[0]) : "")}\n");
 
+            try
+            {
+                Print(pipeName, application, printerJobId, pages);
+            }
+            finally
+            {
+                File.Delete(queuedJob);
+            }
+            return 0;
+        }
+
+        private static void Print(string pipeName, string application, int printerJobId, List<string> pages)
+        {
             using (var pipe = new NamedPipeClientStream(".", pipeName.Replace(@"\\.\pipe\", ""), PipeDirection.InOut))
             {
                 pipe.Connect(10000);
@@ -51,7 +71,6 @@ namespace PrinterDriver
                 }
                 Console.WriteLine($"End job: {Send(pipe, EndJob, MakeEndJob(printerJobId, pages.Count))}");
             }
-            return 0;
         }
 
         private static string TakeOption(List<string> arguments, string name)

@@ -1,7 +1,9 @@
 using OCL_Logging;
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Reflection;
 
 namespace RapidRedact
 {
@@ -21,6 +23,13 @@ namespace RapidRedact
 
 			ProcessStartInfo psi = new ProcessStartInfo(filePath, verb.Arguments);
 			psi.Verb = verb.Name;
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				// No shell verbs under Mono: the printer driver's stand-in prints the page image as a new print job.
+				psi = new ProcessStartInfo(
+					Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "PrinterDriver.exe"),
+					String.Format("--document \"{0}\" {1} \"{2}\"", Path.GetFileName(filePath), Environment.TickCount & int.MaxValue, filePath));
+			}
 			psi.UseShellExecute = true;
 			psi.CreateNoWindow = true;
 			Process p = null;
@@ -67,7 +76,7 @@ namespace RapidRedact
 			ProcessStartInfo psi = new ProcessStartInfo(filePath);
 			psi.UseShellExecute = true;
 
-			foreach (string fileVerb in psi.Verbs)
+			foreach (string fileVerb in Type.GetType("Mono.Runtime") == null ? psi.Verbs : GetPrinterDriverVerbs())
 			{
 				if (String.Compare(fileVerb, verb.Name, true) == 0)
 				{
@@ -81,6 +90,22 @@ namespace RapidRedact
 				Path.GetExtension(filePath)),
 				1);
 			return false;
+		}
+
+		/// <summary>Under Mono, "print" for the images that the printer driver's stand-in sends as pages.</summary>
+		private string[] GetPrinterDriverVerbs()
+		{
+			try
+			{
+				using (Image.FromFile(filePath))
+				{
+					return new[] { "print" };
+				}
+			}
+			catch (Exception)
+			{
+				return new string[0];
+			}
 		}
 
 		private static bool FileIsOutlookEmail(string filePath)
