@@ -168,17 +168,6 @@ namespace RapidRedact.Tests
 
         private static readonly string LogFile = Path.Combine(OCL_Logging.Log.CurrentLogsDirectory, OCL_Logging.Log.ModuleName + ".log");
 
-        private static long LogLength() => File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
-
-        private static string LogSince(long start)
-        {
-            using (var stream = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                stream.Seek(start, SeekOrigin.Begin);
-                return new StreamReader(stream).ReadToEnd();
-            }
-        }
-
         private static IDictionary JobsByPrinterJobId(IDisposable listener) =>
             (IDictionary)listener.GetType().GetField("_jobsByPrinterJobId", Private).GetValue(listener);
 
@@ -348,7 +337,7 @@ namespace RapidRedact.Tests
             int jobId = _docMgr.DocMgr.RedactFileFromPrinter(DestTypes.File, Path.Combine(_docMgr.Folder, "Report.txt"), false, null, false);
             object job = Job(jobId);
             SetTool(job, _docMgr.ReviewTool());
-            long logStart = LogLength();
+            long logStart = LogTail.Length(LogFile);
 
             string pipeName = "DocMgrTests" + Guid.NewGuid().ToString("N");
             try
@@ -373,7 +362,7 @@ namespace RapidRedact.Tests
                     Assert.Empty(JobsByPrinterJobId(listener)); // ended: not aborted when the driver goes
                 }
                 Assert.Equal(42, Property(job, "PrinterJobId"));
-                Assert.Contains("Failed to start printer job: System.InvalidOperationException: Please open Sample Redaction Suite and enter a license", LogSince(logStart));
+                Assert.Contains("Failed to start printer job: System.InvalidOperationException: Please open Sample Redaction Suite and enter a license", LogTail.Since(LogFile, logStart));
 
                 List<string> pages = _docMgr.WaitFor("AddPage", 2).Where(p => p.Contains("DocMgr/Report/")).ToList();
                 Assert.Equal(new[] { "AddPage 1/0", "AddPage 2/0" }, pages.Select(p => p.Substring(0, 11)));
@@ -508,6 +497,21 @@ namespace RapidRedact.Tests
             Assert.True(form.IsDisposed);
             Assert.False(tray.Visible);
             Assert.True(trayDisposed);
+        }
+    }
+
+    /// <summary>What a program wrote to its log file since an earlier length of it.</summary>
+    internal static class LogTail
+    {
+        public static long Length(string logFile) => File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
+
+        public static string Since(string logFile, long start)
+        {
+            using (var stream = new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(start, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
         }
     }
 }

@@ -64,7 +64,7 @@ namespace RapidRedact.Tests
             ContentManagerHelper.ContentManagerConnection = null;
             _ = EcmHelper.DocumentConfig.Version + ContentManagerHelper.DocumentConfig.Version; // as the launcher's Main does
             Log.Level = LogLevels.Verbose; // the launcher notes the record it sends at this level
-            _logStart = File.Exists(_log) ? new FileInfo(_log).Length : 0;
+            _logStart = LogTail.Length(_log);
         }
 
         public void Dispose()
@@ -271,14 +271,7 @@ namespace RapidRedact.Tests
             Assert.Equal("CM:2", ContentManagerHelper.MakeContentManagerPath("2"));
         }
 
-        private string NewLog()
-        {
-            using (var stream = new FileStream(_log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                stream.Seek(_logStart, SeekOrigin.Begin);
-                return new StreamReader(stream).ReadToEnd();
-            }
-        }
+        private string NewLog() => LogTail.Since(_log, _logStart);
 
         private void Drop(IDataObject data)
         {

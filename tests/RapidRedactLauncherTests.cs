@@ -212,7 +212,7 @@ namespace RapidRedact.Tests
             Assert.Equal(ProcessingMethod.Printer, Document.GetProcessingMethod(picture, null));
             string bin = Path.GetDirectoryName(typeof(DocumentManagerInvocation).Assembly.Location);
             string docMgrLog = Path.Combine(Log.CurrentLogsDirectory, "Document Manager.log");
-            long logStart = File.Exists(docMgrLog) ? new FileInfo(docMgrLog).Length : 0;
+            long logStart = LogTail.Length(docMgrLog);
 
             using (Process docMgr = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(bin, "DocMgr.exe")}\"") { UseShellExecute = false }))
             {
@@ -227,12 +227,7 @@ namespace RapidRedact.Tests
 
                     Assert.True(RapidRedactPrinter.TryPrint(picture));
 
-                    string log;
-                    using (var stream = new FileStream(docMgrLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                    {
-                        stream.Seek(logStart, SeekOrigin.Begin);
-                        log = new StreamReader(stream).ReadToEnd();
-                    }
+                    string log = LogTail.Since(docMgrLog, logStart);
                     Assert.Contains("Printer job \"picture.png\" from app \"C:\\Windows\\System32\\notepad.exe\" matches pending job.", log);
                     Assert.Contains($"Got job redact-from-printer job #{jobId} (printer job #", log);
                     Assert.Contains("Failed to start printer job: System.InvalidOperationException: Please open Sample Redaction Suite and enter a license", log);
