@@ -134,7 +134,7 @@ class FakeDocMgr
         public void TheWindowFitsTheScreen()
         {
             var form = PrinterJob("29");
-            Rectangle screen = Screen.FromPoint(Cursor.Position).WorkingArea; // where CenterScreen shows it
+            Rectangle screen = Screen.PrimaryScreen.WorkingArea; // Xvfb's one screen
 
             Assert.True(form.Width <= screen.Width && form.Height <= screen.Height, $"{form.Size} is larger than {screen.Size}");
             form.Dispose();
@@ -283,6 +283,7 @@ class FakeDocMgr
                 finally
                 {
                     if (!tool.HasExited) tool.Kill();
+                    tool.WaitForExit();
                 }
             }
 

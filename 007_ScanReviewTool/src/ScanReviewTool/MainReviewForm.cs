@@ -45,7 +45,7 @@ namespace ScanReviewTool
 
             Text = $"{DocumentName} - {RapidRedact.RapidRedact.ShortProductName} Review";
             ClientSize = new Size(850, 1000);
-            Rectangle workingArea = Screen.FromPoint(Cursor.Position).WorkingArea; // where CenterScreen puts it
+            Rectangle workingArea = Screen.FromRectangle(Bounds).WorkingArea; // the screen the form is on
             Size = new Size(Math.Min(Width, workingArea.Width), Math.Min(Height, workingArea.Height));
             StartPosition = FormStartPosition.CenterScreen;
 
