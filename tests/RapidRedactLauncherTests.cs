@@ -142,14 +142,29 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
-        public void SwitchesAdvertisedWithSlash_AreParsed()
+        public void SwitchesAdvertisedWithSlash_AreParsed_AndThePasswordIsNotLogged()
         {
-            var cmd = new LauncherCommandLine(new[] { "doc.pdf", "/t", "targets.xml", "/p", "pw", "/d" });
+            string logFile = Path.Combine(Log.CurrentLogsDirectory, Log.ModuleName + ".log");
+            long logStart = LogTail.Length(logFile);
+            LogLevels level = Log.Level;
+            Log.Level = LogLevels.Verbose;
+            LauncherCommandLine cmd;
+            try
+            {
+                cmd = new LauncherCommandLine(new[] { "doc.pdf", "/t", "targets.xml", "/p", "pw-Secret", "/d" });
+            }
+            finally
+            {
+                Log.Level = level;
+            }
 
             Assert.Equal("doc.pdf", cmd.SourceFilePath);
             Assert.Equal("targets.xml", cmd.TargetsFilePath);
-            Assert.Equal("pw", cmd.Password);
+            Assert.Equal("pw-Secret", cmd.Password);
             Assert.True(cmd.ThenDelete);
+            string log = LogTail.Since(logFile, logStart);
+            Assert.Contains("\"doc.pdf\" \"/t\" \"targets.xml\" \"/p\"", log);
+            Assert.DoesNotContain("pw-Secret", log);
         }
 
         [Fact]

@@ -20,7 +20,7 @@ namespace CommandLineLauncher
             StringBuilder line = new StringBuilder("Command line arguments:");
             foreach (string arg in args)
             {
-                line.AppendFormat(" \"{0}\"", arg);
+                line.AppendFormat(" \"{0}\"", this.HasPassword && arg == this.Password ? "********" : arg);
             }
             Log.Verbose(line.ToString());
 
