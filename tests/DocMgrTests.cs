@@ -299,6 +299,12 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void RedactFile_OfficeDocumentsAreConvertibleWhateverTheCaseOfTheirExtension()
+        {
+            Assert.True(PdfTronHelper.CanConvertToPdf("Minutes.DOCX"));
+        }
+
+        [Fact]
         public void RedactFile_RendersEachPdfPageWithItsText()
         {
             string pdf = MakePdf("file.pdf", "Page one secret", "Page two secret");

@@ -142,6 +142,27 @@ namespace RapidRedact.Tests
             Assert.Equal(new[] { "A1", "A2" }, ((JObject)ProjectVersion(projectId, 3)["Items"]).Properties().Select(p => p.Name));
             Assert.Equal(new[] { "A1", "A2" }, view.Project.Items.Keys);
             Assert.Contains("Smith", view.Project.RedactionTargetsXml);
+            Assert.Null(EcmHelper.DefaultConfig.ProjectDocumentId); // the project changed a config of its own
+
+            // A refresh whose save fails (the project file cannot be written) leaves no new version open
+            EcmDocument("A3", "fIN", "Third letter");
+            string projectFile = TempFile("ECM", view.Project.Id + ".redactProj");
+            File.Delete(projectFile);
+            Directory.CreateDirectory(projectFile);
+            _launcher.Ui(() => CallOn(view, "RefreshProjectMenuItem_Click", view, EventArgs.Empty));
+            Directory.Delete(projectFile);
+            var versions = JObject.Parse(File.ReadAllText(Path.Combine(_ecm, "objects", projectId, "object.json")))["Versions"];
+            Assert.All(versions, v => Assert.True((bool)v["Released"]));
+
+            // A project document saved without an ECM config opens again from its case file
+            string saved = Path.Combine(_ecm, "objects", projectId, (string)versions.Last["FileName"]);
+            JObject withoutConfig = JObject.Parse(File.ReadAllText(saved));
+            withoutConfig.Remove("EcmIntegrationConfig");
+            File.WriteAllText(saved, withoutConfig.ToString());
+            Run("HandleEcmDropProjectsEnabled", EcmDragDropHelper.GetIds(data));
+            var reopened = AllPresenters.MainWelcomePresenter.ProjectsView.ProjectViews.Single();
+            Assert.NotSame(view, reopened);
+            Assert.Equal(projectId, reopened.Project.EcmIntegrationConfig.ProjectDocumentId);
         }
 
         [Fact]
@@ -187,6 +208,7 @@ namespace RapidRedact.Tests
             });
             Assert.Contains("Smith", (string)CmRevision(3, 2)["RedactionTargetsXml"]);
             Assert.False(Directory.Exists(Path.Combine(_cm, "records", "4")));
+            Assert.Null(ContentManagerHelper.DefaultConfig.ProjectDocumentId); // the project changed a config of its own
         }
 
         [Fact]
@@ -263,6 +285,8 @@ namespace RapidRedact.Tests
             Assert.False(EcmHelper.IsFile(documentId) || EcmHelper.IsFolder(documentId)); // fetched, and sent as a record
             Assert.Equal(TempFile("ECM", name + ".tif"), EcmHelper.MakeDocumentFile(documentId).Result);
             Assert.Equal("ECM:A1", EcmHelper.MakeEcmPath(documentId));
+            EcmDocument("A2", "fIN", "Q1/Q2 " + name); // a name that is no file name
+            Assert.Equal(TempFile("ECM", "Q1 Q2 " + name + ".tif"), EcmHelper.MakeDocumentFile("A2").Result);
 
             Assert.False(ContentManagerHelper.IsElectronic(ContentManagerHelper.GetObjectId("CM:1"))); // sent as projects
             Assert.True(ContentManagerHelper.IsProject(ContentManagerHelper.GetObjectId("CM:3")));

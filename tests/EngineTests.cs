@@ -211,5 +211,41 @@ namespace RapidRedact.Tests
             Assert.True(phone.Left > 200 && phone.Right > name.Right && phone.Bottom < name.Top);
             Assert.Equal(new[] { 0, 0, (int)Math.Round(dpi), (int)Math.Round(dpi / 2) }, new[] { logo.Left, logo.Top, logo.Right, logo.Bottom });
         }
+
+        [Fact]
+        public void PageWorkersOnTheirOwnThreadsStayRegisteredUntilTheyEndAndLetTheUiThreadRun()
+        {
+            var targets = new List<SearchTarget> { new PlainTextSearchTarget(Guid.NewGuid(), "today", false, true, null, false) };
+            bool asked = false;
+            using (var form = new Form())
+            {
+                TrapezePlugin plugin = ShowViewer(form);
+                plugin.Open(MakePage("letter.png", "Call today"), false, 0);
+                Func<RedactPageWorker> newWorker = () => new RedactPageWorker(plugin, (sender, e) => { }, (sender, e) => { },
+                    (sender, e) => { }, (sender, e) => e.OcrText = "", (sender, e) => e.Rectangles = new List<WinRect>(),
+                    (sender, e) => { }, (sender, e) => { }, (sender, e) => { asked = true; e.Proceed = false; form.Close(); }, (sender, e) => { });
+
+                // A second worker for a page replaces the first, which ends and leaves the second registered
+                RedactPageWorker first = newWorker();
+                first.RedactPage(false, 1, 1, targets, null);
+                while (!RedactPageWorker.PageHasWorker(1)) System.Threading.Thread.Sleep(10);
+                newWorker().RedactPage(false, 1, 1, targets, null);
+                var firstThread = (System.Threading.Thread)typeof(RedactPageWorker).GetField("_workerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(first);
+                Assert.True(firstThread.Join(10000));
+                Assert.True(RedactPageWorker.PageHasWorker(1));
+
+                // Waited for on the UI thread, which the worker invokes
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                using (new System.Threading.Timer(_ => RedactPageWorker.AbortWorkers(), null, 10000, System.Threading.Timeout.Infinite))
+                    RedactPageWorker.LetWorkersEnd();
+                Assert.True(watch.ElapsedMilliseconds < 10000, "The worker and the UI thread waited on each other");
+                Assert.False(RedactPageWorker.PageHasWorker(1));
+
+                // The window closed while the master worker runs: it ends all the same
+                newWorker().RedactAllPages(2, targets, null);
+                while (!asked) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+                Assert.True(RedactPageWorker.WaitForWorkerEnd(0, 10000));
+            }
+        }
     }
 }

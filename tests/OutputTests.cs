@@ -144,10 +144,11 @@ namespace RapidRedact.Tests
             setTypes.Invoke(null, new object[] { new List<DestinationType> {
                 new DestinationType(DestinationMedia.Email, DocumentFormats.Tiff),
                 new DestinationType(DestinationMedia.Printer),
+                new DestinationType(DestinationMedia.Ecm, DocumentFormats.Pdf),
                 new DestinationType(DestinationMedia.Trim, DocumentFormats.Pdf) }, "Dests", testKey });
-            registry.Set(testKey + @"\Dests\Destination 004", "Format", "rxf");
+            registry.Set(testKey + @"\Dests\Destination 005", "Format", "rxf");
 
-            Assert.Equal(new[] { "By email as TIFF", "To printer", "To TRIM as PDF" }, read().Select(t => t.Name));
+            Assert.Equal(new[] { "By email as TIFF", "To printer", "To ECM as PDF", "To TRIM as PDF" }, read().Select(t => t.Name));
 
             setTypes.Invoke(null, new object[] { DestinationType.MakeListOfOne(DestinationMedia.File, DocumentFormats.Tiff), "Dests", testKey });
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using OCL_Trapeze;
 using Xunit;
@@ -18,6 +19,7 @@ namespace RapidRedact.Tests
             Assert.Equal("15, 43-48, 96", pages.ToString());
             Assert.Equal(true, PageSet.Parse(pages.ToString()).IsEquivalentTo(pages));
             Assert.Equal(false, PageSet.Parse("15, 43-47, 96").IsEquivalentTo(pages));
+            Assert.Equal(false, PageSet.EvenPages.IsEquivalentTo(PageSet.OddPages));
         }
 
         [Theory]
@@ -76,6 +78,17 @@ namespace RapidRedact.Tests
             Assert.Equal((2.0, Units.Inch), (Math.Round(sum.Value, 6), sum.Unit));
             Distance difference = Distance.Parse("1 ft.") - Distance.Parse("6\"");
             Assert.Equal((0.5, Units.Foot), (Math.Round(difference.Value, 6), difference.Unit));
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a comma for the decimal separator
+            try
+            {
+                Assert.Equal(25.4, Distance.Parse("25.4 mm").Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

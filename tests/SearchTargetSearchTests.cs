@@ -45,6 +45,13 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void WholeWordTargetMayStartOrEndWithASymbol()
+        {
+            var target = new PlainTextSearchTarget(Guid.NewGuid(), "$100.", false, true, null, false);
+            Assert.Equal(new[] { "$100." }, Found(target, "Pay $100. Not $100.50 or x$100."));
+        }
+
+        [Fact]
         public void CustomRegexIsCaseSensitiveUnlessToldOtherwise()
         {
             Assert.Single(new CustomRegexSearchTarget(Guid.NewGuid(), "n", "ab+c", null, false).Search("ABBC abbc"));

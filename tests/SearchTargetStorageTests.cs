@@ -222,6 +222,20 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void StickyCustomColoursMayBeEmpty()
+        {
+            using (var registry = new RegistryRestorer())
+            {
+                registry.Remember(StickyCustomColours.RegistryKeyPath, "Test swatch");
+                var colours = new StickyCustomColours("Test swatch") { Value = new[] { 0xff0000 } };
+
+                colours.Value = new int[0];
+
+                Assert.Empty(colours.Value);
+            }
+        }
+
+        [Fact]
         public void StickyTemplateIsKeptInTheRegistryAsXml()
         {
             var template = new Template(Guid.NewGuid(), "Invoices", "/tmp/invoice.tif");

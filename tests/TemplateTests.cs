@@ -101,7 +101,6 @@ document ""Invoice"" {
     region ""Signature"" pages {1, 3-4} { top = 1in, left = 0.5in, width = 2in, height = 25.4mm }
     rrredactregion elements { rrexemptioncode ""s47F""; ""Personal privacy"" rrhasline },
     region ""Whole"" allpages { allimage }
-    rrredactregion elements { }
 }
 document ""Letter"" {
     region ""Header"" pages {2} { top = 1cm, left = 1cm, width = 5cm, height = 2cm }

@@ -133,7 +133,8 @@ namespace RapidRedact
                     InitializeDefaultConfig();
                 }
 
-                return _defaultConfig;
+                // A copy: each project changes its own config
+                return JsonConvert.DeserializeObject<EcmIntegrationConfig>(JsonConvert.SerializeObject(_defaultConfig));
             }
             set
             {
@@ -378,7 +379,8 @@ namespace RapidRedact
                 }
 
                 var document = await ecm.GetDocument(documentId);
-                var fileName = $"{document.Name}";
+                var name = IntegrationsHelper.MakeSafeFileName(document.Name);
+                var fileName = $"{name}";
 
                 switch (document.Extension)
                 {
@@ -398,7 +400,7 @@ namespace RapidRedact
                                     rendition.FileType == fileType &&
                                     rendition.Format == Settings.EcmRenditionFormat)
                                 {
-                                    fileName = $"{document.Name}.{fileType}";
+                                    fileName = $"{name}.{fileType}";
                                     var filePath = await ecm.DownloadRendition(rendition, tempDir, fileName);
                                     return filePath;
                                 }
@@ -409,7 +411,7 @@ namespace RapidRedact
 
                 if (!string.IsNullOrEmpty(document.Extension))
                 {
-                    fileName = $"{document.Name}.{document.Extension}";
+                    fileName = $"{name}.{document.Extension}";
                 }
 
                 return await ecm.DownloadDocument(document, tempDir, fileName);
@@ -723,6 +725,7 @@ namespace RapidRedact
             catch (Exception ex)
             {
                 Log.Error(ex, "Error during SaveProjectToEcm");
+                throw;
             }
         }
 
@@ -1119,6 +1122,10 @@ namespace RapidRedact
         private static async Task SetProjectPropertiesFromCatalogue(Ecm ecm, Project project, List<EcmCatalogueValues> electronicObjectCatalogueValues)
         {
             Log.Verbose("SetProjectPropertiesFromCatalogue");
+            if (project.EcmIntegrationConfig == null)
+            {
+                project.EcmIntegrationConfig = DefaultConfig;
+            }
             foreach (EcmCatalogueValues catalogueValue in electronicObjectCatalogueValues)
             {
                 foreach (EcmFieldValues fieldValue in catalogueValue.FieldValues)

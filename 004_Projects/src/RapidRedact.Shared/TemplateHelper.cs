@@ -29,20 +29,7 @@ namespace RapidRedact
 				}
 
 				// Remove Templates that are named or identified the same as the sticky Template
-				Template templateToRemove = null;
-				foreach (var template in templates)
-				{
-					if (template.Id == stickyTemplate.Id || template.Name == stickyTemplate.Name)
-					{
-						templateToRemove = template;
-						break;
-					}
-				}
-
-				if (templateToRemove != null)
-				{
-					templates.Remove(templateToRemove);
-				}
+				templates.RemoveAll(template => template.Id == stickyTemplate.Id || template.Name == stickyTemplate.Name);
 
 				templates.Add(stickyTemplate);
 			}

@@ -230,6 +230,7 @@ namespace RapidRedact
 
             switch (level)
             {
+                case LogLevels.Critical:
                 case LogLevels.Error:
                     Log.Error(message, libraryCallCount);
                     break;

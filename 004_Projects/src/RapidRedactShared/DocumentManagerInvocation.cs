@@ -116,6 +116,10 @@ namespace RapidRedact
                 // FRI-3551 Decapitate path, as the doc manager ignores the 
                 // current working directory and has its own idea about the folder its in.
                 sourceFilePath = Path.GetFullPath(sourceFilePath);
+                if (targetsFilePath != null)
+                {
+                    targetsFilePath = Path.GetFullPath(targetsFilePath);
+                }
 
                 return proxy.RedactFileFromPrinter(allowedDestinations, sourceFilePath,
                                             useDefaultFolders, targetsFilePath, thenDelete);

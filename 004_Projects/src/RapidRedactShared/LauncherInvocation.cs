@@ -125,13 +125,13 @@ namespace RapidRedact
 
         private static void EnsureLauncherInList(Process process, Notifier notifier)
         {
-            if (launchersByProcessID.ContainsKey(process.Id))
+            if (launchersByProcessID.ContainsKey(process.Id) && !launchersByProcessID[process.Id].process.HasExited)
             {
                 return;
             }
 
             LauncherInvocation launcher = new LauncherInvocation(process, notifier);
-            launchersByProcessID.Add(process.Id, launcher);
+            launchersByProcessID[process.Id] = launcher;
         }
 
         private void JobComplete(int jobID, JobResult result)

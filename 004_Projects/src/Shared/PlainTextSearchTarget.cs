@@ -25,7 +25,7 @@ namespace RapidRedact
                 throw new ArgumentException("Cannot make a plain-text redaction target without target text");
             }
 
-            pattern = wholeWord ? @"\b" + Regex.Escape(raw) + @"\b" : Regex.Escape(raw);
+            pattern = wholeWord ? @"(?<!\w)" + Regex.Escape(raw) + @"(?!\w)" : Regex.Escape(raw);
             options = caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase;
 
             return new Regex(pattern, options);

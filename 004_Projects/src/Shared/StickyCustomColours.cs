@@ -67,7 +67,7 @@ namespace RapidRedact
             StringBuilder builder;
 
             builder = new StringBuilder();
-            for (int i = 0;;)
+            for (int i = 0; i < colours.Length;)
             {
                 builder.AppendFormat("{0:x8}", colours[i]);
                 if (i == colours.Length-1)

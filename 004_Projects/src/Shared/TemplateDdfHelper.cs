@@ -54,7 +54,7 @@ document\s+""(?<Name>[^""]*)""\s+{
             // and a possible directive to show the exemption code as a line. 
 @"[^{]*{
         [^}]*
-    },?))*)\s*
+    },?)?)*)\s*
 }", regexOptions);
             ddfTemplates = new List<Template>();
             foreach (Match match in templateRgx.Matches(ddfText))
@@ -101,7 +101,7 @@ region\s+""(?<Name>[^""]*)""\s+(?<Pages>allpages|pages\s*{[^}]*})\s*({
 })
 (\s*(?<ExCodes>rrredactregion[^{]*{
     [^}]*
-}),?)
+}),?)?
 ", regexOptions);
 
             foreach (Match match in redactionRgx.Matches(regionsText))

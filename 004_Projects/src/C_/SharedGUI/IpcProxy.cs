@@ -27,7 +27,7 @@ namespace RapidRedact
 
       // Register the IPC channel
       var ipcServerChannel = new IpcServerChannel(ipcPortName, ipcPortName);
-      ChannelServices.RegisterChannel(ipcServerChannel, false);
+      ChannelServices.RegisterChannel(ipcServerChannel, Type.GetType("Mono.Runtime") == null);
 
       // Register this instance as a singleton
       RemotingConfiguration.RegisterWellKnownServiceType(proxyType, ipcServiceName, WellKnownObjectMode.Singleton);

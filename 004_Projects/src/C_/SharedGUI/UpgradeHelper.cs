@@ -146,9 +146,8 @@ namespace RapidRedact
 				};
 
 				var path = Path.Combine(Settings.TrapezePreferencesRoot, "Exemption Codes");
-				var codeSubKey = RegistryKey
-					.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32)
-					.OpenSubKey(path, true);
+				using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+				using var codeSubKey = baseKey.OpenSubKey(path, true);
 
 				foreach (var valueName in codeSubKey.GetValueNames())
 				{

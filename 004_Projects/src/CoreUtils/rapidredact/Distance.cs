@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using OCL_Trapeze;
@@ -262,7 +263,7 @@ namespace RapidRedact
 		private static bool TryParseValue(string s, Units unit, out Distance result)
 		{
 			double v;
-			if (double.TryParse(s, out v))
+			if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
 			{
 				result = new Distance(v, unit);
 				return true;

@@ -181,7 +181,7 @@ namespace RapidRedact
 
 		public object IsEquivalentTo(PageSet that)
 		{
-			if (this.pageRanges.Count != that.pageRanges.Count)
+			if (this.pageSetType != that.pageSetType || this.pageRanges.Count != that.pageRanges.Count)
 			{
 				return false;
 			}

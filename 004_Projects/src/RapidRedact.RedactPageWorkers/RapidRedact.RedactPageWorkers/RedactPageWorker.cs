@@ -156,8 +156,15 @@ namespace RapidRedact.RedactPageWorkers
 			}
 			finally
 			{
-				UpdateProgress(@"", _trapezePlugin.PageCount);
-				RemoveWorker(_pageNum);
+				try
+				{
+					UpdateProgress(@"", _trapezePlugin.PageCount);
+				}
+				catch (CancelWorkException ex)
+				{
+					Log.Verbose(string.Format("Cancel Master Work Thread. Ex:{0}", ex.Message));
+				}
+				RemoveWorker(_pageNum, this);
 			}
 		}
 
@@ -250,7 +257,7 @@ namespace RapidRedact.RedactPageWorkers
 			}
 			finally
 			{
-				RemoveWorker(_pageNum);
+				RemoveWorker(_pageNum, this);
 				Log.TimingStop(ThreadTimingId);
 			}
 		}
@@ -342,7 +349,11 @@ namespace RapidRedact.RedactPageWorkers
 			foreach (Thread thread in threads)
 			{
 				Log.Verbose($"Joining thread: {thread.Name} - {thread.ManagedThreadId}");
-				thread.Join();
+				// Workers invoke the UI thread, which may be this one: keep its messages flowing
+				while (!thread.Join(100))
+				{
+					Application.DoEvents();
+				}
 			}
 			Log.Verbose("LetWorkersEnd returning");
 		}
@@ -383,11 +394,16 @@ namespace RapidRedact.RedactPageWorkers
 			}
 		}
 
-		private static void RemoveWorker(int pageNum)
+		private static void RemoveWorker(int pageNum, RedactPageWorker worker)
 		{
 			lock (WorkersByPageNum)
 			{
-				WorkersByPageNum.Remove(pageNum);
+				// A worker that replaced this one stays registered
+				RedactPageWorker registered;
+				if (WorkersByPageNum.TryGetValue(pageNum, out registered) && registered == worker)
+				{
+					WorkersByPageNum.Remove(pageNum);
+				}
 			}
 		}
 

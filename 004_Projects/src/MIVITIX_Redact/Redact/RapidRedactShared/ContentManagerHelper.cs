@@ -220,7 +220,8 @@ namespace RapidRedact
 
     #region Redact Records and Properties
 
-    public static ContentManagerConfig DefaultConfig { get { if (_defaultConfig == null) InitializeDefaultConfig(); return _defaultConfig; } set { _defaultConfig = value; } }
+    // A copy: each project changes its own config
+    public static ContentManagerConfig DefaultConfig { get { if (_defaultConfig == null) InitializeDefaultConfig(); return JsonConvert.DeserializeObject<ContentManagerConfig>(JsonConvert.SerializeObject(_defaultConfig)); } set { _defaultConfig = value; } }
     public static ContentManagerConfig DocumentConfig { get { if (_documentConfig == null) InitializeDocumentConfig(); return _documentConfig; } set { _documentConfig = value; } }
     public static string DefaultConfigFilePath { get; set; }
     public static string DocumentConfigFilePath { get; set; }
@@ -494,6 +495,7 @@ namespace RapidRedact
         catch (Exception ex)
         {
           OCL_Logging.Log.Error(ex, "Error during SaveProjectToContentManager");
+          throw;
         }
       }
     }

@@ -74,7 +74,7 @@ namespace RapidRedact
                 extension = $".{extension}";
             }
 
-            switch (extension)
+            switch (extension.ToLowerInvariant())
             {
                 case ".doc":
                 case ".docx":

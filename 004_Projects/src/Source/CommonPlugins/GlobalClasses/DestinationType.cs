@@ -240,6 +240,8 @@ namespace RapidRedactShared
 					return DestinationMedia.Email;
 				case @"printer":
 					return DestinationMedia.Printer;
+				case @"ecm":
+					return DestinationMedia.Ecm;
 				default:
 					throw new FormatException(string.Format(@"""{0}"" is not a recognised medium; valid values include FILE, EMAIL and PRINTER.", value));
 			}
@@ -405,6 +407,9 @@ namespace RapidRedactShared
 					break;
 				case DestinationMedia.Printer:
 					RegistryHelper.SetString(@"Printer", valueName, keyPath);
+					break;
+				case DestinationMedia.Ecm:
+					RegistryHelper.SetString(@"Ecm", valueName, keyPath);
 					break;
 				default:
 					throw new FormatException(string.Format(@"Medium ""{0}"" not expected", value));
