@@ -382,6 +382,53 @@ namespace RapidRedact.Tests
         }
 
         [Fact]
+        public void PrintJob_FromAnUnnamedApplicationStartsAndTheDriversUnendedJobIsAbortedWhenItGoes()
+        {
+            _docMgr.AddTestLauncher();
+            int aborts;
+            lock (_docMgr.Received) aborts = _docMgr.Received.Count(r => r == "PrintAbort");
+            object ended = Job(_docMgr.DocMgr.RedactFileFromPrinter(DestTypes.File, Path.Combine(_docMgr.Folder, "Ended.txt"), false, null, false));
+            SetTool(ended, _docMgr.ReviewTool());
+            object unended = GetNewJob("Unended.txt - Notepad", 47);
+            long logStart = LogTail.Length(LogFile);
+
+            string pipeName = "DocMgrTests" + Guid.NewGuid().ToString("N");
+            try
+            {
+                using (IDisposable listener = NewListener(pipeName))
+                {
+                    JobsByPrinterJobId(listener).Add(46, ended);
+                    JobsByPrinterJobId(listener).Add(47, unended);
+                    var driver = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "PrinterDriver.exe")}\" --pipe {pipeName} --app \"\" --document \"Ended.txt - Notepad\" 46")
+                    {
+                        UseShellExecute = false,
+                        RedirectStandardOutput = true
+                    });
+                    string output = driver.StandardOutput.ReadToEnd();
+                    if (!driver.WaitForExit(60000)) driver.Kill();
+
+                    Assert.Contains("End job: 1", output);
+                    _docMgr.WaitFor("PrintAbort", aborts + 1);
+                    Assert.Empty(JobsByPrinterJobId(listener));
+                }
+                // The start job was read and reached the licence check
+                Assert.Contains("Failed to start printer job: System.InvalidOperationException: Please open", LogTail.Since(LogFile, logStart));
+            }
+            finally
+            {
+                SetTool(ended, null);
+            }
+        }
+
+        [Fact]
+        public void RedactFile_WithoutAFileNameIsAnUnnamedJob()
+        {
+            int jobId = _docMgr.DocMgr.RedactFile(DestTypes.File, null, false, null, false, false, null);
+
+            Assert.Equal("Unnamed", DocMgrJob.GetField("BaseFileName", Private).GetValue(Job(jobId)));
+        }
+
+        [Fact]
         public void PrintJob_EndedWithoutItsEndJobIsAbortedAndTheLaunchersAreTold()
         {
             _docMgr.AddTestLauncher();

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using DocMgr.Jobs;
+using OCL_Logging;
 
 namespace DocMgr
 {
@@ -14,6 +15,13 @@ namespace DocMgr
         {
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
+            worker.RunWorkerCompleted += (sender, e) =>
+            {
+                if (e.Error != null)
+                {
+                    Log.Error(e.Error, $"Failed to run job {job.Id}");
+                }
+            };
             worker.RunWorkerAsync(job);
         }
 

@@ -138,11 +138,8 @@ namespace DocMgr
                 MessageWithDataBlock message = MessageWithDataBlock.MakeMessage(messageCode, rawData, byteCount, _cmd);
                 Log.Verbose($"Printer driver message: {message}");
                 bool ok = false;
+                // An ended job leaves the table as it ends; the driver's other jobs stay to be aborted if it goes
                 RunOnFormThread(() => ok = message.Execute(_jobsByPrinterJobId, _notifier, _trapeze, _trapezePlugin));
-                if (ok && message is EndJobMessage)
-                {
-                    RunOnFormThread(_jobsByPrinterJobId.Clear); // the driver's job is ended: none is left to abort
-                }
                 return ok;
             }
             catch (Exception ex)
@@ -154,7 +151,8 @@ namespace DocMgr
 
         private void RunOnFormThread(Action action)
         {
-            _trapezePlugin.Invoke(action);
+            // The hidden plug-in has no window of its own until one is asked for: the form's window is on the form's thread
+            _trapezePlugin.FindForm().Invoke(action);
         }
 
         private bool ReadOk(byte[] buffer)

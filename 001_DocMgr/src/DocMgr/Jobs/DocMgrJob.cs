@@ -60,7 +60,7 @@ namespace DocMgr.Jobs
         protected DocMgrJob(DestTypes allowDestinations, string baseFileName, Notifier notifier, DocMgrCommandLine cmd) :
             this(GetNewJobId(notifier), allowDestinations, baseFileName, notifier, cmd)
         {
-            _progressTitle = GetProgressTitle(baseFileName);
+            _progressTitle = GetProgressTitle(BaseFileName);
         }
 
         private DocMgrJob(
@@ -155,6 +155,7 @@ namespace DocMgr.Jobs
             if (disposing)
             {
                 TempFileHelper.Dispose();
+                JobsByJobId.Remove(JobId);
             }
 
             _disposed = true;

@@ -244,13 +244,15 @@ namespace DocMgr.Jobs
     private void SendTiffFilePageByPage()
     {
       // Send the TIFF page by page
+      bool documentComplete;
       using (var document = TiffDocument.OpenExisting(_sourceFilePath, false))
       {
         Tool = StartPageByPageJob();
-        SendTiffPages(document);
+        documentComplete = SendTiffPages(document);
       }
 
-      if (_thenDelete)
+      // Not deleted unless all its pages were sent
+      if (_thenDelete && documentComplete)
       {
         FileHelper.DeleteFile(_sourceFilePath);
       }
@@ -259,6 +261,7 @@ namespace DocMgr.Jobs
     private void StartPdf()
     {
       var sourceFilePageByPage = false;
+      var documentComplete = false;
 
       // determine conversion required
       var reviewFilePath = GetReviewFilePath();
@@ -272,7 +275,7 @@ namespace DocMgr.Jobs
 
           Log.Verbose($"Starting pdf: converting to tiff before sending page by page.");
           Tool = StartPageByPageJob();
-          SendPdfPages(pdfDocument);
+          documentComplete = SendPdfPages(pdfDocument);
         }
       }
 
@@ -283,7 +286,8 @@ namespace DocMgr.Jobs
           FileHelper.DeleteFile(_convertedFilePath);
         }
 
-        if (_thenDelete)
+        // Not deleted unless all its pages were sent
+        if (_thenDelete && documentComplete)
         {
           FileHelper.DeleteFile(_sourceFilePath);
         }
@@ -405,8 +409,8 @@ namespace DocMgr.Jobs
       return tool;
     }
 
-    // Sends source file page by page to review for redaction and other processes.
-    private void SendTiffPages(TiffDocument sourceDocument)
+    // Sends source file page by page to review for redaction and other processes; true if all were sent.
+    private bool SendTiffPages(TiffDocument sourceDocument)
     {
       var documentComplete = false;
 
@@ -428,6 +432,7 @@ namespace DocMgr.Jobs
           Tool.AllPagesSent(documentComplete);
         }
       }
+      return documentComplete;
     }
 
     // Sends source file page by page to redact or do other processes.
@@ -492,6 +497,10 @@ namespace DocMgr.Jobs
         // we don't need 'SoftRedActs but we need untrustable page number
         var textContents = sourceDocument.GetOcrText(pageNum);
         ocrText = GetOcrText(textContents, pageNum, hDib);
+        if (ocrText != textContents)
+        {
+          textContents.Dispose();
+        }
 
         // Watermark before adding
         _watermark.Apply(hDib);
@@ -595,7 +604,8 @@ namespace DocMgr.Jobs
     }
 
 
-    private void SendPdfPages(PDFDocument document)
+    // True if all pages were sent
+    private bool SendPdfPages(PDFDocument document)
     {
       var documentComplete = false;
 
@@ -620,6 +630,7 @@ namespace DocMgr.Jobs
           Tool.AllPagesSent(documentComplete);
         }
       }
+      return documentComplete;
     }
 
     private void SendPdfPages(PDFDocument sourceDocument, out bool documentComplete)
@@ -853,7 +864,7 @@ namespace DocMgr.Jobs
       {
         Log.Verbose($"Review tool not ready. Waiting {wait} ms before re-checking");
         Thread.Sleep(wait);
-        wait += 100;
+        wait *= 2;
       }
       return success;
     }

@@ -46,6 +46,7 @@ namespace DocMgr.PipeMessages
             {
                 Log.Verbose("Failed to end job, the review tool has closed");
                 DeletePrinterJob(_printerJobId);
+                jobsByPrinterJobId.Remove(_printerJobId);
                 return false;
             }
 

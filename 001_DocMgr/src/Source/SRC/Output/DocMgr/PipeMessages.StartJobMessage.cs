@@ -28,7 +28,7 @@ namespace DocMgr.PipeMessages
             _cmd = cmd;
             var multiStrings = PipeDataHelper.GetAsciiZStrings(rawData, 2272, byteCount - 2272);
             _printerName = multiStrings[0];
-            _applicationName = multiStrings[1];
+            _applicationName = multiStrings.Length > 1 ? multiStrings[1] : string.Empty;
 
             _printerName = PipeDataHelper.GetAsciiZString(rawData, 2272, byteCount - 2272);
             using (var reader = new BinaryReader(new MemoryStream(rawData)))
