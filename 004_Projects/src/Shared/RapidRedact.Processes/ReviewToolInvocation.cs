@@ -98,6 +98,7 @@ namespace RapidRedact.Processes
                 Log.Error(ex, $"Failed to launch Review Tool with command-line arguments {args}");
                 notifier.ShowError("Launch Review Tool", ex,
                                    "Failed to open document to redact");
+                throw;
             }
         }
 
