@@ -66,6 +66,7 @@ namespace RapidRedact.Tests
             using (var scan = TiffDocument.OpenExisting(scanPath, false))
                 Assert.Equal(2, scan.PageCount);
             Assert.True(((ScanView)Get(form, "_scanView")).FinishedScanningButton.Enabled);
+            new ScanningPlugin(viewer, notifier).Dispose(); // the scanning view opened again
         }
 
         [Fact]
@@ -197,7 +198,6 @@ namespace RapidRedact.Tests
             if (scanPath != null)
                 FileHelper.DeleteFile(scanPath);
             // The tool runs once a process: let the next test's form start afresh.
-            ((System.Collections.IDictionary)typeof(ScanningPlugin).GetField("CustomStatusTextByCommandCode", Members).GetValue(null)).Clear();
             IChannel channel = ChannelServices.GetChannel("RR_Scanning_Tool_" + Process.GetCurrentProcess().Id);
             if (channel != null)
                 ChannelServices.UnregisterChannel(channel);

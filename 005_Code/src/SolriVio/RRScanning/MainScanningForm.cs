@@ -581,6 +581,7 @@ namespace ScanningTool
             catch (Exception ex)
             {
                 Log.Error(ex, "Error during FinishedScanningButton_Click");
+                _notifier.ShowError("Finished Scanning", ex, "A problem occurred sending the scanned pages for redaction.");
             }
         }
 

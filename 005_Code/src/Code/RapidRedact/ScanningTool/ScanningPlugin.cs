@@ -131,7 +131,10 @@ namespace ScanningTool
                 return;
             }
 
-            trapezePlugin.DisableLogging();
+            if (disposing)
+            {
+                trapezePlugin.DisableLogging();
+            }
 
             disposed = true;
         }
@@ -149,7 +152,7 @@ namespace ScanningTool
 
         private static void SetStatusText(Command command, string statusText)
         {
-            CustomStatusTextByCommandCode.Add(command.Code, statusText);
+            CustomStatusTextByCommandCode[command.Code] = statusText;
         }
         #endregion
     }
