@@ -144,6 +144,32 @@ namespace RapidRedact.Tests
             Assert.Contains("Smith", view.Project.RedactionTargetsXml);
             Assert.Null(EcmHelper.DefaultConfig.ProjectDocumentId); // the project changed a config of its own
 
+            // A version saved elsewhere without A2. Its refresh before the targets editor fails here (the project file
+            // cannot be downloaded): the version made for the editor is not left open.
+            string objectJson = Path.Combine(_ecm, "objects", projectId, "object.json");
+            JObject stored = JObject.Parse(File.ReadAllText(objectJson)), withoutA2 = ProjectVersion(projectId, 3);
+            ((JObject)withoutA2["Items"]).Remove("A2");
+            File.WriteAllText(Path.Combine(_ecm, "objects", projectId, "elsewhere.redactProj"), withoutA2.ToString());
+            ((JArray)stored["Versions"]).Add(JObject.FromObject(new { Number = 4, Released = true, FileName = "elsewhere.redactProj" }));
+            File.WriteAllText(objectJson, stored.ToString());
+            string download = TempFile("ECM", "Redact Project.redactProj");
+            File.Delete(download);
+            Directory.CreateDirectory(download);
+            _launcher.Ui(() => Assert.ThrowsAny<UnauthorizedAccessException>(() => Wait<string>(CallOn(view, "RefreshProjectIfNecessary"))));
+            Directory.Delete(download, true);
+            Assert.All(JObject.Parse(File.ReadAllText(objectJson))["Versions"], v => Assert.True((bool)v["Released"]));
+
+            // The timer's refresh drops the row of A2, follows the new A1 and Redact All sends what is left
+            _launcher.Ui(() => CallOn(view, "Timer_Tick", null, EventArgs.Empty));
+            var list = (ListView)view.GetType().GetField("_listView", Any).GetValue(view);
+            _launcher.Ui(() => Assert.Equal(new[] { "A1" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text)));
+            TempFile("ECM", "A letter.tif");
+            _launcher.Ui(() => ((Button)view.GetType().GetField("_redactButton", Any).GetValue(view)).PerformClick());
+            for (int i = 0; i < 100 && !NewLog().Contains("redact record ECM:A1"); i++) Thread.Sleep(100);
+            Assert.Contains("Starting job of type (File) to redact record ECM:A1", NewLog());
+            _launcher.Ui(() => view.Project.Items["A1"].Status = ProjectItemStatus.Processed);
+            _launcher.Ui(() => Assert.Equal(ProjectItemStatus.Processed.GetDisplayText(), list.Items[0].SubItems[2].Text));
+
             // A refresh whose save fails (the project file cannot be written) leaves no new version open
             EcmDocument("A3", "fIN", "Third letter");
             string projectFile = TempFile("ECM", view.Project.Id + ".redactProj");
@@ -267,6 +293,19 @@ namespace RapidRedact.Tests
             Assert.Equal(File.ReadAllBytes(redacted), File.ReadAllBytes(Directory.GetFiles(Path.Combine(_ecm, "objects", linked), "v1.*").Single()));
             _launcher.Ui(() => CallOn(view, "Timer_Tick", null, EventArgs.Empty)); // the project's refresh
             _launcher.Ui(() => Assert.Equal(ProjectItemStatus.Processed.GetDisplayText(), list.Items.Cast<ListViewItem>().Single().SubItems[2].Text));
+
+            // Hidden while redacted items are hidden, it shows its new status when that brings it back
+            var showRedacted = (ToolStripMenuItem)view.GetType().GetField("_showRedactedMenuItem", Any).GetValue(view);
+            _launcher.Ui(() => showRedacted.PerformClick());
+            try
+            {
+                _launcher.Ui(() => view.Project.Items["A1"].Status = ProjectItemStatus.Unprocessed);
+                _launcher.Ui(() => Assert.Equal(ProjectItemStatus.Unprocessed.GetDisplayText(), list.Items.Cast<ListViewItem>().Single().SubItems[2].Text));
+            }
+            finally
+            {
+                _launcher.Ui(() => showRedacted.PerformClick());
+            }
         }
 
         [Fact]

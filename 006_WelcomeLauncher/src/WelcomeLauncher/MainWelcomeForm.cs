@@ -181,7 +181,7 @@ namespace WelcomeLauncher
 
         private void ShowSettings()
         {
-            var f = new SettingsForm(trapeze, trapezePlugin, DocumentManager);
+            using var f = new SettingsForm(trapeze, trapezePlugin, DocumentManager);
             f.ShowDialog(this);
 
             _mainPresenter.UpdateDefaultFoldersButtonText();
@@ -780,7 +780,7 @@ namespace WelcomeLauncher
             }
 
             var showPasswordNotIncorrect = mostRecentPasswordJob == null || job.FilePath != mostRecentPasswordJob.FilePath;
-            var dlg = new DocumentPasswordForm(job.FilePath, showPasswordNotIncorrect);
+            using var dlg = new DocumentPasswordForm(job.FilePath, showPasswordNotIncorrect);
             if (dlg.ShowDialog(this) != DialogResult.OK)
             {
                 mostRecentPasswordJob = null;

@@ -373,6 +373,7 @@ namespace WelcomeLauncher
                 {
                     _listView.Items.Add(foundListViewItem);
                     _visibleProjectItems.Add(id, foundListViewItem);
+                    _redactButton.Enabled = true;
                 }
                 else
                 {
@@ -381,7 +382,10 @@ namespace WelcomeLauncher
             }
             else
             {
+                // A refresh may bring a new object for the item: its changes are followed instead of the old one's
+                ((ProjectItem)foundListViewItem.Tag).PropertyChanged -= ProjectItem_PropertyChanged;
                 foundListViewItem.Tag = item;
+                item.PropertyChanged += ProjectItem_PropertyChanged;
             }
 
             UpdateItem(foundListViewItem, GetRowValues(item));
@@ -562,6 +566,7 @@ namespace WelcomeLauncher
             {
                 AddOrUpdateProjectItem(projectItem);
             }
+            RemoveProjectItemsNotInProject();
 
             return true;
         }
@@ -597,8 +602,23 @@ namespace WelcomeLauncher
             {
                 AddOrUpdateProjectItem(projectItem);
             }
+            RemoveProjectItemsNotInProject();
 
             return true;
+        }
+
+        // The rows of items that a refreshed project no longer holds go
+        void RemoveProjectItemsNotInProject()
+        {
+            foreach (var rows in new[] { _visibleProjectItems, _hiddenProjectItems })
+            {
+                foreach (var id in rows.Keys.Where(id => !Project.Items.ContainsKey(id)).ToList())
+                {
+                    ((ProjectItem)rows[id].Tag).PropertyChanged -= ProjectItem_PropertyChanged;
+                    rows[id].Remove();
+                    rows.Remove(id);
+                }
+            }
         }
 
         void UpdateVisibleProjectItems()
@@ -638,6 +658,7 @@ namespace WelcomeLauncher
                 _listView.Items.Add(listViewItem);
                 _hiddenProjectItems.Remove(id);
                 _visibleProjectItems.Add(id, listViewItem);
+                _redactButton.Enabled = true;
             }
         }
 
@@ -658,7 +679,16 @@ namespace WelcomeLauncher
                     {
                         var versionNotes = "Updating Redaction Targets from Contoso Redaction";
                         var versionId = EcmHelper.EcmInstance.CreateDocumentVersion(Project.SaveLocation, versionNotes);
-                        await RefreshProject();
+                        try
+                        {
+                            await RefreshProject();
+                        }
+                        catch (Exception)
+                        {
+                            // The caller never gets the version to release
+                            EcmHelper.EcmInstance.RevertDocumentVersion(Project.SaveLocation);
+                            throw;
+                        }
                         return versionId;
                     }
                     await RefreshProject();
@@ -851,7 +881,7 @@ namespace WelcomeLauncher
                 Trapeze trapeze = AllPresenters.MainWelcomePresenter.Trapeze;
                 var invocation = new DocumentManagerInvocation(_notifier);
 
-                var targetsForm = new AutomaticRedactionsForm(
+                using var targetsForm = new AutomaticRedactionsForm(
                     trapezePlugin,
                     _notifier,
                     trapeze,
@@ -969,8 +999,8 @@ namespace WelcomeLauncher
             {
                 Log.Verbose("ProjectItem_PropertyChanged");
 
-                // Update the list item
-                foreach (ListViewItem item in _listView.Items)
+                // Update the list item, shown or hidden
+                foreach (ListViewItem item in _listView.Items.Cast<ListViewItem>().Concat(_hiddenProjectItems.Values))
                 {
                     if (item.Tag == sender)
                     {

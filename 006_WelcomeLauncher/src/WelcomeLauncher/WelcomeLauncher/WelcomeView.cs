@@ -216,6 +216,7 @@ namespace WelcomeLauncher
         private void RefreshTopContent(int sep, bool logo = true)
         {
             int height = 88;
+            _pictureBoxLetsGetStarted.Image?.Dispose(); // each resource image is a new bitmap
             if (logo)
             {
                 Bitmap img = RapidRedact.Settings.LightTheme ? WelcomeLauncher.Properties.Resources.welcome_lets_get_started_2 : WelcomeLauncher.Properties.Resources.welcome_lets_get_started;
@@ -228,7 +229,7 @@ namespace WelcomeLauncher
                 height = 35;
             }
 
-            int x = (Width - _pictureBoxLetsGetStarted.Width) / 2;
+            int x = (Width - 308) / 2;
             int y = TileQuickStart.Location.Y - sep - height;
             RefreshControl(_pictureBoxLetsGetStarted, 308, height, x, y);
 
