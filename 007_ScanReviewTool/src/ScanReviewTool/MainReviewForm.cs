@@ -36,6 +36,7 @@ namespace ScanReviewTool
         private bool _started;           // the licence checked out and the job began
         private bool _allPagesSent;
         private bool _canAutoFinalise;   // not when the document is incomplete or its targets unread
+        private bool _finalising;        // a finalise runs
 
         public MainReviewForm(ReviewToolCommandLine cmd)
         {
@@ -354,6 +355,13 @@ namespace ScanReviewTool
 
         private async void FinaliseDocument()
         {
+            // Once only, though Finalise is clicked again while the ECM save is awaited
+            if (_finalising)
+            {
+                return;
+            }
+            _finalising = true;
+
             var redactedFile = new RedactedFile(new DestinationType(DestinationMedia.File, DocumentFormats.Tiff));
             if (_cmd.UseDefaultFolders && Feature.DefaultFolders.Licensed)
             {
@@ -369,6 +377,7 @@ namespace ScanReviewTool
             if (failed)
             {
                 _notifier.ShowError("Finalise", $"Failed to save the redacted document \"{redactedFile.Path}\".");
+                _finalising = false;
                 return;
             }
             Log.Info($"Finalised job {_cmd.JobId} to \"{redactedFile.Path}\"");
@@ -382,6 +391,7 @@ namespace ScanReviewTool
                 catch (Exception ex)
                 {
                     _notifier.ShowError("Finalise", ex, $"Failed to save the redacted document to ECM ({_cmd.Origin}).");
+                    _finalising = false;
                     return;
                 }
             }
