@@ -90,12 +90,14 @@ namespace RapidRedact
 
                             if (auth.ShowDialog() != DialogResult.OK)
                             {
+                                auth.Dispose();
                                 return null;
                             }
 
                             Settings.EcmAuthMethod = auth.AuthMethod;
                             Settings.EcmUsername = auth.Username;
                             _ecmInstance = auth.EcmInstance;
+                            auth.Dispose();
                             break;
 
                         case AuthMethod.IntegratedWindows:

@@ -65,7 +65,7 @@ namespace RapidRedact
             catch (Exception ex)
             {
                 OCL_Logging.Log.Error(ex, "Failed to send RedactFile message to Document Manager");
-                throw ex;
+                throw;
             }
         }
 
@@ -93,7 +93,7 @@ namespace RapidRedact
             catch (Exception ex)
             {
                 OCL_Logging.Log.Error(ex, "Failed to send RedactRecord message to Document Manager");
-                throw ex;
+                throw;
             }
         }
 
@@ -127,7 +127,7 @@ namespace RapidRedact
             catch (Exception ex)
             {
                 OCL_Logging.Log.Error(ex, "Failed to send RedactFileFromPrinter message to Document Manager");
-                throw ex;
+                throw;
             }
         }
 
@@ -140,7 +140,7 @@ namespace RapidRedact
             catch(Exception ex)
             {
                 OCL_Logging.Log.Error(ex, "Failed to send CancelPrinterJob message to Document Manager");
-                throw ex;
+                throw;
             }
         }
 
@@ -168,7 +168,7 @@ namespace RapidRedact
             catch (Exception ex)
             {
                 OCL_Logging.Log.Error(ex, "Failed to send RedactFileFromPrinter message to Document Manager");
-                throw ex;
+                throw;
             }
         }
 
@@ -247,7 +247,7 @@ namespace RapidRedact
             catch (Exception ex)
             {
                 OCL_Logging.Log.Error(ex, "Failed to send RedactProject message to Document Manager");
-                throw ex;
+                throw;
             }
         }
 

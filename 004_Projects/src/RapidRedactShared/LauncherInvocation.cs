@@ -87,7 +87,7 @@ namespace RapidRedact
             catch (System.Exception ex)
             {
                 OCL_Logging.Log.Error(ex, string.Format("Failed to connect to existing launcher process {0}", process.Id));
-                throw ex;
+                throw;
             }
         }
 

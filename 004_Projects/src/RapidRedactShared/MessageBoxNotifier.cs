@@ -29,7 +29,7 @@ namespace RapidRedact
                 return;
             }
 
-            var hider = new HideOptionForm(title, text, level);
+            using var hider = new HideOptionForm(title, text, level);
             if (hider.ShowDialog(_dialogOwner) == DialogResult.OK)
             {
                 if (hider.HideMessage)

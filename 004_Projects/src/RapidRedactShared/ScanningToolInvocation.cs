@@ -37,6 +37,10 @@ namespace RapidRedact
                     }
                     ScanningToolInvocation running2 = invocationsByProcessID[process.Id];
                     running.Add(running2);
+                    if (running2.process != process)
+                    {
+                        process.Dispose(); // the invocation keeps the one it was made with
+                    }
                 }
             }
 
@@ -68,7 +72,7 @@ namespace RapidRedact
             catch (System.Exception ex)
             {
                 OCL_Logging.Log.Error(ex, string.Format("Failed to connect to existing Scanning Tool process {0}", process.Id));
-                throw ex;
+                throw;
             }
         }
 

@@ -50,6 +50,7 @@ namespace RapidRedact
 				Log.Verbose("Printer: Started print process, result is unknown.", 1);
 				return true;
 			}
+			using var started = p;
 
 			int maxWaitMS = maxWaitSeconds * 1000;
 			p.WaitForExit(maxWaitMS);

@@ -21,7 +21,7 @@ namespace RapidRedact.SearchTargets
         private const int UnquotedCipherGroup = 4;
         private const int CipherOptionsGroup = 5;
 
-        private static readonly Regex CsvParser = new Regex("\\s*(?:\"((?:[^\"]|\"\")*)\"|([^,;]*))\\s*(?:,|;)\\s*(?:\"((?:[^\"]|\"\")*)\"|([^,;]*))\\s*(?:(?:,|;)\\s*(\\d+))?\\s*");
+        private static readonly Regex CsvParser = new Regex("\\s*(?:\"((?:[^\"]|\"\")*)\"|((?:[^,;]*[^,;\\s])?))\\s*(?:,|;)\\s*(?:\"((?:[^\"]|\"\")*)\"|((?:[^,;]*[^,;\\s])?))\\s*(?:(?:,|;)\\s*(\\d+))?\\s*");
 
         private readonly Notifier _notifier;
 
@@ -66,6 +66,10 @@ namespace RapidRedact.SearchTargets
             string line;
             while ((line = reader.ReadLine()) != null)
             {
+                if (line.Trim().Length == 0)
+                {
+                    continue; // a blank line holds no target
+                }
                 if (!ReadCsvOk(line, searchTargets))
                 {
                     BadCsv = true;

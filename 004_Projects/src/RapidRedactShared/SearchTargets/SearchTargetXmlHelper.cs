@@ -470,6 +470,9 @@ namespace RapidRedact.SearchTargets
 			{
 				Log.Error($"Failed to create redaction target: cannot find canned redaction target {_searchName}");
 				_badXml = true;
+				_searchName = null;
+				_exemptionCodes = new List<ExemptionCode>();
+				_showLine = ShowLineDefault.Value;
 				return;
 			}
 			if (!Feature.CannedSearchTargets.Licensed)

@@ -404,6 +404,11 @@ namespace RapidRedact
                 {
                     DeleteGdiObject(hBitmap);
                 }
+
+                if (hFont != IntPtr.Zero)
+                {
+                    DeleteGdiObject(hFont);
+                }
             }
 
             #endregion
@@ -490,6 +495,7 @@ namespace RapidRedact
                 }
 
                 var hBrush = CreatePatternBrush(bitmap);
+                DeleteObject(bitmap); // the brush keeps its own copy of the pattern
                 if (hBrush == IntPtr.Zero)
                 {
                     throw new RapidRedactException("Failed to create brush from pattern");
@@ -524,6 +530,7 @@ namespace RapidRedact
                 {
                     throw new RapidRedactException("Failed to set font");
                 }
+                hFont = hNewFont; // deleted with the DC
 
                 Log.Verbose(String.Format("GDI: Set font from {0} to {1} successfully", hOldFont, hNewFont));
 
@@ -780,6 +787,7 @@ namespace RapidRedact
 
             private IntPtr hDC = IntPtr.Zero;
             private IntPtr hBitmap = IntPtr.Zero;
+            private IntPtr hFont = IntPtr.Zero;
 
             #endregion
         }

@@ -27,12 +27,14 @@ namespace RapidRedact.Processes
                 if (process.HasExited)
                 {
                     if (InvocationsByProcessId.ContainsKey(process.Id)) InvocationsByProcessId.Remove(process.Id);
+                    process.Dispose();
                     continue;
                 }
                 ReviewToolInvocation invocation;
                 if (InvocationsByProcessId.ContainsKey(process.Id))
                 {
                     invocation = InvocationsByProcessId[process.Id];
+                    process.Dispose(); // the invocation keeps the one it was made with
                 }
                 else
                 {

@@ -175,6 +175,7 @@ namespace RapidRedact
       OCL_Logging.Log.Verbose("ContentManagerHelper-DisposeConnection");
       if (_currentConnection == null) return;
       _currentConnection.Dispose();
+      _currentConnection = null; // the next use connects again
     }
 
     public static bool IsContentManagerPath(string path)

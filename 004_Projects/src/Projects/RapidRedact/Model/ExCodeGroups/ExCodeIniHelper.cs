@@ -146,9 +146,10 @@ namespace RapidRedact.ExCodeGroups
     {
       List<IExCodeGroupItem> subMenuContent = MakeMenuContent(sectionName, iniFile);
 
-      if (subMenuContent != null)
+      // A sub-menu may be empty: it is told by its list of items, empty or not
+      if (subMenuContent != null || iniFile.GetValue(sectionName, ChildListKey, null) != null)
       {
-        return MakeSubmenu(subMenuContent, sectionName, iniFile);
+        return MakeSubmenu(subMenuContent ?? new List<IExCodeGroupItem>(), sectionName, iniFile);
       }
 
       return MakeLeaf(sectionName, iniFile);
