@@ -311,7 +311,7 @@ namespace RapidRedact.Tests
         [Fact]
         public void CommandLineOriginsAreToldApartAndFetchedByTheHelpers()
         {
-            // What RedactRecordAction (003_Source) asks of the helpers for /origin ECM:<id> and CM:<uri>
+            // What RedactRecordAction (RapidRedactLauncher) asks of the helpers for /origin ECM:<id> and CM:<uri>
             string name = "Memo " + Guid.NewGuid().ToString("N");
             EcmObject("fIN", "folder", "Inbox");
             EcmDocument("A1", "fIN", name);
