@@ -27,7 +27,7 @@ namespace DocMgr.Jobs
 
         protected DocMgrJob(int jobId, ReviewToolInvocation tool, DocMgrCommandLine cmd) : this(
             jobId,
-            (DestTypes)0,
+            DestTypes.None,
             "Unknown",
             null,
             cmd)
@@ -43,7 +43,7 @@ namespace DocMgr.Jobs
 
         protected DocMgrJob(int jobId, DocMgrCommandLine cmd) : this(
             jobId,
-            (DestTypes)0,
+            DestTypes.None,
             "Unknown",
             null,
             cmd)

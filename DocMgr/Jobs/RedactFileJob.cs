@@ -61,7 +61,7 @@ namespace DocMgr.Jobs
 
     private string _convertedFilePath;
 
-    private const CopyTiffFlags DefaultFlags = 0;
+    private const CopyTiffFlags DefaultFlags = CopyTiffFlags.None;
 
     #region Construction
 

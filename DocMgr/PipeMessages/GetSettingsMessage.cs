@@ -23,7 +23,7 @@ namespace DocMgr.PipeMessages
             try
             {
                 printerDriver.Send((uint) MessageCodes.GetSettings);
-                printerDriver.Send((uint)3272);
+                printerDriver.Send(PrinterDriverSettings.PrinterDriverSettingsByteCount);
                 printerDriver.SendSettings(_printerDriverSettings, trapezePlugin);
             }
             catch (Exception ex)
