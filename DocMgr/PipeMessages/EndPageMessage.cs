@@ -115,9 +115,9 @@ namespace DocMgr.PipeMessages
             var dibSize = trapeze.GetDIBSize(_rawData);
 
             var ocrSize = GetInt(_rawData, dibSize);
-            long ocrTextOffset = dibSize + ocrSize;
+            long nonTextAreasOffset = dibSize + ocrSize;
 
-            var nonTextAreas = MakeNonTextAreaAnnotations(ocrTextOffset, job);
+            var nonTextAreas = MakeNonTextAreaAnnotations(nonTextAreasOffset, job);
 
             using (var hBitmap = GetBitmap(dibSize))
             {
