@@ -44,8 +44,7 @@ namespace DocMgr.PipeMessages
             var pageNum = job.NextPageNum;
             if (!job.ToolInvocation.IsRunning)
             {
-                var errorText = $"End-page Message: Discarded page {pageNum} for job {job.Id}, review tool has closed.";
-                Log.Verbose(errorText);
+                Log.Verbose($"End-page Message: Discarded page {pageNum} for job {job.Id}, review tool has closed.");
                 DeletePrinterJob(_printerJobId);
                 return false;
             }
@@ -55,8 +54,7 @@ namespace DocMgr.PipeMessages
                 var toolInvocation = job.ToolInvocation;
                 var pageFile = WritePageFile(trapeze, pageNum, job);
                 toolInvocation.AddPageFile(pageNum, pageFile);
-                var msg = $"End-page Message: Sent page {pageNum} for job {job.Id}";
-                Log.Info(msg);
+                Log.Info($"End-page Message: Sent page {pageNum} for job {job.Id}");
                 return true;
             }
             catch (Exception ex)
@@ -233,8 +231,7 @@ namespace DocMgr.PipeMessages
 
         private WinHandle GetBitmap(long bitmapSize, ref WinHandle hBitmap, IntPtr pBitmapInfo)
         {
-            var size = (int)bitmapSize;
-            Marshal.Copy(_rawData, 0, pBitmapInfo, size);
+            Marshal.Copy(_rawData, 0, pBitmapInfo, (int)bitmapSize);
 
             var signedHeight = GetInt(_rawData, offset: 8);
             if (signedHeight < 0)
@@ -297,8 +294,7 @@ namespace DocMgr.PipeMessages
 
         private OcrText GetOcrText(long offset, int size)
         {
-            var index = (int)offset;
-            return new OcrText(_rawData, index, size);
+            return new OcrText(_rawData, (int)offset, size);
         }
     }
 }
