@@ -144,16 +144,14 @@ namespace DocMgr.Jobs
         catch (CryptographicException ex1)
         {
           // PDF encrypted, ignore it
-          var message = $"Encrypted file was not redacted: {ex1.Message}";
-          Log.Info(message);
+          Log.Info($"Encrypted file was not redacted: {ex1.Message}");
 
           // Broadcast the job was not sent
           LauncherInvocation.BroadcastJobComplete(JobId, JobResult.Fail, Notifier);
         }
         catch (Exception ex)
         {
-          var logMessage = $"Failed to start \"Redact file\" job {JobId} for \"{_sourceFilePath}\"";
-          Log.Error(ex, logMessage);
+          Log.Error(ex, $"Failed to start \"Redact file\" job {JobId} for \"{_sourceFilePath}\"");
           var message = $"Unable to start \"{Path.GetFileName(_sourceFilePath)}\":  {ex.Message}";
           Notifier.ShowError("Document not Redacted", message);
         }
@@ -420,8 +418,7 @@ namespace DocMgr.Jobs
       }
       catch (Exception ex)
       {
-        var logMessage = $"Failed to send pages for job {JobId} for \"{_sourceFilePath}\"";
-        Log.Error(ex, logMessage);
+        Log.Error(ex, $"Failed to send pages for job {JobId} for \"{_sourceFilePath}\"");
         var message = $"Unable to redact \"{Path.GetFileName(_sourceFilePath)}\".  {ex.Message}";
         Notifier.ShowError("Document not Redacted", message);
       }
@@ -589,8 +586,7 @@ namespace DocMgr.Jobs
     }
       catch (TrapezeException ex)
       {
-        var logMessage = $"Failed to OCR page {pageNum}: {ex.Message}";
-        Log.Info(logMessage);
+        Log.Info($"Failed to OCR page {pageNum}: {ex.Message}");
         var message = $"An error occurred recognizing the text on page {pageNum}.\n\nPlease review this page carefully.";
         Notifier.ShowHidableMessage(LogLevels.Information, "Page Text", message, "Failed to perform OCR");
 
@@ -615,8 +611,7 @@ namespace DocMgr.Jobs
       }
       catch (Exception ex)
       {
-        var logMessage = $"Failed to send pages for job {JobId} for \"{_sourceFilePath}\"";
-        Log.Error(ex, logMessage);
+        Log.Error(ex, $"Failed to send pages for job {JobId} for \"{_sourceFilePath}\"");
         var message = $"A problem occurred while redacting \"{Path.GetFileName(_sourceFilePath)}\".\n\n{ex.Message}";
         Notifier.ShowError("Document not Redacted", message);
       }
@@ -806,9 +801,7 @@ namespace DocMgr.Jobs
 
     private OcrText GetOcrText(PDFDocument sourceDocument, int pageNum, WinHandle hDib)
     {
-      var ocrLevel = _ocrLevel;
-
-      switch (ocrLevel)
+      switch (_ocrLevel)
       {
         case OcrLevels.All:        // Perform for all pages
           return PerformOcr(hDib, sourceDocument, pageNum);

@@ -334,8 +334,7 @@ namespace DocMgr.Jobs
                 return true;
             }
 
-            var name = appFileName.ToLower();
-            switch (name)
+            switch (appFileName.ToLower())
             {
                 case "notepad.exe":
                 case "winword.exe":
