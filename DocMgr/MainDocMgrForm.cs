@@ -83,8 +83,6 @@ namespace DocMgr
 
         private bool StartListenerOk()
         {                    
-            string action;
-            
             try
             {
                 string pipeName = GetPipeName();
@@ -92,15 +90,13 @@ namespace DocMgr
                 // Start listening for the print driver and export driver to
                 // connect.
                 _printerDriverListener = new PrinterDriverListener(pipeName, _notifier, _cmd, _trapeze, _trapezePlugin);
-                action = string.Format("Start listening for printer on pipe \"{0}\"", pipeName);
-                Log.Info(action);
+                Log.Info(string.Format("Start listening for printer on pipe \"{0}\"", pipeName));
 
                 return true;
             }
             catch (Exception e)
             {
-                action = "An error occurred while connecting to the printer driver.\nThe Document Manager will now shut down.";
-                _notifier.ShowError("Document Manager", e, action);
+                _notifier.ShowError("Document Manager", e, "An error occurred while connecting to the printer driver.\nThe Document Manager will now shut down.");
 
                 return false;
             }
@@ -268,19 +264,15 @@ namespace DocMgr
         /// </summary>
         private void CancelPrinterJob(int jobId)
         {
-            string action;
-
             try
             {
-                action = string.Format("Cancelling printer job {0}", jobId);
-                Log.Verbose(action);
+                Log.Verbose(string.Format("Cancelling printer job {0}", jobId));
                 RedactFromPrinterJob.CancelPendingJob(jobId);
                 Log.Verbose("Cancelled printer job successfully");
             }
             catch (Exception e)
             {
-                action = string.Format("Failed to cancel printer job {0}", jobId);
-                Log.Error(e, action);
+                Log.Error(e, string.Format("Failed to cancel printer job {0}", jobId));
                 throw;
             }
         }
