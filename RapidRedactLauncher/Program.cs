@@ -26,9 +26,9 @@ namespace CommandLineLauncher
             StickyValue.RegistryKeyPath = Path.Combine(RapidRedact.RapidRedact.RegistryRoot, "Sticky Values");
             OncePerDay.RegistryKeyPath = Path.Combine(RapidRedact.RapidRedact.RegistryRoot, "Activities");
 
-            Color backColor = Color.FromArgb(255, 46, 191, 186);
-            Color borderColor = Color.FromArgb(255, 14, 176, 170);
-            Theme.Initialize(Settings.LightTheme ? DefaultTheme.Light : DefaultTheme.Dark, backColor, borderColor);
+            Color accentColour = Color.FromArgb(255, 46, 191, 186);
+            Color secondaryAccentColour = Color.FromArgb(255, 14, 176, 170);
+            Theme.Initialize(Settings.LightTheme ? DefaultTheme.Light : DefaultTheme.Dark, accentColour, secondaryAccentColour);
 
             Log.Verbose($"ECM integration default config version: {EcmHelper.DefaultConfig.Version}");
             Log.Verbose($"ECM integration document config version: {EcmHelper.DocumentConfig.Version}");
