@@ -119,14 +119,14 @@ namespace CommandLineLauncher
         private void SendDocViaPrinter(Form owner, DocumentManagerInvocation documentManager)
         {
             if (this._password != null)
-                Log.Info($"Provided password not used because the document was sent via the {"Rapid Redact"} printer.");
+                Log.Info("Provided password not used because the document was sent via the Rapid Redact printer.");
 
             int jobId = documentManager.RedactFileFromPrinter(owner, DestTypes.All, this._filePath, false, this._targetsFilePath, this._thenDelete);
             if (!RapidRedactPrinter.TryPrint(this._filePath))
             {
                 documentManager.CancelPrinterJob(jobId);
 
-                throw new Exception($"Could not automatically send the document to the {"Rapid Redact"} printer.");
+                throw new Exception("Could not automatically send the document to the Rapid Redact printer.");
             }
 
             // if the temporary file is to be left to the producer, delete it now
