@@ -150,26 +150,26 @@ namespace WelcomeLauncher
             };
             this.Controls.Add(_titlePanel);
 
-            var imalgeList = new ImageList()
+            var imageList = new ImageList()
             {
                 ColorDepth = ColorDepth.Depth32Bit,
                 ImageSize = new Size(16, 16)
             };
             if (Settings.LightTheme == true)
             {
-                imalgeList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16_2, Color.Transparent);
-                imalgeList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16_2, Color.Transparent);
+                imageList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16_2, Color.Transparent);
+                imageList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16_2, Color.Transparent);
             }
             else
             {
-                imalgeList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16, Color.Transparent);
-                imalgeList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16, Color.Transparent);
+                imageList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16, Color.Transparent);
+                imageList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16, Color.Transparent);
             }
 
             _threeDotButton = new OdlButton()
             {
                 OdlButtonGroup = OdlButtonGroup.ProjectView_ThreeDotButton,
-                ImageList = imalgeList,
+                ImageList = imageList,
                 ImageIndex = 0,
                 Name = "threeDotButton"
             };
