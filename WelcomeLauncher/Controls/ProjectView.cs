@@ -210,8 +210,7 @@ namespace WelcomeLauncher
 
                 //_threeDotMenu
                 _threeDotMenu = new ContextMenuStrip();
-                var itemA = _threeDotMenu.Items.Add("Redaction Targets") as ToolStripMenuItem;
-                itemA.Click += RedactionTargetsMenuItem_Click;
+                _threeDotMenu.Items.Add("Redaction Targets").Click += RedactionTargetsMenuItem_Click;
                 _threeDotMenu.Items.Add(new ToolStripSeparator());
                 _showUnredactedMenuItem = _threeDotMenu.Items.Add("Show Unredacted") as ToolStripMenuItem;
                 _showUnredactedMenuItem.Checked = _showUnredacted.Value;
@@ -229,8 +228,7 @@ namespace WelcomeLauncher
                 if (Project.Source == ProjectSourceType.ECM)
                 {
                     _threeDotMenu.Items.Add(new ToolStripSeparator());
-                    var itemB = _threeDotMenu.Items.Add("Refresh Project") as ToolStripMenuItem;
-                    itemB.Click += RefreshProjectMenuItem_Click;
+                    _threeDotMenu.Items.Add("Refresh Project").Click += RefreshProjectMenuItem_Click;
                 }
 
                 ThemeHelper.InitializeMenu(_threeDotMenu);
