@@ -219,13 +219,11 @@ namespace WelcomeLauncher
             _pictureBoxLetsGetStarted.Image?.Dispose(); // each resource image is a new bitmap
             if (logo)
             {
-                Bitmap img = RapidRedact.Settings.LightTheme ? WelcomeLauncher.Properties.Resources.welcome_lets_get_started_2 : WelcomeLauncher.Properties.Resources.welcome_lets_get_started;
-                _pictureBoxLetsGetStarted.Image = img;
+                _pictureBoxLetsGetStarted.Image = RapidRedact.Settings.LightTheme ? WelcomeLauncher.Properties.Resources.welcome_lets_get_started_2 : WelcomeLauncher.Properties.Resources.welcome_lets_get_started;
             }
             else
             {
-                Bitmap img = RapidRedact.Settings.LightTheme ? WelcomeLauncher.Properties.Resources.welcome_lets_get_started_small_2 : WelcomeLauncher.Properties.Resources.welcome_lets_get_started_small;
-                _pictureBoxLetsGetStarted.Image = img;
+                _pictureBoxLetsGetStarted.Image = RapidRedact.Settings.LightTheme ? WelcomeLauncher.Properties.Resources.welcome_lets_get_started_small_2 : WelcomeLauncher.Properties.Resources.welcome_lets_get_started_small;
                 height = 35;
             }
 
