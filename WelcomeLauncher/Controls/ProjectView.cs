@@ -517,8 +517,7 @@ namespace WelcomeLauncher
         {
             using (new LogTimer("RefreshProject"))
             {
-                var source = Project.Source;
-                switch (source)
+                switch (Project.Source)
                 {
                     case ProjectSourceType.ECM:
                         CheckForProjectItemStatusNotifications();
