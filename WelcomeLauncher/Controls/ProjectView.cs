@@ -150,26 +150,26 @@ namespace WelcomeLauncher
             };
             this.Controls.Add(_titlePanel);
 
-            var imalgeList = new ImageList()
+            var imageList = new ImageList()
             {
                 ColorDepth = ColorDepth.Depth32Bit,
                 ImageSize = new Size(16, 16)
             };
             if (Settings.LightTheme == true)
             {
-                imalgeList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16_2, Color.Transparent);
-                imalgeList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16_2, Color.Transparent);
+                imageList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16_2, Color.Transparent);
+                imageList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16_2, Color.Transparent);
             }
             else
             {
-                imalgeList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16, Color.Transparent);
-                imalgeList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16, Color.Transparent);
+                imageList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16, Color.Transparent);
+                imageList.Images.Add(RapidRedactSharedUI.SharedResources.three_dots_16, Color.Transparent);
             }
 
             _threeDotButton = new OdlButton()
             {
                 OdlButtonGroup = OdlButtonGroup.ProjectView_ThreeDotButton,
-                ImageList = imalgeList,
+                ImageList = imageList,
                 ImageIndex = 0,
                 Name = "threeDotButton"
             };
@@ -210,8 +210,7 @@ namespace WelcomeLauncher
 
                 //_threeDotMenu
                 _threeDotMenu = new ContextMenuStrip();
-                var itemA = _threeDotMenu.Items.Add("Redaction Targets") as ToolStripMenuItem;
-                itemA.Click += RedactionTargetsMenuItem_Click;
+                _threeDotMenu.Items.Add("Redaction Targets").Click += RedactionTargetsMenuItem_Click;
                 _threeDotMenu.Items.Add(new ToolStripSeparator());
                 _showUnredactedMenuItem = _threeDotMenu.Items.Add("Show Unredacted") as ToolStripMenuItem;
                 _showUnredactedMenuItem.Checked = _showUnredacted.Value;
@@ -229,8 +228,7 @@ namespace WelcomeLauncher
                 if (Project.Source == ProjectSourceType.ECM)
                 {
                     _threeDotMenu.Items.Add(new ToolStripSeparator());
-                    var itemB = _threeDotMenu.Items.Add("Refresh Project") as ToolStripMenuItem;
-                    itemB.Click += RefreshProjectMenuItem_Click;
+                    _threeDotMenu.Items.Add("Refresh Project").Click += RefreshProjectMenuItem_Click;
                 }
 
                 ThemeHelper.InitializeMenu(_threeDotMenu);
@@ -519,8 +517,7 @@ namespace WelcomeLauncher
         {
             using (new LogTimer("RefreshProject"))
             {
-                var source = Project.Source;
-                switch (source)
+                switch (Project.Source)
                 {
                     case ProjectSourceType.ECM:
                         CheckForProjectItemStatusNotifications();
