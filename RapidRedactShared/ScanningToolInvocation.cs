@@ -35,9 +35,9 @@ namespace RapidRedact
                         ScanningToolInvocation invocation = new ScanningToolInvocation(process, notifier);
                         invocationsByProcessID.Add(process.Id, invocation);
                     }
-                    ScanningToolInvocation running2 = invocationsByProcessID[process.Id];
-                    running.Add(running2);
-                    if (running2.process != process)
+                    ScanningToolInvocation tool = invocationsByProcessID[process.Id];
+                    running.Add(tool);
+                    if (tool.process != process)
                     {
                         process.Dispose(); // the invocation keeps the one it was made with
                     }

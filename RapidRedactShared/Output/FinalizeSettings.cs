@@ -52,7 +52,7 @@ namespace RapidRedact
     {
       get
       {
-        var Method = new Dictionary<ColourType, CompressionMethod>
+        var compressions = new Dictionary<ColourType, CompressionMethod>
         {
           { ColourType.BW, CompressionMethod.CCITT4 },
           { ColourType.Gray4, CompressionMethod.FlateSmall },
@@ -63,7 +63,7 @@ namespace RapidRedact
         };
         if (Quality == FinalizeQuality.Low)
         {
-          Method = new Dictionary<ColourType, CompressionMethod>
+          compressions = new Dictionary<ColourType, CompressionMethod>
           {
             { ColourType.BW, CompressionMethod.CCITT4 },
             { ColourType.Gray4, CompressionMethod.FlateSmall },
@@ -74,7 +74,7 @@ namespace RapidRedact
           };
         }
 
-        return Method;
+        return compressions;
       }
     }
 
