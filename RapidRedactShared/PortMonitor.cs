@@ -46,7 +46,7 @@ namespace RapidRedact
 				// We've got a pointer, pointing at a block of unmanaged memory.
 				// That big block of memory is a listBufferSize of MONITOR2 structures laid end-to-end.
 				// Ask "EnumMonitors" to populate it.
-				if (!EnumMonitors((IntPtr)pMonitors, bufferSize, out bytesRead, out monitorCount))
+				if (!EnumMonitors(pMonitors, bufferSize, out bytesRead, out monitorCount))
 				{
 					throw new RapidRedactException("Failed to get port monitors.");
 				}

@@ -50,7 +50,7 @@ namespace RapidRedact
 				// We've got a pointer, pointing at a block of unmanaged memory.
 				// That big block of memory is a listBufferSize of PRINTER_DRIVER_INFO2 structures laid end-to-end.
 				// Ask "EnumDrivers" to populate it.
-				if (!EnumPrinterDrivers((IntPtr)pPrinterDrivers, bufferSize, out bytesRead, out driverCount))
+				if (!EnumPrinterDrivers(pPrinterDrivers, bufferSize, out bytesRead, out driverCount))
 				{
 					throw new RapidRedactException("Failed to get printer drivers.");
 				}

@@ -71,11 +71,11 @@ namespace RapidRedact
 
 			using(WinPointer buffer = new WinPointer(bufferSize, "printer job"))
 			{
-				if(!GetJobA(hPrinter, jobID, levelRequired, (IntPtr)buffer, bufferSize, ref jobSize))
+				if(!GetJobA(hPrinter, jobID, levelRequired, buffer, bufferSize, ref jobSize))
 				{
 					throw new RapidRedactException("Failed to get printer job");
 				}
-				printerJob = (PrinterJob)Marshal.PtrToStructure((IntPtr)buffer, typeof(PrinterJob));
+				printerJob = (PrinterJob)Marshal.PtrToStructure(buffer, typeof(PrinterJob));
 			}
 		}
 

@@ -152,7 +152,7 @@ namespace RapidRedactShared
 		/// <returns>The full file path.</returns>
 		public string GetDefaultFilePath(string baseFileName, string originalDocumentFolder)
 		{
-			string folder = SaveBesideOriginal && originalDocumentFolder != null ? originalDocumentFolder : ((StickyString)StickyPath).Value;
+			string folder = SaveBesideOriginal && originalDocumentFolder != null ? originalDocumentFolder : StickyPath.Value;
 			string fileName = MakeFileName(baseFileName);
 			return MakeFullPath(folder, fileName);
 		}
@@ -210,7 +210,7 @@ namespace RapidRedactShared
 		/// <param name="filePath">The default folder to use for the document path.</param>
 		public virtual void SetDefaultFolder(string filePath)
 		{
-			((StickyString)StickyPath).Value = filePath;
+			StickyPath.Value = filePath;
 		}
 
 		/// <summary>
