@@ -108,8 +108,7 @@ namespace RapidRedact
                 if (process.HasExited)
                 {
                     // Presumably the process closed while we were waiting for it to respond
-              var notRespondingMsg = "Proxy not responding because the process has exited.";
-                    OCL_Logging.Log.Info(notRespondingMsg, 1);
+                    OCL_Logging.Log.Info("Proxy not responding because the process has exited.", 1);
                     break;
                 }
 

@@ -147,18 +147,15 @@ namespace RapidRedact.Processes
             }
             catch (InvalidOperationException)
             {
-                string Message = $"Failed to add page (process {process.Id})";
-                Log.Info(Message);
+                Log.Info($"Failed to add page (process {process.Id})");
             }
             catch (System.Runtime.Remoting.RemotingException) // failed IPC
             {
-                string Message = $"Failed to add page {pageNum}, the review tool may have been closed.";
-                Log.Warning(Message);
+                Log.Warning($"Failed to add page {pageNum}, the review tool may have been closed.");
             }
             catch (Exception ex)
             {
-                string Message = $"Failed to tell Review Tool to add page {pageNum} from file {filePath}";
-                Log.Error(ex, Message);
+                Log.Error(ex, $"Failed to tell Review Tool to add page {pageNum} from file {filePath}");
                 throw;
             }
         }
