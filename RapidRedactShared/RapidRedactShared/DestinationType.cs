@@ -422,11 +422,11 @@ namespace RapidRedactShared
 		/// <param name="keyName">The name of the subkey containing the value.</param>
 		/// <param name="keyPath">The path of the value subkey.
 		/// (Don't include the preceding hive root, e.g. HKEY_CURRENT_USER\\.)</param>
-		/// <param name="documentFormats">The default value to return if this value is not in the registry.</param>
+		/// <param name="defaultValue">The default value to return if this value is not in the registry.</param>
 		/// <exception cref="FormatException">If value in registry can't be interpreted sensibly.</exception>
-		private static DocumentFormats GetFormat(string keyName, string keyPath, DocumentFormats documentFormats)
+		private static DocumentFormats GetFormat(string keyName, string keyPath, DocumentFormats defaultValue)
 		{
-			return GetFormat(new[] { keyName }, keyPath, documentFormats);
+			return GetFormat(new[] { keyName }, keyPath, defaultValue);
 		}
 
 		/// <summary>
