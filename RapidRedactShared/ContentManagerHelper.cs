@@ -460,13 +460,13 @@ namespace RapidRedact
             throw new Exception("Failed to save Redact project to Content Manager. Unable to connect to Content Manager.");
           }
 
-          var saveDir = project.SaveToDir(IntegrationsHelper.GetTempDirPath("CM"));
+          var projectFilePath = project.SaveToDir(IntegrationsHelper.GetTempDirPath("CM"));
 
           // UPDATE CM RECORD:
           if (!string.IsNullOrEmpty(project.SaveLocation))
           {
             // overwrite the project file with a record version
-            var uploadParams = new UploadDocumentParams(saveDir)
+            var uploadParams = new UploadDocumentParams(projectFilePath)
             {
               Uri = Convert.ToInt64(project.SaveLocation),
               MakeNewRevision = true
@@ -478,7 +478,7 @@ namespace RapidRedact
           {
             var title = _projectRecordTypeName;
             var destination = project.DefaultSaveLocation; // incident folder
-            var uploadParams = new UploadDocumentParams(saveDir)
+            var uploadParams = new UploadDocumentParams(projectFilePath)
             {
               Title = title,
               RecordTypeUri = ProjectRecordTypeUri,
@@ -628,15 +628,15 @@ namespace RapidRedact
       }
     }
 
-    private static void AddToWorkingRecordsCache(long workingRecordUri, long originalRecordTypeUri)
+    private static void AddToWorkingRecordsCache(long workingRecordUri, long originalRecordUri)
     {
       if (_workingRecordsCache.ContainsKey(workingRecordUri))
       {
-        _workingRecordsCache[workingRecordUri] = originalRecordTypeUri;
+        _workingRecordsCache[workingRecordUri] = originalRecordUri;
       }
       else
       {
-        _workingRecordsCache.Add(workingRecordUri, originalRecordTypeUri);
+        _workingRecordsCache.Add(workingRecordUri, originalRecordUri);
       }
     }
 

@@ -489,8 +489,8 @@ namespace RapidRedact
                     throw new Exception("Failed to retrieve ECM folder. ECM instance is null");
                 }
                 var ecmFile = await ecm.GetFile(fileId);
-                var definitionName = await ecm.GetDefinition(ecmFile.Definition.Id);
-                switch (definitionName.InternalName)
+                var definition = await ecm.GetDefinition(ecmFile.Definition.Id);
+                switch (definition.InternalName)
                 {
                     case _opengovFileDefinitionName:
                     case _opengovFileDefinitionName2:
