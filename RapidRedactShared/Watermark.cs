@@ -285,9 +285,9 @@ namespace RapidRedact
             {
                 Log.Verbose(String.Format("CompatibleDeviceContext: Getting rotated size of {0} at {1} radian angle", size, angleInRadians));
 
-                var height = Math.Abs(size.Height * Math.Sin(angleInRadians)) + Math.Abs(size.Width * Math.Cos(angleInRadians));
-                var width = Math.Abs(size.Height * Math.Cos(angleInRadians)) + Math.Abs(size.Width * Math.Sin(angleInRadians));
-                var rotatedSize = new Size((int)Math.Round(height, 0), (int)Math.Round(width, 0));
+                var width = Math.Abs(size.Height * Math.Sin(angleInRadians)) + Math.Abs(size.Width * Math.Cos(angleInRadians));
+                var height = Math.Abs(size.Height * Math.Cos(angleInRadians)) + Math.Abs(size.Width * Math.Sin(angleInRadians));
+                var rotatedSize = new Size((int)Math.Round(width, 0), (int)Math.Round(height, 0));
 
                 Log.Verbose(String.Format("CompatibleDeviceContext: Got rotated size ({0}) successfully", rotatedSize));
 
