@@ -76,9 +76,7 @@ namespace RapidRedact
         Settings.ContentManagerAuthMethod = frm.AuthMethod;
         Settings.ContentManagerUsername = frm.Username;
 
-        var serviceApiConnection = frm.ServiceApiConnection;
-
-        return serviceApiConnection;
+        return frm.ServiceApiConnection;
       }
     }
 
@@ -1012,7 +1010,7 @@ namespace RapidRedact
     }
     private static ContentManagerConfig MakeDefaultConfig()
     {
-      var c = new ContentManagerConfig()
+      return new ContentManagerConfig()
       {
         Version = _currentConfigVersion,
         Redacted = MakeDefaultRedactDocumentConfig(),
@@ -1020,7 +1018,6 @@ namespace RapidRedact
         Working = MakeDefaultRedactDocumentConfig(),
         Reports = MakeDefaultRedactDocumentConfig()
       };
-      return c;
     }
 
     private static ContentManagerRedactOutputConfig MakeDefaultRedactDocumentConfig()

@@ -403,8 +403,7 @@ namespace RapidRedact
                                     rendition.Format == Settings.EcmRenditionFormat)
                                 {
                                     fileName = $"{name}.{fileType}";
-                                    var filePath = await ecm.DownloadRendition(rendition, tempDir, fileName);
-                                    return filePath;
+                                    return await ecm.DownloadRendition(rendition, tempDir, fileName);
                                 }
                             }
                         }
@@ -1095,8 +1094,7 @@ namespace RapidRedact
             {
                 throw new ArgumentException($"File '{ecmFileId}' doesn't contain expected Redact Variables electronic object");
             }
-            var redactVariables = await ecm.GetElectronicObject(redactVariablesId);
-            return redactVariables;
+            return await ecm.GetElectronicObject(redactVariablesId);
         }
 
         private static async Task<string> GetRedactVariablesId(Ecm ecm, List<EcmCatalogueValues> fileCatalogueValues)

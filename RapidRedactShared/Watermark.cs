@@ -847,9 +847,7 @@ namespace RapidRedact
                 dwordsPerLine += 1;
             }
 
-            var result = dwordsPerLine * 4 * heightBits;
-
-            return result;
+            return dwordsPerLine * 4 * heightBits;
         }
 
         #endregion
