@@ -575,7 +575,7 @@ namespace RapidRedact
       {
         if (relationship.RelationType == "RedactionOf")
         {
-          if (FinalRecordTypeUri == -1)
+          if (FinalRecordTypeUri == NotFoundRecordTypeUri)
             continue;
           if (IsRecordType(relationship.RelatedRecordUri, FinalRecordTypeUri))
             AddToRelatedRecordsCache(recordUri, FinalRecordTypeUri, relationship.RelatedRecordUri);
@@ -588,7 +588,7 @@ namespace RapidRedact
           };
           foreach (var redactTypeUri in redactTypeUris)
           {
-            if (redactTypeUri == -1)
+            if (redactTypeUri == NotFoundRecordTypeUri)
               continue;
             if (IsRecordType(relationship.RelatedRecordUri, redactTypeUri))
             {
