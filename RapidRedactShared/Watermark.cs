@@ -902,7 +902,7 @@ namespace RapidRedact
         {
             var deviceContext = new CompatibleDeviceContext(pageSize);
 
-            var pageAngle = -Math.Atan((double)pageSize.Height / (double)pageSize.Width);
+            var pageAngle = -Math.Atan((double)pageSize.Height / pageSize.Width);
             var fontSize = GetFontSize(deviceContext, pageSize, text, pageAngle);
 
             Log.Verbose(String.Format("Watermark font size: {0}", fontSize));
