@@ -76,9 +76,7 @@ namespace RapidRedact
         Settings.ContentManagerAuthMethod = frm.AuthMethod;
         Settings.ContentManagerUsername = frm.Username;
 
-        var serviceApiConnection = frm.ServiceApiConnection;
-
-        return serviceApiConnection;
+        return frm.ServiceApiConnection;
       }
     }
 
@@ -460,13 +458,13 @@ namespace RapidRedact
             throw new Exception("Failed to save Redact project to Content Manager. Unable to connect to Content Manager.");
           }
 
-          var saveDir = project.SaveToDir(IntegrationsHelper.GetTempDirPath("CM"));
+          var projectFilePath = project.SaveToDir(IntegrationsHelper.GetTempDirPath("CM"));
 
           // UPDATE CM RECORD:
           if (!string.IsNullOrEmpty(project.SaveLocation))
           {
             // overwrite the project file with a record version
-            var uploadParams = new UploadDocumentParams(saveDir)
+            var uploadParams = new UploadDocumentParams(projectFilePath)
             {
               Uri = Convert.ToInt64(project.SaveLocation),
               MakeNewRevision = true
@@ -478,7 +476,7 @@ namespace RapidRedact
           {
             var title = _projectRecordTypeName;
             var destination = project.DefaultSaveLocation; // incident folder
-            var uploadParams = new UploadDocumentParams(saveDir)
+            var uploadParams = new UploadDocumentParams(projectFilePath)
             {
               Title = title,
               RecordTypeUri = ProjectRecordTypeUri,
@@ -577,7 +575,7 @@ namespace RapidRedact
       {
         if (relationship.RelationType == "RedactionOf")
         {
-          if (FinalRecordTypeUri == -1)
+          if (FinalRecordTypeUri == NotFoundRecordTypeUri)
             continue;
           if (IsRecordType(relationship.RelatedRecordUri, FinalRecordTypeUri))
             AddToRelatedRecordsCache(recordUri, FinalRecordTypeUri, relationship.RelatedRecordUri);
@@ -590,7 +588,7 @@ namespace RapidRedact
           };
           foreach (var redactTypeUri in redactTypeUris)
           {
-            if (redactTypeUri == -1)
+            if (redactTypeUri == NotFoundRecordTypeUri)
               continue;
             if (IsRecordType(relationship.RelatedRecordUri, redactTypeUri))
             {
@@ -628,15 +626,15 @@ namespace RapidRedact
       }
     }
 
-    private static void AddToWorkingRecordsCache(long workingRecordUri, long originalRecordTypeUri)
+    private static void AddToWorkingRecordsCache(long workingRecordUri, long originalRecordUri)
     {
       if (_workingRecordsCache.ContainsKey(workingRecordUri))
       {
-        _workingRecordsCache[workingRecordUri] = originalRecordTypeUri;
+        _workingRecordsCache[workingRecordUri] = originalRecordUri;
       }
       else
       {
-        _workingRecordsCache.Add(workingRecordUri, originalRecordTypeUri);
+        _workingRecordsCache.Add(workingRecordUri, originalRecordUri);
       }
     }
 
@@ -1012,7 +1010,7 @@ namespace RapidRedact
     }
     private static ContentManagerConfig MakeDefaultConfig()
     {
-      var c = new ContentManagerConfig()
+      return new ContentManagerConfig()
       {
         Version = _currentConfigVersion,
         Redacted = MakeDefaultRedactDocumentConfig(),
@@ -1020,7 +1018,6 @@ namespace RapidRedact
         Working = MakeDefaultRedactDocumentConfig(),
         Reports = MakeDefaultRedactDocumentConfig()
       };
-      return c;
     }
 
     private static ContentManagerRedactOutputConfig MakeDefaultRedactDocumentConfig()

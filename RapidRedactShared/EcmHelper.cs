@@ -403,8 +403,7 @@ namespace RapidRedact
                                     rendition.Format == Settings.EcmRenditionFormat)
                                 {
                                     fileName = $"{name}.{fileType}";
-                                    var filePath = await ecm.DownloadRendition(rendition, tempDir, fileName);
-                                    return filePath;
+                                    return await ecm.DownloadRendition(rendition, tempDir, fileName);
                                 }
                             }
                         }
@@ -489,8 +488,8 @@ namespace RapidRedact
                     throw new Exception("Failed to retrieve ECM folder. ECM instance is null");
                 }
                 var ecmFile = await ecm.GetFile(fileId);
-                var definitionName = await ecm.GetDefinition(ecmFile.Definition.Id);
-                switch (definitionName.InternalName)
+                var definition = await ecm.GetDefinition(ecmFile.Definition.Id);
+                switch (definition.InternalName)
                 {
                     case _opengovFileDefinitionName:
                     case _opengovFileDefinitionName2:
@@ -1095,8 +1094,7 @@ namespace RapidRedact
             {
                 throw new ArgumentException($"File '{ecmFileId}' doesn't contain expected Redact Variables electronic object");
             }
-            var redactVariables = await ecm.GetElectronicObject(redactVariablesId);
-            return redactVariables;
+            return await ecm.GetElectronicObject(redactVariablesId);
         }
 
         private static async Task<string> GetRedactVariablesId(Ecm ecm, List<EcmCatalogueValues> fileCatalogueValues)

@@ -285,9 +285,9 @@ namespace RapidRedact
             {
                 Log.Verbose(String.Format("CompatibleDeviceContext: Getting rotated size of {0} at {1} radian angle", size, angleInRadians));
 
-                var height = Math.Abs(size.Height * Math.Sin(angleInRadians)) + Math.Abs(size.Width * Math.Cos(angleInRadians));
-                var width = Math.Abs(size.Height * Math.Cos(angleInRadians)) + Math.Abs(size.Width * Math.Sin(angleInRadians));
-                var rotatedSize = new Size((int)Math.Round(height, 0), (int)Math.Round(width, 0));
+                var width = Math.Abs(size.Height * Math.Sin(angleInRadians)) + Math.Abs(size.Width * Math.Cos(angleInRadians));
+                var height = Math.Abs(size.Height * Math.Cos(angleInRadians)) + Math.Abs(size.Width * Math.Sin(angleInRadians));
+                var rotatedSize = new Size((int)Math.Round(width, 0), (int)Math.Round(height, 0));
 
                 Log.Verbose(String.Format("CompatibleDeviceContext: Got rotated size ({0}) successfully", rotatedSize));
 
@@ -847,9 +847,7 @@ namespace RapidRedact
                 dwordsPerLine += 1;
             }
 
-            var result = dwordsPerLine * 4 * heightBits;
-
-            return result;
+            return dwordsPerLine * 4 * heightBits;
         }
 
         #endregion
@@ -904,7 +902,7 @@ namespace RapidRedact
         {
             var deviceContext = new CompatibleDeviceContext(pageSize);
 
-            var pageAngle = -Math.Atan((double)pageSize.Height / (double)pageSize.Width);
+            var pageAngle = -Math.Atan((double)pageSize.Height / pageSize.Width);
             var fontSize = GetFontSize(deviceContext, pageSize, text, pageAngle);
 
             Log.Verbose(String.Format("Watermark font size: {0}", fontSize));
