@@ -90,7 +90,7 @@ namespace RapidRedact
 			if (pageNum == after)
 			{
 				node.Value.SetLast(pageNum);
-				MergeWithNextRangeIfTOuching(node);
+				MergeWithNextRangeIfTouching(node);
 				return;
 			}
 
@@ -105,7 +105,7 @@ namespace RapidRedact
 			}
 		}
 
-		private void MergeWithNextRangeIfTOuching(LinkedListNode<PageNumRange> node)
+		private void MergeWithNextRangeIfTouching(LinkedListNode<PageNumRange> node)
 		{
 			if (node.Next == null)
 			{

@@ -98,14 +98,14 @@ namespace RapidRedact
 
 		private void Add(XmlPageRange xml)
 		{
-			var pageRage = new PageRange(xml.First, xml.Last);
+			var pageRange = new PageRange(xml.First, xml.Last);
 			if (Pages == null)
 			{
-				Pages = new PageSet(pageRage);
+				Pages = new PageSet(pageRange);
 			}
 			else
 			{
-				Pages.Add(pageRage);
+				Pages.Add(pageRange);
 			}
 		}
 
