@@ -37,12 +37,10 @@ namespace RapidRedact
         {
             GroupCollection groups;
             string candidate;
-            bool result_;
             
             groups = result.Match.Groups;
             candidate = groups[1].Value + groups[2].Value + groups[3].Value + groups[4].Value;
-            result_ = !IsValidTaxFileNumber(candidate);
-            return result_;
+            return !IsValidTaxFileNumber(candidate);
         }
 
         private bool IsValidTaxFileNumber(string number)

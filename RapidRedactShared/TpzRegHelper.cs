@@ -11,16 +11,12 @@ namespace RapidRedact {
 
         public static TrapezeColour GetColour( string valueName, string subKeyPath, TrapezeColour defaultValue ) {
 
-            int val = (int)defaultValue;
-
-            return (TrapezeColour)GetInt( valueName, subKeyPath, val);
+            return (TrapezeColour)GetInt( valueName, subKeyPath, (int)defaultValue);
         }
 
         public static TrapezeColour GetColour( string[] valueNames, string subKeyPath, TrapezeColour defaultValue ) {
 
-            int val = (int)defaultValue;
-
-            return (TrapezeColour)GetInt( valueNames, subKeyPath, val);
+            return (TrapezeColour)GetInt( valueNames, subKeyPath, (int)defaultValue);
         }
 
         public static void SetColour( TrapezeColour value, string valueName, string subKeyPath ) {
@@ -33,16 +29,12 @@ namespace RapidRedact {
 
         public static ColourType GetColourType( string valueName, string subKeyPath, ColourType defaultValue) {
 
-            int val = (int)defaultValue;
-
-            return (ColourType)(byte)GetInt( valueName, subKeyPath, val);
+            return (ColourType)(byte)GetInt( valueName, subKeyPath, (int)defaultValue);
         }
 
         public static ColourType GetColourType( string[] valueNames, string subKeyPath, ColourType defaultValue) {
 
-            int val = (int)defaultValue;
-
-            return (ColourType)(byte)GetInt( valueNames, subKeyPath, val);
+            return (ColourType)(byte)GetInt( valueNames, subKeyPath, (int)defaultValue);
         }
 
         public static void SetColourType( ColourType value, string valueName, string subKeyPath ) {
@@ -55,16 +47,12 @@ namespace RapidRedact {
 
         public static CompressionMethod GetCompressionMethod( string valueName, string subKeyPath, CompressionMethod defaultValue) {
 
-            int val = (int)defaultValue;
-
-            return (CompressionMethod)(byte)GetInt( valueName, subKeyPath, val);
+            return (CompressionMethod)(byte)GetInt( valueName, subKeyPath, (int)defaultValue);
         }
 
         public static CompressionMethod GetCompressionMethod( string[] valueNames, string subKeyPath, CompressionMethod defaultValue) {
 
-            int val = (int)defaultValue;
-
-            return (CompressionMethod)(byte)GetInt( valueNames, subKeyPath, val);
+            return (CompressionMethod)(byte)GetInt( valueNames, subKeyPath, (int)defaultValue);
         }
 
         public static void SetCompressionMethod( CompressionMethod value, string valueName, string subKeyPath ) {
@@ -78,9 +66,7 @@ namespace RapidRedact {
 
         public static MeasurementUnits GetMeasurementUnit( string valueName, string subKeyPath, MeasurementUnits defaultValue) {
 
-            int val = (int)defaultValue;
-
-            return (MeasurementUnits)(byte)GetInt( valueName, subKeyPath, val);
+            return (MeasurementUnits)(byte)GetInt( valueName, subKeyPath, (int)defaultValue);
         }
 
         public static void SetMeasurementUnit( MeasurementUnits value, string valueName, string subKeyPath ) {
