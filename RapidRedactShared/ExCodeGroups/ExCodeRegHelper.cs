@@ -105,11 +105,11 @@ namespace RapidRedact.ExCodeGroups
 
       using (BinaryWriter writer = new BinaryWriter(new MemoryStream(bytes)))
       {
-        writer.Write((Int32) 0);
-        writer.Write((Int32) itemCount);
-        writer.Write((Int32) (stringBase + nameStart)); // Offset to title
-        writer.Write((Int32) (stringBase + descriptionStart)); // Offset to description
-        writer.Write((Int32) dataBytes);
+        writer.Write(0);
+        writer.Write(itemCount);
+        writer.Write(stringBase + nameStart); // Offset to title
+        writer.Write(stringBase + descriptionStart); // Offset to description
+        writer.Write(dataBytes);
 
         writer.Write(regListBytes, 0, itemCount * BytesPerItem);
         writer.Write(stringBytes, 0, stringsOffset);
