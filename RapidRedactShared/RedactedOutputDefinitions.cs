@@ -26,7 +26,7 @@ namespace RapidRedact
 		{
 			try
 			{
-				InitalizeDefinitions();
+				InitializeDefinitions();
 			}
 			catch (Exception e)
 			{
@@ -66,7 +66,7 @@ namespace RapidRedact
 		/// <summary>
 		/// Initalize the definitions
 		/// </summary>
-		private static void InitalizeDefinitions()
+		private static void InitializeDefinitions()
 		{
 			using (var timer = new OCL_Logging.LogTimer("InitalizeDefinitions"))
 			{
